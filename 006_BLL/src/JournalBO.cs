@@ -1,0 +1,121 @@
+using System;
+using System.Linq;
+using System.Linq.Dynamic;
+using System.Data.Objects;
+using DAL;
+using Vintasoft.Barcode;
+using System.Windows.Controls;
+using System.Net.NetworkInformation;
+using BLL.Generators;
+using BLL.Connection;
+using BLL.OCR;
+using System.Data.EntityClient;
+using System.Data.SqlClient;
+using AIT2CouponingData;
+using AIT2_Schnittstelle_AnyFLDT;
+using BLL.Trans;
+using System.Transactions;
+using System.Data.Common;
+
+
+namespace BLL
+{
+	public class JournalBO
+	{
+		public JournalBO()
+		{
+			en = DT.GetNewEntities();
+		}
+
+        public AIT2COUPEntities en { get; set; }
+
+		/// <summary>
+		/// Reloads all receipts from the store, then each loaded receipt once more, so the list
+		/// shows the current database values. The list is ordered newest number first.
+		/// </summary>
+		public TList<Beleg> GetBelege()
+		{
+            en.Refresh(RefreshMode.StoreWins, en.Beleg);
+			var res = new TList<Beleg>(en.Beleg.Include("Abwickler").Include("Aktion").Include("Erfasser").OrderByDescending(n => n.BelegNummer).ToList());
+            foreach (var item in res)
+            {
+                en.Refresh(RefreshMode.StoreWins, item);
+            }
+            return res;
+		}
+
+		public ObjectSet<DAL.Beleg> GetBelegeMinimal()
+		{
+			return en.Beleg;
+		}
+
+        /// <summary>
+        /// Null gives null. Types 5, 10 and 2 get display labels, and other types keep their
+        /// existing label.
+        /// </summary>
+        public static TList<DAL.Position> GetPositionen(DAL.Beleg bel)
+        {
+            if (bel == null)
+                return null;
+            bel.Position.EnsureLoad();
+            foreach (var item in bel.Position)
+            {
+                switch (item.PositionTyp)
+                {
+                    case 5:
+                        item.PositionTypUI = "Beigabe";
+                        break;
+                    case 10:
+                        item.PositionTypUI = "Bonus";
+                        break;
+                    case 2:
+                        item.PositionTypUI = "Coupon";
+                        break;
+                }
+                item.CouponReference.EnsureLoad();
+                item.InitiatorReference.EnsureLoad();
+            }
+            return new TList<Position>(bel.Position.OrderBy(n => n.PositionsNummer).ToList());
+        }
+
+        /// <summary>
+        /// Marks the receipt, all its positions and their single positions as cancelled, or as not
+        /// cancelled. The receipt is also set back to not done. An unknown number throws a null
+        /// reference exception. The log entry is written with its own context.
+        /// </summary>
+        public void Storniere(int belegNr, bool bStorniert = true)
+        {
+            using (var en = DT.GetNewEntities())
+            {
+                using (var trans = en.BeginTransaction())
+                {
+                    var beleg = en.Beleg.Where(n => n.BelegNr == belegNr).FirstOrDefault();
+                    beleg.Erledigt = false;
+                    beleg.Storniert = bStorniert;
+                    beleg.Position.EnsureLoad();
+                    foreach (var pos in beleg.Position)
+                    {
+                        pos.Storniert = bStorniert;
+                        pos.EinzelPosition.EnsureLoad();
+                        foreach (var ep in pos.EinzelPosition)
+                        {
+                            ep.Storniert = bStorniert;
+                        }
+                    }
+
+                    Utils.LogWithNewEntities("Beleg " + beleg.BelegNummerWithFlag + " (ID: " + beleg.BelegNr.ToString() + ") wurde als storniert markiert", Logtype.Warning);
+
+                    trans.Commit();
+                    en.SaveChanges();
+                }
+            }
+        }
+
+        public int GetInitialdatenCount()
+        {
+            en.Refresh(RefreshMode.StoreWins, en.CouponInitial);
+            return en.CouponInitial.Count();
+        }
+		
+	}
+}

@@ -1,0 +1,10 @@
+using AIT2CouponingData;
+
+namespace BLL.OCR
+{
+    internal class OCRToolsEngine
+    {
+    }
+
+   
+}

@@ -1,0 +1,10 @@
+namespace WebDAL.SAPDeliveryOverview {
+    using System.Web.Services;
+    using System.Web.Services.Protocols;
+    using System.Xml.Serialization;
+    
+    
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
+    public delegate void DeliveryOverview_OCompletedEventHandler(object sender, DeliveryOverview_OCompletedEventArgs e);
+}
