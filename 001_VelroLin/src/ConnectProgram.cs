@@ -6,7 +6,7 @@ using System.Threading;
 using System.Collections.Generic;
 using System.Linq;
 using VelroLinInterop;
-using DALTATRO2CouponingData;
+using AIT2CouponingData;
 using DAL;
 
 namespace VelroLin
@@ -15,7 +15,7 @@ namespace VelroLin
     {
         const int MODE_AVS = 20;
         const int MODE_DALTATRO1 = 30;
-        const string SHAREDMEMORYNAME = "DALTATRO2COUPConnect";
+        const string SHAREDMEMORYNAME = "AIT2COUPConnect";
         public const string SHAREDMEMORY_GUID_POSITION = "FD08F828-59E6-43BF-B3A8-3FB02DD918C3";
         static int Main_PId = -1;
         static int _Mode = 0;
@@ -123,7 +123,7 @@ namespace VelroLin
             {
                 SharedMemInterop.CInterOpDataStammdaten CInterOpData_Result = new SharedMemInterop.CInterOpDataStammdaten();
                 string SharedMemGUID = args[1];
-                using (CSharedMem<SharedMemInterop.CInterOpDataStammdaten> SharedMem = new CSharedMem<SharedMemInterop.CInterOpDataStammdaten>("DALTATRO2COUPConnectStammdaten", SharedMemGUID))
+                using (CSharedMem<SharedMemInterop.CInterOpDataStammdaten> SharedMem = new CSharedMem<SharedMemInterop.CInterOpDataStammdaten>(SHAREDMEMORYNAME + "Stammdaten", SharedMemGUID))
                 {
                     if (OracleHelper.CheckOracleInstalled())
                     {
@@ -155,7 +155,7 @@ namespace VelroLin
             {
                 SharedMemInterop.CInterOpDataIODrivers CInterOpData_Result = new SharedMemInterop.CInterOpDataIODrivers();
                 string SharedMemGUID = args[1];
-                using (CSharedMem<SharedMemInterop.CInterOpDataIODrivers> SharedMem = new CSharedMem<SharedMemInterop.CInterOpDataIODrivers>("DALTATRO2COUPConnectIODrivers", SharedMemGUID))
+                using (CSharedMem<SharedMemInterop.CInterOpDataIODrivers> SharedMem = new CSharedMem<SharedMemInterop.CInterOpDataIODrivers>(SHAREDMEMORYNAME + "IODrivers", SharedMemGUID))
                 {
                     if (OracleHelper.CheckOracleInstalled())
                     {
@@ -195,8 +195,10 @@ namespace VelroLin
                     try
                     {
                         DoOutput("Oracle-Verbindung erfolgreich getestet!");
-                        GetOracleInfos(args);
-                        GetMandantInfos(args); GetTableColumDetails(args);
+                        // The diagnostics take the TNS under test (args[2]) as their second argument.
+                        string[] tnsArgs = { args[0], args[2] };
+                        GetOracleInfos(tnsArgs);
+                        GetMandantInfos(tnsArgs); GetTableColumDetails(tnsArgs);
                         // This is a test query over the last year with placeholder PZNs. Exit
                         // codes are 50 for success, 51 for no Oracle, and 52 for a query
                         // exception.
@@ -283,7 +285,7 @@ namespace VelroLin
                             {
                                 var coupons = new BLL.CouponBO(entities).GetCoupon().ToList();
                                 // Only coupons that pass this filter are handed to SyncWawi.
-                                AnyConnectionHelper.FilterCouponsForSync(coupons, 15, 16, 25, MODE_AVS);
+                                coupons = AnyConnectionHelper.FilterCouponsForSync(coupons, 15, 16, 25, MODE_AVS);
 
                                 // Einstellungen laden
                                 var parameter = entities.Parameter.FirstOrDefault();
@@ -337,7 +339,7 @@ namespace VelroLin
             // This reads the current config path, but only the install-directory path below is
             // applied. That way both the normal and the debugger host exe load the same settings.
             String exe = AppDomain.CurrentDomain.GetData("APP_CONFIG_FILE").ToString();
-            String exeMain = DALTATRO2CouponingData.Fixwerte.GetInstallDirectory() + "\\" + DAL.DALFixwerte.MAIN_EXE + ".config";
+            String exeMain = AIT2CouponingData.Fixwerte.GetInstallDirectory() + "\\" + DAL.DALFixwerte.MAIN_EXE + ".config";
             AppDomain.CurrentDomain.SetData("APP_CONFIG_FILE", exeMain);
         }
 
@@ -435,7 +437,7 @@ namespace VelroLin
                 // side by side. The main program has to build the same name from the id of the
                 // process it started.
                 string SharedMemGUID = SHAREDMEMORY_GUID_POSITION + "_" + Process.GetCurrentProcess().Id.ToString();
-                DoOutput("Öffne SharedMemory: DALTATRO2COUPConnect, " + SharedMemGUID);
+                DoOutput("Öffne SharedMemory: " + SHAREDMEMORYNAME + ", " + SharedMemGUID);
                 // The outer loop reopens the shared memory when the inner loop exits. Both loops
                 // end only when CheckShutdown sets _bShutdown.
                 while (!_bShutdown)
@@ -456,7 +458,7 @@ namespace VelroLin
                                     {
                                         DoOutput("Reading PZNs! " + CInterOpData.m_nProdukte);
                                         //Read PZNs
-                                        using (CSharedMem<SharedMemInterop.CInterOpDataPZN> PZN_SM = new CSharedMem<SharedMemInterop.CInterOpDataPZN>("DALTATRO2COUPConnectPZN", SharedMemGUID))
+                                        using (CSharedMem<SharedMemInterop.CInterOpDataPZN> PZN_SM = new CSharedMem<SharedMemInterop.CInterOpDataPZN>(SHAREDMEMORYNAME + "PZN", SharedMemGUID))
                                         {
                                             string sLastGUID = string.Empty;
                                             SharedMemInterop.CInterOpDataPZN PZN;

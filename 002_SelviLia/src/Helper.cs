@@ -144,10 +144,6 @@ namespace SelviLia {
                     UIElement child = (UIElement)VisualTreeHelper.GetChild(parent, i);
 
                     if (child is T) { output.Add((T)child); }
-                    if (child is GroupBox && (child as GroupBox).Content is T) {
-                        output.AddRange(GetDescendants<T>(child));
-                    }
-
                     output.AddRange(GetDescendants<T>(child));
                 }
                 return output;

@@ -51,7 +51,7 @@ namespace SelviLia
                 else if (!_getOrderChecked)
                 {
                     // The flag makes the reflection lookup of Content's Order accessor run once
-                    // per item. Later calls reuse _getOrder or fall back to the default.
+                    // per item. This and later calls use _getOrder or fall back to the default.
                     _getOrderChecked = true;
 
                     if (Content != null)
@@ -62,7 +62,8 @@ namespace SelviLia
                         }
                     }
                 }
-                else if (_getOrder != null)
+
+                if (_getOrder != null)
                 {
                     // Content's Order must return an int; any other type makes this cast throw.
                     return (int)(_getOrder.Invoke(this.Content, null));

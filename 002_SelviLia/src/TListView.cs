@@ -2195,7 +2195,7 @@ namespace SelviLia
             var source = GetCollectionView();
             if (source != null)
             {
-                return string.Join(", ", source.GroupDescriptions.Select(n => n.GroupNames.ToString()).ToArray());
+                return string.Join(", ", source.GroupDescriptions.OfType<TGroupDescription>().Select(n => n.ColumnHeader).ToArray());
             }
             else
             {

@@ -368,18 +368,16 @@ namespace SelviLia
 
         public bool CanUndo
         {
-            get { return UndoText != null; }
+            get { return _UndoValueSet; }
         }
-
-        private string UndoText;
 
         public bool Undo()
         {
-            if (UndoText == null) return false;
+            if (!_UndoValueSet) return false;
 
-            SetBaseText(UndoText);
+            SetBaseText((string)UndoValue);
             ValidateAndFormat();
-            UndoText = null;
+            ResetUndo();
 
             return true;
         }

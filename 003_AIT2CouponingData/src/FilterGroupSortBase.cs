@@ -54,7 +54,7 @@ namespace AIT2CouponingData
             TGroupDescription desc = View.GroupDescriptions[x.Level] as TGroupDescription;
             if (x.CompareFkt != null && y.CompareFkt != null)
                 return x.CompareFkt.Invoke(x.Value, y.Value) * (desc.Direction == ListSortDirection.Ascending ? 1 : -1);
-            else if (x.Name is IComparable && y.Name is IComparable && x.Name.GetType() == y.Name.GetType())
+            else if (x.Value is IComparable && y.Value is IComparable && x.Value.GetType() == y.Value.GetType())
                 return (x.Value as IComparable).CompareTo(y.Value) * (desc.Direction == ListSortDirection.Ascending ? 1 : -1);
             else
                 return 0;
@@ -114,6 +114,7 @@ namespace AIT2CouponingData
             set
             {
                 _invisiblefilterString = value;
+                InvisibleFilterString = value;
             }
         }
 

@@ -182,6 +182,26 @@ namespace AIT2CouponingData
             Dez
         }
 
+        /// <summary>
+        /// Warenwirtschaft (Werte wie Parameter.WawiTyp)
+        /// </summary>
+        public enum WAWI
+        {
+            UNKNOWN = 0,
+            JALVORA = 10,
+            avs = 20,
+            LANBETO = 30,
+            apo = 40
+        }
+
+        /// <summary>
+        /// WawiTyp eines neuen Parameter-Satzes: unbekannt, wird beim ersten Start ermittelt
+        /// </summary>
+        public enum WAWITYP
+        {
+            Standard = 0
+        }
+
         public class DMonat
         {
             public Monate Key { get; set; }

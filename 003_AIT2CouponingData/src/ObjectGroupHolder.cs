@@ -9,7 +9,7 @@ namespace AIT2CouponingData
         public ObjectGroupHolder(object name, object value, GroupDescription description, dlgCompare CompareFkt = null)
         {
             Name = name ?? "";
-            if(string.IsNullOrEmpty((string)Name))
+            if(Name is string && string.IsNullOrEmpty((string)Name))
                 Name = KEINE_ANGABE;
 
             Value = value ?? DateTime.MinValue;

@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel;
-using Vintasoft.Barcode;
 
 
 namespace AIT2CouponingData

@@ -784,7 +784,7 @@ namespace SelsaVio
             };
           }
 
-          String strExePath = (Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\Software\BralaVik Apotheker-AG\AIT2 Couponing", "InstallationFolder", "[null]") ?? "[null]").ToString();
+          String strExePath = (Microsoft.Win32.Registry.GetValue(Consts.REGPATH_BASE + Consts.REGPATH, "InstallationFolder", "[null]") ?? "[null]").ToString();
           String strExe = null;
           if (strExePath != "[null]")
           {
@@ -1379,8 +1379,6 @@ namespace SelsaVio
             File.Delete(Path.Combine(settings.Path, strTestFile));
             
           }
-          step = 4;
-          File.Delete(Path.Combine(settings.SicherungsstreckePfad, strTestFile));
           return Tuple.Create(true, 0);
         }
         else
@@ -1712,7 +1710,7 @@ namespace SelsaVio
             };
           }
 
-          String strExePath = (Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\Software\BralaVik Apotheker-AG\AIT2 Couponing", "InstallationFolder", "[null]") ?? "[null]").ToString();
+          String strExePath = (Microsoft.Win32.Registry.GetValue(Consts.REGPATH_BASE + Consts.REGPATH, "InstallationFolder", "[null]") ?? "[null]").ToString();
           String strExe = null;
           if (strExePath != "[null]")
           {
@@ -1831,7 +1829,7 @@ namespace SelsaVio
             }
           }
 
-          String strExePath = (Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\Software\BralaVik Apotheker-AG\AIT2 Couponing", "InstallationFolder", "[null]") ?? "[null]").ToString();
+          String strExePath = (Microsoft.Win32.Registry.GetValue(Consts.REGPATH_BASE + Consts.REGPATH, "InstallationFolder", "[null]") ?? "[null]").ToString();
           String strExe = null;
           if (strExePath != "[null]")
           {
@@ -1909,6 +1907,7 @@ namespace SelsaVio
 
         if (Fixwerte.DisableDoUpdate)
         {
+          _bUpdateStarted = false;
           return new ServiceMain.ServiceActionResult()
           {
             BeSilent = false,
@@ -2011,6 +2010,7 @@ namespace SelsaVio
         var fileInfoCab = allFiles.FirstOrDefault(n => n.FileName == Fixwerte.SETUP_CAB);
         if (fileInfoSetup == null || fileInfoCab == null)
         {
+          _bUpdateStarted = false;
           var result = new ServiceMain.ServiceActionResult()
           {
             BeSilent = false,
@@ -2071,7 +2071,7 @@ namespace SelsaVio
         return false;
       }
 
-      String strVersion = (Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\Software\BralaVik Apotheker-AG\AIT2 Couponing", "InstallationFolder", "[null]") ?? "[null]").ToString();
+      String strVersion = (Microsoft.Win32.Registry.GetValue(Consts.REGPATH_BASE + Consts.REGPATH, "InstallationFolder", "[null]") ?? "[null]").ToString();
       if (strVersion != "[null]")
       {
         String strExe = Path.Combine(strVersion, Consts.MAIN_EXE);

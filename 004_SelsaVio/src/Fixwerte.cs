@@ -37,6 +37,21 @@ namespace SelsaVio
         public const int UPD = 3;       //DBUpdate
         public const int MASTER = 4;    //Master-Datenbank - IsInstalled Prüfung
 
+        /// <summary>
+        /// The same selectors under the names the IPC commands use. Inside Fixwerte this class
+        /// hides SelsaVio.DAL.DB, so GetDownloadURL is passed on to it.
+        /// </summary>
+        public static class DB
+        {
+            public const int SQL = NORM;
+            public const int SERVICE = UPD;
+
+            public static string GetDownloadURL(bool bPV)
+            {
+                return SelsaVio.DAL.DB.GetDownloadURL(bPV);
+            }
+        }
+
         public const int WEB_TIMEOUT = 20000;
 
         public readonly static string PROGTITLE = "Gutschein Clearing";
@@ -344,7 +359,7 @@ namespace SelsaVio
             {
                 int iWert = -1;
 
-                object value = Registry.GetValue("HKEY_LOCAL_MACHINE\\Software\\Obleza Telnovia Apotheker-AG\\AIT2 Couponing", "MSIExecPId", "-1");
+                object value = Registry.GetValue(Consts.REGPATH_BASE + Consts.REGPATH, "MSIExecPId", "-1");
 
                 if (value == null)
                     return -1;
@@ -357,7 +372,7 @@ namespace SelsaVio
             set
             {
                 // An int value is written as a DWORD.
-                Registry.SetValue("HKEY_LOCAL_MACHINE\\Software\\Obleza Telnovia Apotheker-AG\\AIT2 Couponing", "MSIExecPId", value);
+                Registry.SetValue(Consts.REGPATH_BASE + Consts.REGPATH, "MSIExecPId", value);
             }
         }
 
@@ -369,7 +384,7 @@ namespace SelsaVio
         {
             get
             {
-                object value = Registry.GetValue("HKEY_LOCAL_MACHINE\\Software\\Obleza Telnovia Apotheker-AG\\AIT2 Couponing", Consts.REG_VALUE_DISABLEGETUPDATE, "0");
+                object value = Registry.GetValue(Consts.REGPATH_BASE + Consts.REGPATH, Consts.REG_VALUE_DISABLEGETUPDATE, "0");
 
                 if (value != null)
                     return ("1" == value.ToString());
@@ -386,7 +401,7 @@ namespace SelsaVio
         {
             get
             {
-                object value = Registry.GetValue("HKEY_LOCAL_MACHINE\\Software\\Obleza Telnovia Apotheker-AG\\AIT2 Couponing", Consts.REG_VALUE_DISABLEDOUPDATE, "0");
+                object value = Registry.GetValue(Consts.REGPATH_BASE + Consts.REGPATH, Consts.REG_VALUE_DISABLEDOUPDATE, "0");
 
                 if (value != null)
                     return ("1" == value.ToString());
@@ -404,7 +419,7 @@ namespace SelsaVio
         public static bool IsEPInstallation()
         {
             RegistryKey key = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
-            key = key?.OpenSubKey("Software\\Obleza Telnovia Apotheker-AG\\AIT2 Couponing");
+            key = key?.OpenSubKey(Consts.REGPATH);
             object value = key?.GetValue("SetupTypeSingle", "0");
             return value != null && value.ToString() == "1";
         }
@@ -415,7 +430,7 @@ namespace SelsaVio
         public static bool IsServerInstallation()
         {
             RegistryKey key = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
-            key = key?.OpenSubKey("Software\\Obleza Telnovia Apotheker-AG\\AIT2 Couponing");
+            key = key?.OpenSubKey(Consts.REGPATH);
             object value = key?.GetValue("SetupTypeServer", "0");
             return value != null && value.ToString() == "1";
         }
@@ -426,7 +441,7 @@ namespace SelsaVio
         public static bool IsClientInstallation()
         {
             RegistryKey key = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
-            key = key?.OpenSubKey("Software\\Obleza Telnovia Apotheker-AG\\AIT2 Couponing");
+            key = key?.OpenSubKey(Consts.REGPATH);
             object value = key?.GetValue("SetupTypeClient", "0");
             return value != null && value.ToString() == "1";
         }

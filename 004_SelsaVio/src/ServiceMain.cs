@@ -914,7 +914,7 @@ namespace SelsaVio
             catch
             { }
 
-            StartProcAsUser.CreateUIProcessForServiceRunningAsLocalSystem(strDest, "/test /showupdateui", null, UserSessionId).ToString();
+            StartProcAsUser.CreateUIProcessForServiceRunningAsLocalSystem(strDest, "/showupdateui", null, UserSessionId).ToString();
         }
 
 

@@ -6,8 +6,6 @@ using DAL;
 using BLL.Events;
 using System.Windows.Threading;
 using System.Reflection;
-using AIT2CouponingData.Fixwerte;
-using BLL.LogClasses;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -1454,14 +1452,14 @@ namespace BLL
 		}
 
 		/// <summary>
-		/// Caps Beigabe at the coupon count. Without any Beigabe, the coupon count becomes 0 unless
-		/// Preisvorteil is set or a bonus was found. The Min here is used for returns as well.
+		/// Caps Beigabe at the coupon count (for returns, where both are negative, with Max). Without
+		/// any Beigabe, the coupon count becomes 0 unless Preisvorteil is set or a bonus was found.
 		/// </summary>
 		private void CheckBeigabeAnzahl(bool bPositiv, Coupon coupon, string VorgangNrPrintable, IGrouping<string, Wawi_Zeile> Bon, ref decimal nCouponFound, ref decimal nBeigabeFound, ref decimal nBonusFound, bool bSecondCheck = false)
 		{
 			if (nBeigabeFound != 0)
 			{
-				decimal nBeigabe = Math.Min(nBeigabeFound, nCouponFound);
+				decimal nBeigabe = bPositiv ? Math.Min(nBeigabeFound, nCouponFound) : Math.Max(nBeigabeFound, nCouponFound);
 				if (nBeigabe != nBeigabeFound)
 				{
 					LogAndSetMengenVeraend(DRUCK_FARBE_ROT, VorgangNrPrintable, " Beigabemenge wird auf Couponmenge herabgesetzt: ", ref nBeigabeFound, nBeigabe);
@@ -1860,8 +1858,8 @@ namespace BLL
 					paramCache.IN_PZN_Beigabe = Coupon.PadPZN(coupon.BeigabePZN);
 					paramCache.IN_PZN_Bonus = Coupon.PadPZN(coupon.BonusPZN);
 					paramCache.IN_PZN_Coupon = Coupon.PadPZN(coupon.PZN);
-					paramCache.IN_TNS = Parameter.AVSTNS;
-					paramCache.IN_MandantID = Parameter.AVSMandantId;
+					paramCache.IN_TNS = AIT2CouponingData.Fixwerte.Parameter.AVSTNS;
+					paramCache.IN_MandantID = AIT2CouponingData.Fixwerte.Parameter.AVSMandantId;
 				}
 
 				coupon.CouponInhalt.EnsureLoad();

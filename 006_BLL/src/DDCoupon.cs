@@ -5,16 +5,13 @@ using System.Data.SqlClient;
 using DAL;
 using System.Data;
 using System.Windows;
-using BLL.Types;
 using System.Xml;
 using ICSharpCode.SharpZipLib.Zip;
 using System.Data.Entity;
 using System.Data.EntityClient;
 using System.Data.Objects;
 using System.Data.Objects.DataClasses;
-using Vintasoft.LibraryAssembly;
 using Vintasoft.Barcode;
-using Vintasoft.Barcode.Webcam;
 using System.Windows.Controls;
 using WebDAL;
 using System.Xml.Schema;
@@ -288,7 +285,7 @@ namespace BLL
       /// en. Child rows are synchronised only when bCreateChildren is true and the matching list is
       /// not null.
       /// </summary>
-      public void ToEntity(DAL.Coupon coup, bool bUpdateOnly, bool bCreateChildren, DAL.DALTATRO2COUPEntities en)   // Gegenstück zu FromEntity, von datendienst nach sql
+      public void ToEntity(DAL.Coupon coup, bool bUpdateOnly, bool bCreateChildren, DAL.AIT2COUPEntities en)   // Gegenstück zu FromEntity, von datendienst nach sql
       {
          // bUpdateOnly also tells the child ToEntity calls whether their own local-only fields may
          // be initialised.

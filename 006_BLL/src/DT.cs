@@ -240,7 +240,7 @@ namespace BLL
 		{
 			System.Data.SqlClient.SqlConnectionStringBuilder sb = new System.Data.SqlClient.SqlConnectionStringBuilder(entityBuilder.ProviderConnectionString);
             sb.UserID = "ProgC";
-            sb.Password = AIT2CouponingData.ScanDAL.MiniCrypt.DecodeString("ENCODED_DB_PASSWORD");
+            sb.Password = DAL.MiniCrypt.DecodeString("ENCODED_DB_PASSWORD");
 			sb.IntegratedSecurity = false;
 			entityBuilder.ProviderConnectionString = sb.ConnectionString;
 			return new DAL.AIT2COUPEntities(entityBuilder.ToString());
@@ -251,7 +251,7 @@ namespace BLL
 		/// </summary>
 		public static string GetSqlConnectionProgAdmin(string sConnStr)
 		{
-            return new System.Data.SqlClient.SqlConnectionStringBuilder(sConnStr) { UserID = "ProgAdminC", Password = AIT2CouponingData.ScanDAL.MiniCrypt.DecodeString("ENCODED_DB_ADMIN_PASSWORD"), IntegratedSecurity = false }.ToString();
+            return new System.Data.SqlClient.SqlConnectionStringBuilder(sConnStr) { UserID = "ProgAdminC", Password = DAL.MiniCrypt.DecodeString("ENCODED_DB_ADMIN_PASSWORD"), IntegratedSecurity = false }.ToString();
 		}
 
 		private static EntityConnectionStringBuilder BuildEntities()

@@ -1,27 +1,21 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Linq.Dynamic;
 using System.Data.Objects;
 using AIT2CouponingData;
 using DAL;
 using AIT2CouponingData.ScanDAL;
 using System.Xml.Serialization;
-using AIT2_Schnittstelle_AnyFLDT;
-using BLL.Generators;
 using System.Data.EntityClient;
-using LinqKit;
 using System.Drawing.Imaging;
 using System.Drawing.Printing;
 using System.Data.SqlClient;
 using System.Transactions;
 using System.IO.Compression;
 using ICSharpCode.SharpZipLib.Zip;
-using System.Web.Security;
 using Vintasoft.Barcode;
 using System.Windows;
 using System.Windows.Controls;
-using BLL.Connection;
 
 namespace BLL
 {
@@ -68,7 +62,7 @@ namespace BLL
                 {
                     // LastChanged holds big-endian bytes. They are reversed so BitConverter reads
                     // them correctly on little-endian machines, for example 00..01 becomes 1.
-                    item.LLastChanged = System.BitConverter.ToInt64(item.LastChanged.ToArray().Reverse().ToArray(), 0);
+                    item.LLastChanged = System.BitConverter.ToInt64(Enumerable.Reverse(item.LastChanged.ToArray()).ToArray(), 0);
                     max = Math.Max(item.LLastChanged, max);
                 }
                 // On the first call the baseline is the current maximum, so no company counts as

@@ -1,19 +1,14 @@
 using System;
 using System.Linq;
-using System.Linq.Dynamic;
 using System.Data.Objects;
 using DAL;
 using Vintasoft.Barcode;
 using System.Windows.Controls;
 using System.Net.NetworkInformation;
-using BLL.Generators;
-using BLL.Connection;
 using BLL.OCR;
 using System.Data.EntityClient;
 using System.Data.SqlClient;
 using AIT2CouponingData;
-using AIT2_Schnittstelle_AnyFLDT;
-using BLL.Trans;
 using System.Transactions;
 using System.Data.Common;
 

@@ -20,6 +20,7 @@ using System.Printing;
 using System.Threading;
 using System.Reflection;
 using BLL.XPSOpt;
+using SelsaVio;
 using System.Text.RegularExpressions;
 using System.Windows.Media.Imaging;
 using System.Windows.Interop;
@@ -750,13 +751,16 @@ namespace BLL
 
         private static void DrawWasserzeichenEnw(string Wasserzeichen, TDrawingContext cx, Beleg gsAnforderung)
         {
-            // The detail proof always adds the cancelled note. It is placed on its own line when
+            // A cancelled request adds the cancelled note. It is placed on its own line when
             // another watermark text is present.
             var wz = Wasserzeichen;
-            if (string.IsNullOrWhiteSpace(wz))
-                wz = STORNIERT;
-            else
-                wz += "\r\n" + STORNIERT;
+            if (gsAnforderung.Storniert)
+            {
+                if (string.IsNullOrWhiteSpace(wz))
+                    wz = STORNIERT;
+                else
+                    wz += "\r\n" + STORNIERT;
+            }
 
             DrawWasserzeichen(wz, cx);
         }
@@ -914,8 +918,8 @@ namespace BLL
             lock (DT.ASEntities)
             {
                 string Wasserzeichen = "";
-                // The request printout always passes the cancelled text as its watermark.
-                Wasserzeichen = STORNIERT;
+                if (this.Anforderung.Storniert)
+                    Wasserzeichen = STORNIERT;
 
                 CreateAnforderungVisuals(this.Anforderung, Wasserzeichen);
             }
@@ -1064,7 +1068,7 @@ namespace BLL
                         // This prefers a DataMatrix code and, among equal types, the longest code.
                         // A null Code counts as length 0. If the coupon has no codes, no barcode
                         // is drawn and only the text row is printed.
-                        var couponCode = position.Coupon.CouponCode.OrderByDescending(n => n.CodeTyp == CouponCode.CODETYP_DATAMATRIX).ThenByDescending(n => (n.Code ?? "").Length).ToList().FirstOrDefault();
+                        var couponCode = position.Coupon.CouponCode.OrderByDescending(n => n.CodeTyp == DALFixwerte.CODETYP_DATAMATRIX).ThenByDescending(n => (n.Code ?? "").Length).ToList().FirstOrDefault();
                         if (couponCode != null)
                         {
                             cBarcodeWriter.Settings.Value = couponCode.Code;
@@ -2115,7 +2119,7 @@ namespace BLL
                     {
                         if (StatusChanged != null)
                         {
-                            StatusChanged(this, new BLL.Events.StatusChangedEventArgs(strDokVorbereitung + i.ToString(), (double)(i / dcs.Count), AktuelleListe));
+                            StatusChanged(this, new BLL.Events.StatusChangedEventArgs(strDokVorbereitung + i.ToString(), ((double)i / dcs.Count) * 100, AktuelleListe));
                         }
                     }
                     // The footer is drawn at y 1030, below MAX_HEIGHT 980, so it never collides
@@ -2163,7 +2167,7 @@ namespace BLL
                 byte[] bCurrentDok;
                 using (MemoryStream msOut = new MemoryStream())
                 {
-                    BLL.XPSOpt.ZipManager zipOut = new BLL.XPSOpt.ZipManager(msOut);
+                    SelsaVio.ZipManager zipOut = new SelsaVio.ZipManager(msOut);
                     var lstGrouped = new List<PrintGroup>();
                     lstGrouped.Add(xpsGrouped);
                     // This is a merge without a print date or page range text.
@@ -2245,7 +2249,7 @@ namespace BLL
                 {
                     if (StatusChanged != null)
                     {
-                        StatusChanged(this, new BLL.Events.StatusChangedEventArgs(GetDokumentUeberschrift() + " Aufbereitung ...  " + iVisualCount.ToString() + "/" + visuals.Count.ToString(), (iVisualCount / visuals.Count), AktuelleListe));
+                        StatusChanged(this, new BLL.Events.StatusChangedEventArgs(GetDokumentUeberschrift() + " Aufbereitung ...  " + iVisualCount.ToString() + "/" + visuals.Count.ToString(), ((double)iVisualCount / visuals.Count) * 100, AktuelleListe));
                     }
                 }
             }
@@ -2517,8 +2521,8 @@ namespace BLL
                 foreach (XPSResult xpsRes in lstGrouped[icnt].lstXPSRes)
                 {
                     using (MemoryStream msIn = new MemoryStream(xpsRes.ResultBytes))
-                    using (ZipInManager zipIn = new ZipInManager(msIn))
                     {
+                        ZipInManager zipIn = new ZipInManager(msIn);
                         // Page counter and first-page flag carry across all parts, so pages are
                         // numbered continuously over the whole merge.
                         XPSOptimization.MergeXPS(msOut, zipIn, zipOut, ref iPageCount, ref bFirstPage, SeitenBis, sDruckdatum, xpsRes.IstDemo, true);
@@ -2535,7 +2539,7 @@ namespace BLL
             return iPageCount;
         }
 
-        static public void CreateMasterDocument(BLL.XPSOpt.ZipManager zipOut, int PageCount)
+        static public void CreateMasterDocument(SelsaVio.ZipManager zipOut, int PageCount)
         {
             // The FixedDocument is written by hand because the merged pages are put into the zip
             // directly. Only page references go in, so page numbering must match the part names
@@ -2635,42 +2639,42 @@ namespace BLL
             string strReVal = "";
             switch (m)
             {
-                case AIT2CouponingData.Fixwerte.Monate.January:
+                case AIT2CouponingData.Fixwerte.Monate.Jan:
                     // Each month name ends with a space, so a year can follow directly. Unknown
                     // values give an empty string.
                     strReVal = "Jänner ";
                     break;
-                case AIT2CouponingData.Fixwerte.Monate.February:
+                case AIT2CouponingData.Fixwerte.Monate.Feb:
                     strReVal = "Februar ";
                     break;
-                case AIT2CouponingData.Fixwerte.Monate.March:
+                case AIT2CouponingData.Fixwerte.Monate.Mar:
                     strReVal = "März ";
                     break;
-                case AIT2CouponingData.Fixwerte.Monate.April:
+                case AIT2CouponingData.Fixwerte.Monate.Apr:
                     strReVal = "April ";
                     break;
-                case AIT2CouponingData.Fixwerte.Monate.May:
+                case AIT2CouponingData.Fixwerte.Monate.Mai:
                     strReVal = "Mai ";
                     break;
-                case AIT2CouponingData.Fixwerte.Monate.June:
+                case AIT2CouponingData.Fixwerte.Monate.Jun:
                     strReVal = "Juni ";
                     break;
-                case AIT2CouponingData.Fixwerte.Monate.July:
+                case AIT2CouponingData.Fixwerte.Monate.Jul:
                     strReVal = "Juli ";
                     break;
-                case AIT2CouponingData.Fixwerte.Monate.August:
+                case AIT2CouponingData.Fixwerte.Monate.Aug:
                     strReVal = "August ";
                     break;
-                case AIT2CouponingData.Fixwerte.Monate.September:
+                case AIT2CouponingData.Fixwerte.Monate.Sep:
                     strReVal = "September ";
                     break;
-                case AIT2CouponingData.Fixwerte.Monate.October:
+                case AIT2CouponingData.Fixwerte.Monate.Okt:
                     strReVal = "Oktober ";
                     break;
-                case AIT2CouponingData.Fixwerte.Monate.November:
+                case AIT2CouponingData.Fixwerte.Monate.Nov:
                     strReVal = "November ";
                     break;
-                case AIT2CouponingData.Fixwerte.Monate.December:
+                case AIT2CouponingData.Fixwerte.Monate.Dez:
                     strReVal = "Dezember ";
                     break;
             }
@@ -2723,7 +2727,7 @@ namespace BLL
             CollectMemory();
             using (MemoryStream msOut = new MemoryStream())
             {
-                BLL.XPSOpt.ZipManager zipOut = new BLL.XPSOpt.ZipManager(msOut);
+                SelsaVio.ZipManager zipOut = new SelsaVio.ZipManager(msOut);
                 int iPageCount = MergePages(sDruckdatum, lstGrouped, strSeiteVon, msOut, zipOut);
 
                 CreateMasterDocument(zipOut, iPageCount);

@@ -1,16 +1,12 @@
 using System;
 using System.Linq;
-using System.Linq.Dynamic;
 using System.Data;
 using System.Data.EntityClient;
 using AIT2CouponingData;
 using System.Data.SqlClient;
 using DAL;
-using System.IdentityModel.Tokens;
 using System.Security.Cryptography.X509Certificates;
-using AIT2_Schnittstelle_AnyFLDT;
 using System.Data.Objects.SqlClient;
-using AIT2_Schnittstelle_AnyFLDT.FL;
 
 
 namespace BLL

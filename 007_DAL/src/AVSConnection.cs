@@ -25,9 +25,9 @@ namespace DAL
         private OleDbConnection _conn = new OleDbConnection();
 
         /// <summary>
-        /// Runs the connect tool with /testavs and waits for it to exit. Only when the exit code is
-        /// 50 and MandantId is "-1" does a second run return the mandant as its exit code. Every
-        /// other case returns -1.
+        /// Runs the connect tool with /testavs and waits for it to exit. On exit code 50 the stored
+        /// MandantId is returned; if it is "-1", a second run returns the mandant as its exit code.
+        /// Every other case returns -1.
         /// </summary>
         public static int TestAVS(string MandantId, string AVSTNS)
         {
@@ -63,6 +63,9 @@ namespace DAL
 
                 return objProcess3.ExitCode;
             }
+
+            if (objProcess2.ExitCode == 50)
+                return int.Parse(MandantId);
 
             return -1;
         }

@@ -259,8 +259,8 @@ namespace DAL
                         // SELECT list or the read fails.
                         apoline.Datum = dr.GetValue<DateTime>("Datum");
                         apoline.RezeptTyp = dr.GetValueLeerstring<string>("RezeptTyp");
-                        apoline.VorgangNr = dr.GetValue<int>("VorgangNr").ToString();
-                        apoline.VorgangPosNr = dr.GetValue<int>("VorgangPosNr").ToString();
+                        apoline.VorgangNr = dr.GetValue<int>("VerkaufId").ToString();
+                        apoline.VorgangPosNr = dr.GetValue<int>("Position").ToString();
                         apoline.PZN = Coupon.PadPZN(dr.GetValueLeerstring<string>("PZN"));
                         apoline.PosTyp = dr.GetValueLeerstring<string>("PosTyp");
                         double? Menge = dr.GetValue<double?>("Menge");

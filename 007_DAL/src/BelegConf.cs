@@ -12,7 +12,7 @@ namespace DAL
     /// through the entity base. ConfStatusSet and AllPositionsOkChanged notify through this class's
     /// own PropertyChanged event.
     /// </summary>
-    [EdmEntityTypeAttribute(NamespaceName="DALTATRO2COUPModel", Name="BelegConf")]
+    [EdmEntityTypeAttribute(NamespaceName="AIT2COUPModel", Name="BelegConf")]
     [Serializable()]
     [DataContractAttribute(IsReference=true)]
     public class BelegConf : EntityObject, System.ComponentModel.INotifyPropertyChanged
@@ -351,18 +351,18 @@ namespace DAL
         [XmlIgnoreAttribute()]
         [SoapIgnoreAttribute()]
         [DataMemberAttribute()]
-        [EdmRelationshipNavigationPropertyAttribute("DALTATRO2COUPModel", "FK__BelegConf__Beleg__571DF1D5", "Beleg")]
+        [EdmRelationshipNavigationPropertyAttribute("AIT2COUPModel", "FK__BelegConf__Beleg__571DF1D5", "Beleg")]
         public Beleg Beleg
         {
             get
             {
                 // Returns null when no Beleg is related or the related Beleg is not loaded into
                 // the context.
-                return ((IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<Beleg>("DALTATRO2COUPModel.FK__BelegConf__Beleg__571DF1D5", "Beleg").Value;
+                return ((IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<Beleg>("AIT2COUPModel.FK__BelegConf__Beleg__571DF1D5", "Beleg").Value;
             }
             set
             {
-                ((IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<Beleg>("DALTATRO2COUPModel.FK__BelegConf__Beleg__571DF1D5", "Beleg").Value = value;
+                ((IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<Beleg>("AIT2COUPModel.FK__BelegConf__Beleg__571DF1D5", "Beleg").Value = value;
             }
         }
         /// <summary>
@@ -374,14 +374,14 @@ namespace DAL
         {
             get
             {
-                return ((IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<Beleg>("DALTATRO2COUPModel.FK__BelegConf__Beleg__571DF1D5", "Beleg");
+                return ((IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<Beleg>("AIT2COUPModel.FK__BelegConf__Beleg__571DF1D5", "Beleg");
             }
             set
             {
                 // Assigning null is ignored and leaves the existing reference in place.
                 if ((value != null))
                 {
-                    ((IEntityWithRelationships)this).RelationshipManager.InitializeRelatedReference<Beleg>("DALTATRO2COUPModel.FK__BelegConf__Beleg__571DF1D5", "Beleg", value);
+                    ((IEntityWithRelationships)this).RelationshipManager.InitializeRelatedReference<Beleg>("AIT2COUPModel.FK__BelegConf__Beleg__571DF1D5", "Beleg", value);
                 }
             }
         }

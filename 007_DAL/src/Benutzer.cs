@@ -9,7 +9,7 @@ namespace DAL
     /// Entity for an application user. It links the receipts, positions and log entries recorded
     /// under that user. It has no change event of its own beyond the entity base.
     /// </summary>
-    [EdmEntityTypeAttribute(NamespaceName="DALTATRO2COUPModel", Name="Benutzer")]
+    [EdmEntityTypeAttribute(NamespaceName="AIT2COUPModel", Name="Benutzer")]
     [Serializable()]
     [DataContractAttribute(IsReference=true)]
     public class Benutzer : EntityObject
@@ -307,14 +307,14 @@ namespace DAL
         [XmlIgnoreAttribute()]
         [SoapIgnoreAttribute()]
         [DataMemberAttribute()]
-        [EdmRelationshipNavigationPropertyAttribute("DALTATRO2COUPModel", "FK__Beleg__Sig_Erfas__48CFD27E", "Beleg")]
+        [EdmRelationshipNavigationPropertyAttribute("AIT2COUPModel", "FK__Beleg__Sig_Erfas__48CFD27E", "Beleg")]
         public EntityCollection<Beleg> Beleg
         {
             get
             {
                 // Never returns null. It holds only the Beleg rows loaded into or attached to the
                 // same context, so an empty collection does not prove the user has none.
-                return ((IEntityWithRelationships)this).RelationshipManager.GetRelatedCollection<Beleg>("DALTATRO2COUPModel.FK__Beleg__Sig_Erfas__48CFD27E", "Beleg");
+                return ((IEntityWithRelationships)this).RelationshipManager.GetRelatedCollection<Beleg>("AIT2COUPModel.FK__Beleg__Sig_Erfas__48CFD27E", "Beleg");
             }
             set
             {
@@ -322,7 +322,7 @@ namespace DAL
                 // relationship manager.
                 if ((value != null))
                 {
-                    ((IEntityWithRelationships)this).RelationshipManager.InitializeRelatedCollection<Beleg>("DALTATRO2COUPModel.FK__Beleg__Sig_Erfas__48CFD27E", "Beleg", value);
+                    ((IEntityWithRelationships)this).RelationshipManager.InitializeRelatedCollection<Beleg>("AIT2COUPModel.FK__Beleg__Sig_Erfas__48CFD27E", "Beleg", value);
                 }
             }
         }
@@ -333,19 +333,19 @@ namespace DAL
         [XmlIgnoreAttribute()]
         [SoapIgnoreAttribute()]
         [DataMemberAttribute()]
-        [EdmRelationshipNavigationPropertyAttribute("DALTATRO2COUPModel", "FK__Position__Sig_Er__5165187F", "Position")]
+        [EdmRelationshipNavigationPropertyAttribute("AIT2COUPModel", "FK__Position__Sig_Er__5165187F", "Position")]
         public EntityCollection<Position> Position
         {
             get
             {
                 // Like Beleg, contains only Position rows present in the context.
-                return ((IEntityWithRelationships)this).RelationshipManager.GetRelatedCollection<Position>("DALTATRO2COUPModel.FK__Position__Sig_Er__5165187F", "Position");
+                return ((IEntityWithRelationships)this).RelationshipManager.GetRelatedCollection<Position>("AIT2COUPModel.FK__Position__Sig_Er__5165187F", "Position");
             }
             set
             {
                 if ((value != null))
                 {
-                    ((IEntityWithRelationships)this).RelationshipManager.InitializeRelatedCollection<Position>("DALTATRO2COUPModel.FK__Position__Sig_Er__5165187F", "Position", value);
+                    ((IEntityWithRelationships)this).RelationshipManager.InitializeRelatedCollection<Position>("AIT2COUPModel.FK__Position__Sig_Er__5165187F", "Position", value);
                 }
             }
         }
@@ -356,19 +356,19 @@ namespace DAL
         [XmlIgnoreAttribute()]
         [SoapIgnoreAttribute()]
         [DataMemberAttribute()]
-        [EdmRelationshipNavigationPropertyAttribute("DALTATRO2COUPModel", "FK__Protokoll__Benut__308E3499", "Protokoll")]
+        [EdmRelationshipNavigationPropertyAttribute("AIT2COUPModel", "FK__Protokoll__Benut__308E3499", "Protokoll")]
         public EntityCollection<Protokoll> Protokoll
         {
             get
             {
                 // Like Beleg, contains only Protokoll entries present in the context.
-                return ((IEntityWithRelationships)this).RelationshipManager.GetRelatedCollection<Protokoll>("DALTATRO2COUPModel.FK__Protokoll__Benut__308E3499", "Protokoll");
+                return ((IEntityWithRelationships)this).RelationshipManager.GetRelatedCollection<Protokoll>("AIT2COUPModel.FK__Protokoll__Benut__308E3499", "Protokoll");
             }
             set
             {
                 if ((value != null))
                 {
-                    ((IEntityWithRelationships)this).RelationshipManager.InitializeRelatedCollection<Protokoll>("DALTATRO2COUPModel.FK__Protokoll__Benut__308E3499", "Protokoll", value);
+                    ((IEntityWithRelationships)this).RelationshipManager.InitializeRelatedCollection<Protokoll>("AIT2COUPModel.FK__Protokoll__Benut__308E3499", "Protokoll", value);
                 }
             }
         }

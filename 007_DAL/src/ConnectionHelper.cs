@@ -66,7 +66,6 @@ namespace DAL
 
                 List<string> lstDlls = new List<string>();
                 lstDlls.Add(DALFixwerte.CONNECT_EXE);
-                lstDlls.Add(DALFixwerte.CONNECT_INTEROP_DLL);
                 lstDlls.Add(DALFixwerte.DLL_DATA);
                 lstDlls.Add(DALFixwerte.DLL_BLL);
                 lstDlls.Add(DALFixwerte.DLL_DAL);

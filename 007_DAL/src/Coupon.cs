@@ -9,7 +9,7 @@ using System.Xml.Serialization;
 namespace DAL
 {
     [Serializable()]
-    [EdmEntityTypeAttribute(NamespaceName = "DALTATRO2COUPModel", Name = "Coupon")]
+    [EdmEntityTypeAttribute(NamespaceName = "AIT2COUPModel", Name = "Coupon")]
     [DataContractAttribute(IsReference = true)]
     public class Coupon : EntityObject
     {
@@ -559,12 +559,12 @@ namespace DAL
         [XmlIgnoreAttribute()]
         [SoapIgnoreAttribute()]
         [DataMemberAttribute()]
-        [EdmRelationshipNavigationPropertyAttribute("DALTATRO2COUPModel", "FK__CouponInh__Coupo__17F790F9", "CouponInhalt")]
+        [EdmRelationshipNavigationPropertyAttribute("AIT2COUPModel", "FK__CouponInh__Coupo__17F790F9", "CouponInhalt")]
         public EntityCollection<CouponInhalt> CouponInhalt
         {
             get
             {
-                return ((IEntityWithRelationships)this).RelationshipManager.GetRelatedCollection<CouponInhalt>("DALTATRO2COUPModel.FK__CouponInh__Coupo__17F790F9", "CouponInhalt");
+                return ((IEntityWithRelationships)this).RelationshipManager.GetRelatedCollection<CouponInhalt>("AIT2COUPModel.FK__CouponInh__Coupo__17F790F9", "CouponInhalt");
             }
             set
             {
@@ -572,7 +572,7 @@ namespace DAL
                 // the CouponCode and Position setters.
                 if (value != null)
                 {
-                    ((IEntityWithRelationships)this).RelationshipManager.InitializeRelatedCollection<CouponInhalt>("DALTATRO2COUPModel.FK__CouponInh__Coupo__17F790F9", "CouponInhalt", value);
+                    ((IEntityWithRelationships)this).RelationshipManager.InitializeRelatedCollection<CouponInhalt>("AIT2COUPModel.FK__CouponInh__Coupo__17F790F9", "CouponInhalt", value);
                 }
             }
         }
@@ -580,18 +580,18 @@ namespace DAL
         [XmlIgnoreAttribute()]
         [SoapIgnoreAttribute()]
         [DataMemberAttribute()]
-        [EdmRelationshipNavigationPropertyAttribute("DALTATRO2COUPModel", "FK__CouponCod__Coupo__398D8EEE", "CouponCode")]
+        [EdmRelationshipNavigationPropertyAttribute("AIT2COUPModel", "FK__CouponCod__Coupo__398D8EEE", "CouponCode")]
         public EntityCollection<CouponCode> CouponCode
         {
             get
             {
-                return ((IEntityWithRelationships)this).RelationshipManager.GetRelatedCollection<CouponCode>("DALTATRO2COUPModel.FK__CouponCod__Coupo__398D8EEE", "CouponCode");
+                return ((IEntityWithRelationships)this).RelationshipManager.GetRelatedCollection<CouponCode>("AIT2COUPModel.FK__CouponCod__Coupo__398D8EEE", "CouponCode");
             }
             set
             {
                 if (value != null)
                 {
-                    ((IEntityWithRelationships)this).RelationshipManager.InitializeRelatedCollection<CouponCode>("DALTATRO2COUPModel.FK__CouponCod__Coupo__398D8EEE", "CouponCode", value);
+                    ((IEntityWithRelationships)this).RelationshipManager.InitializeRelatedCollection<CouponCode>("AIT2COUPModel.FK__CouponCod__Coupo__398D8EEE", "CouponCode", value);
                 }
             }
         }
@@ -599,18 +599,18 @@ namespace DAL
         [XmlIgnoreAttribute()]
         [SoapIgnoreAttribute()]
         [DataMemberAttribute()]
-        [EdmRelationshipNavigationPropertyAttribute("DALTATRO2COUPModel", "FK__Coupon__Abwickle__25869641", "Unternehmen")]
+        [EdmRelationshipNavigationPropertyAttribute("AIT2COUPModel", "FK__Coupon__Abwickle__25869641", "Unternehmen")]
         public Unternehmen Abwickler
         {
             get
             {
-                return ((IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<Unternehmen>("DALTATRO2COUPModel.FK__Coupon__Abwickle__25869641", "Unternehmen").Value;
+                return ((IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<Unternehmen>("AIT2COUPModel.FK__Coupon__Abwickle__25869641", "Unternehmen").Value;
             }
             // Unlike AbwicklerReference, this setter passes null through, so assigning null
             // removes the Abwickler link.
             set
             {
-                ((IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<Unternehmen>("DALTATRO2COUPModel.FK__Coupon__Abwickle__25869641", "Unternehmen").Value = value;
+                ((IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<Unternehmen>("AIT2COUPModel.FK__Coupon__Abwickle__25869641", "Unternehmen").Value = value;
             }
         }
 
@@ -620,7 +620,7 @@ namespace DAL
         {
             get
             {
-                return ((IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<Unternehmen>("DALTATRO2COUPModel.FK__Coupon__Abwickle__25869641", "Unternehmen");
+                return ((IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<Unternehmen>("AIT2COUPModel.FK__Coupon__Abwickle__25869641", "Unternehmen");
             }
             set
             {
@@ -628,7 +628,7 @@ namespace DAL
                 // holds for InitiatorReference and AktionReference.
                 if (value != null)
                 {
-                    ((IEntityWithRelationships)this).RelationshipManager.InitializeRelatedReference<Unternehmen>("DALTATRO2COUPModel.FK__Coupon__Abwickle__25869641", "Unternehmen", value);
+                    ((IEntityWithRelationships)this).RelationshipManager.InitializeRelatedReference<Unternehmen>("AIT2COUPModel.FK__Coupon__Abwickle__25869641", "Unternehmen", value);
                 }
             }
         }
@@ -636,18 +636,18 @@ namespace DAL
         [XmlIgnoreAttribute()]
         [SoapIgnoreAttribute()]
         [DataMemberAttribute()]
-        [EdmRelationshipNavigationPropertyAttribute("DALTATRO2COUPModel", "FK__Coupon__Initiato__24927208", "Unternehmen")]
+        [EdmRelationshipNavigationPropertyAttribute("AIT2COUPModel", "FK__Coupon__Initiato__24927208", "Unternehmen")]
         public Unternehmen Initiator
         {
             get
             {
-                return ((IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<Unternehmen>("DALTATRO2COUPModel.FK__Coupon__Initiato__24927208", "Unternehmen").Value;
+                return ((IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<Unternehmen>("AIT2COUPModel.FK__Coupon__Initiato__24927208", "Unternehmen").Value;
             }
             // Assigning null here removes the Initiator link. Initiator and Abwickler both point
             // to Unternehmen but through separate relationships.
             set
             {
-                ((IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<Unternehmen>("DALTATRO2COUPModel.FK__Coupon__Initiato__24927208", "Unternehmen").Value = value;
+                ((IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<Unternehmen>("AIT2COUPModel.FK__Coupon__Initiato__24927208", "Unternehmen").Value = value;
             }
         }
 
@@ -657,13 +657,13 @@ namespace DAL
         {
             get
             {
-                return ((IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<Unternehmen>("DALTATRO2COUPModel.FK__Coupon__Initiato__24927208", "Unternehmen");
+                return ((IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<Unternehmen>("AIT2COUPModel.FK__Coupon__Initiato__24927208", "Unternehmen");
             }
             set
             {
                 if (value != null)
                 {
-                    ((IEntityWithRelationships)this).RelationshipManager.InitializeRelatedReference<Unternehmen>("DALTATRO2COUPModel.FK__Coupon__Initiato__24927208", "Unternehmen", value);
+                    ((IEntityWithRelationships)this).RelationshipManager.InitializeRelatedReference<Unternehmen>("AIT2COUPModel.FK__Coupon__Initiato__24927208", "Unternehmen", value);
                 }
             }
         }
@@ -671,18 +671,18 @@ namespace DAL
         [XmlIgnoreAttribute()]
         [SoapIgnoreAttribute()]
         [DataMemberAttribute()]
-        [EdmRelationshipNavigationPropertyAttribute("DALTATRO2COUPModel", "FK__Position__Coupon__4F7CD00D", "Position")]
+        [EdmRelationshipNavigationPropertyAttribute("AIT2COUPModel", "FK__Position__Coupon__4F7CD00D", "Position")]
         public EntityCollection<Position> Position
         {
             get
             {
-                return ((IEntityWithRelationships)this).RelationshipManager.GetRelatedCollection<Position>("DALTATRO2COUPModel.FK__Position__Coupon__4F7CD00D", "Position");
+                return ((IEntityWithRelationships)this).RelationshipManager.GetRelatedCollection<Position>("AIT2COUPModel.FK__Position__Coupon__4F7CD00D", "Position");
             }
             set
             {
                 if (value != null)
                 {
-                    ((IEntityWithRelationships)this).RelationshipManager.InitializeRelatedCollection<Position>("DALTATRO2COUPModel.FK__Position__Coupon__4F7CD00D", "Position", value);
+                    ((IEntityWithRelationships)this).RelationshipManager.InitializeRelatedCollection<Position>("AIT2COUPModel.FK__Position__Coupon__4F7CD00D", "Position", value);
                 }
             }
         }
@@ -690,18 +690,18 @@ namespace DAL
         [XmlIgnoreAttribute()]
         [SoapIgnoreAttribute()]
         [DataMemberAttribute()]
-        [EdmRelationshipNavigationPropertyAttribute("DALTATRO2COUPModel", "FK__Coupon__Aktion__5C4299A5", "Aktion")]
+        [EdmRelationshipNavigationPropertyAttribute("AIT2COUPModel", "FK__Coupon__Aktion__5C4299A5", "Aktion")]
         public Aktion Aktion
         {
             get
             {
-                return ((IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<Aktion>("DALTATRO2COUPModel.FK__Coupon__Aktion__5C4299A5", "Aktion").Value;
+                return ((IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<Aktion>("AIT2COUPModel.FK__Coupon__Aktion__5C4299A5", "Aktion").Value;
             }
             // Assigning null removes the Aktion link, while a null assigned to AktionReference is
             // ignored.
             set
             {
-                ((IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<Aktion>("DALTATRO2COUPModel.FK__Coupon__Aktion__5C4299A5", "Aktion").Value = value;
+                ((IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<Aktion>("AIT2COUPModel.FK__Coupon__Aktion__5C4299A5", "Aktion").Value = value;
             }
         }
 
@@ -711,13 +711,13 @@ namespace DAL
         {
             get
             {
-                return ((IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<Aktion>("DALTATRO2COUPModel.FK__Coupon__Aktion__5C4299A5", "Aktion");
+                return ((IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<Aktion>("AIT2COUPModel.FK__Coupon__Aktion__5C4299A5", "Aktion");
             }
             set
             {
                 if (value != null)
                 {
-                    ((IEntityWithRelationships)this).RelationshipManager.InitializeRelatedReference<Aktion>("DALTATRO2COUPModel.FK__Coupon__Aktion__5C4299A5", "Aktion", value);
+                    ((IEntityWithRelationships)this).RelationshipManager.InitializeRelatedReference<Aktion>("AIT2COUPModel.FK__Coupon__Aktion__5C4299A5", "Aktion", value);
                 }
             }
         }

@@ -9,15 +9,17 @@ using System.Xml.Serialization;
 namespace DAL
 {
 	/// <summary>
-	/// Maps to the CouponCode entity of DALTATRO2COUPModel. IsReference keeps object identity during
+	/// Maps to the CouponCode entity of AIT2COUPModel. IsReference keeps object identity during
 	/// DataContract serialisation, so an object that is reached twice or in a cycle is written
 	/// once.
 	/// </summary>
-	[EdmEntityType(NamespaceName = "DALTATRO2COUPModel", Name = "CouponCode")]
+	[EdmEntityType(NamespaceName = "AIT2COUPModel", Name = "CouponCode")]
 	[DataContract(IsReference = true)]
 	[Serializable()]
 	public class CouponCode : EntityObject
 	{
+		public const string CODETYP_DATAMATRIX = DALFixwerte.CODETYP_DATAMATRIX;
+
 		/// <summary>
 		/// Set by CodeToUpper on first use. It is not an EDM property, so it is never loaded or
 		/// saved.
@@ -168,18 +170,18 @@ namespace DAL
 		[XmlIgnore]
 		[SoapIgnore]
 		[DataMember]
-		[EdmRelationshipNavigationProperty("DALTATRO2COUPModel", "FK__CouponCod__Coupo__398D8EEE", "Coupon")]
+		[EdmRelationshipNavigationProperty("AIT2COUPModel", "FK__CouponCod__Coupo__398D8EEE", "Coupon")]
 		public Coupon Coupon
 		{
 			get
 			{
 				// The relationship name must match the association in the model exactly. A
 				// mismatch only fails at run time.
-				return ((IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<Coupon>("DALTATRO2COUPModel.FK__CouponCod__Coupo__398D8EEE", "Coupon").Value;
+				return ((IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<Coupon>("AIT2COUPModel.FK__CouponCod__Coupo__398D8EEE", "Coupon").Value;
 			}
 			set
 			{
-				((IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<Coupon>("DALTATRO2COUPModel.FK__CouponCod__Coupo__398D8EEE", "Coupon").Value = value;
+				((IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<Coupon>("AIT2COUPModel.FK__CouponCod__Coupo__398D8EEE", "Coupon").Value = value;
 			}
 		}
 		[Browsable(false)]
@@ -188,7 +190,7 @@ namespace DAL
 		{
 			get
 			{
-				return ((IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<Coupon>("DALTATRO2COUPModel.FK__CouponCod__Coupo__398D8EEE", "Coupon");
+				return ((IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<Coupon>("AIT2COUPModel.FK__CouponCod__Coupo__398D8EEE", "Coupon");
 			}
 			set
 			{
@@ -196,7 +198,7 @@ namespace DAL
 				// reference after deserialisation.
 				if (value != null)
 				{
-					((IEntityWithRelationships)this).RelationshipManager.InitializeRelatedReference<Coupon>("DALTATRO2COUPModel.FK__CouponCod__Coupo__398D8EEE", "Coupon", value);
+					((IEntityWithRelationships)this).RelationshipManager.InitializeRelatedReference<Coupon>("AIT2COUPModel.FK__CouponCod__Coupo__398D8EEE", "Coupon", value);
 				}
 			}
 		}

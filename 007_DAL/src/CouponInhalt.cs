@@ -11,7 +11,7 @@ namespace DAL
 	/// Maps to CouponInhalt. IsReference keeps an object that is shared by several entities single
 	/// when serialised.
 	/// </summary>
-	[EdmEntityType(NamespaceName = "DALTATRO2COUPModel", Name = "CouponInhalt")]
+	[EdmEntityType(NamespaceName = "AIT2COUPModel", Name = "CouponInhalt")]
 	[DataContract(IsReference = true)]
 	[Serializable()]
 	public class CouponInhalt : EntityObject
@@ -153,16 +153,16 @@ namespace DAL
 		[XmlIgnore]
 		[SoapIgnore]
 		[DataMember]
-		[EdmRelationshipNavigationProperty("DALTATRO2COUPModel", "FK__CouponInh__Coupo__17F790F9", "Coupon")]
+		[EdmRelationshipNavigationProperty("AIT2COUPModel", "FK__CouponInh__Coupo__17F790F9", "Coupon")]
 		public Coupon Coupon
 		{
 			get
 			{
-				return ((IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<Coupon>("DALTATRO2COUPModel.FK__CouponInh__Coupo__17F790F9", "Coupon").Value;
+				return ((IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<Coupon>("AIT2COUPModel.FK__CouponInh__Coupo__17F790F9", "Coupon").Value;
 			}
 			set
 			{
-				((IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<Coupon>("DALTATRO2COUPModel.FK__CouponInh__Coupo__17F790F9", "Coupon").Value = value;
+				((IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<Coupon>("AIT2COUPModel.FK__CouponInh__Coupo__17F790F9", "Coupon").Value = value;
 			}
 		}
 		[Browsable(false)]
@@ -171,14 +171,14 @@ namespace DAL
 		{
 			get
 			{
-				return ((IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<Coupon>("DALTATRO2COUPModel.FK__CouponInh__Coupo__17F790F9", "Coupon");
+				return ((IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<Coupon>("AIT2COUPModel.FK__CouponInh__Coupo__17F790F9", "Coupon");
 			}
 			set
 			{
 				// Null is ignored so the current reference stays in place.
 				if (value != null)
 				{
-					((IEntityWithRelationships)this).RelationshipManager.InitializeRelatedReference<Coupon>("DALTATRO2COUPModel.FK__CouponInh__Coupo__17F790F9", "Coupon", value);
+					((IEntityWithRelationships)this).RelationshipManager.InitializeRelatedReference<Coupon>("AIT2COUPModel.FK__CouponInh__Coupo__17F790F9", "Coupon", value);
 				}
 			}
 		}

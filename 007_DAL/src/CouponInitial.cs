@@ -11,7 +11,7 @@ namespace DAL
 	/// Besides its mapped columns, it carries display state for a list view: selection, read-only
 	/// state and brushes.
 	/// </summary>
-	[EdmEntityType(NamespaceName = "DALTATRO2COUPModel", Name = "CouponInitial")]
+	[EdmEntityType(NamespaceName = "AIT2COUPModel", Name = "CouponInitial")]
 	[DataContract(IsReference = true)]
 	[Serializable()]
 	public class CouponInitial : EntityObject, INotifyPropertyChanged

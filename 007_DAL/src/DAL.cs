@@ -15,28 +15,28 @@ namespace DAL
     /// Die <SPAN class="keyword">Container</SPAN>-Klasse, die die anwendungsspezifische Ausgangsklasse darstellt, die die Verbindung und Manipulation zum zugrunde liegenden Datenbanktyp kapselt.<br/>
     /// Zugänglich unter Verwendung der <SPAN class="property">ConnectionString</SPAN>-Eigenschaft.
     /// </summary>
-    public class DALTATRO2COUPEntities : ObjectContext, IAIT2COUPEntities
+    public class AIT2COUPEntities : ObjectContext, IAIT2COUPEntities
     {
         #region Konstrukteure
     
         /// <summary>
-        /// Initialisiert ein neues nachgestelltes <SPAN class="keyword">DALTATRO2COUPEntities</SPAN>-Objekt unter Verwendung des Verbindungszeichifolges, das von der "DALTATRO2COUPEntities"-Zeichenfolge im Abschnitt &lt;connectionStrings&gt; der Anwendungskonfigurationsdatei abgerufen wird.
+        /// Initialisiert ein neues nachgestelltes <SPAN class="keyword">AIT2COUPEntities</SPAN>-Objekt unter Verwendung des Verbindungszeichifolges, das von der "AIT2COUPEntities"-Zeichenfolge im Abschnitt &lt;connectionStrings&gt; der Anwendungskonfigurationsdatei abgerufen wird.
         /// </summary>
-        public DALTATRO2COUPEntities() : base("name=DALTATRO2COUPEntities", "DALTATRO2COUPEntities")
+        public AIT2COUPEntities() : base("name=AIT2COUPEntities", "AIT2COUPEntities")
         {
         }
     
         /// <summary>
-        /// Initialisiert ein neues nachgestelltes <SPAN class="keyword">DALTATRO2COUPEntities</SPAN>-Objekt.
+        /// Initialisiert ein neues nachgestelltes <SPAN class="keyword">AIT2COUPEntities</SPAN>-Objekt.
         /// </summary>
-        public DALTATRO2COUPEntities(string connectionString) : base(connectionString, "DALTATRO2COUPEntities")
+        public AIT2COUPEntities(string connectionString) : base(connectionString, "AIT2COUPEntities")
         {
         }
     
         /// <summary>
-        /// Initialisiert ein neues nachgestelltes <SPAN class="keyword">DALTATRO2COUPEntities</SPAN>-Objekt.
+        /// Initialisiert ein neues nachgestelltes <SPAN class="keyword">AIT2COUPEntities</SPAN>-Objekt.
         /// </summary>
-        public DALTATRO2COUPEntities(EntityConnection connection) : base(connection, "DALTATRO2COUPEntities")
+        public AIT2COUPEntities(EntityConnection connection) : base(connection, "AIT2COUPEntities")
         {
         }
         #endregion
@@ -622,7 +622,7 @@ namespace DAL
     /// <summary>
     /// Keine Metadokumentation verfügbar.
     /// </summary>
-    [EdmEntityTypeAttribute(NamespaceName="DALTATRO2COUPModel", Name="Aktion")]
+    [EdmEntityTypeAttribute(NamespaceName="AIT2COUPModel", Name="Aktion")]
     [Serializable()]
     [DataContractAttribute(IsReference=true)]
     public class Aktion : EntityObject
@@ -991,18 +991,18 @@ namespace DAL
         [XmlIgnoreAttribute()]
         [SoapIgnoreAttribute()]
         [DataMemberAttribute()]
-        [EdmRelationshipNavigationPropertyAttribute("DALTATRO2COUPModel", "FK__Aktion__Abwickle__4376EBDB", "Unternehmen")]
+        [EdmRelationshipNavigationPropertyAttribute("AIT2COUPModel", "FK__Aktion__Abwickle__4376EBDB", "Unternehmen")]
         public Unternehmen Abwickler
         {
             get
             {
                 // The relationship and role names must match the model exactly. A mismatch fails
                 // at run time, not at compile time.
-                return ((IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<Unternehmen>("DALTATRO2COUPModel.FK__Aktion__Abwickle__4376EBDB", "Unternehmen").Value;
+                return ((IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<Unternehmen>("AIT2COUPModel.FK__Aktion__Abwickle__4376EBDB", "Unternehmen").Value;
             }
             set
             {
-                ((IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<Unternehmen>("DALTATRO2COUPModel.FK__Aktion__Abwickle__4376EBDB", "Unternehmen").Value = value;
+                ((IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<Unternehmen>("AIT2COUPModel.FK__Aktion__Abwickle__4376EBDB", "Unternehmen").Value = value;
             }
         }
         /// <summary>
@@ -1014,7 +1014,7 @@ namespace DAL
         {
             get
             {
-                return ((IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<Unternehmen>("DALTATRO2COUPModel.FK__Aktion__Abwickle__4376EBDB", "Unternehmen");
+                return ((IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<Unternehmen>("AIT2COUPModel.FK__Aktion__Abwickle__4376EBDB", "Unternehmen");
             }
             set
             {
@@ -1022,7 +1022,7 @@ namespace DAL
                 // To clear the relation, set Abwickler to null instead.
                 if ((value != null))
                 {
-                    ((IEntityWithRelationships)this).RelationshipManager.InitializeRelatedReference<Unternehmen>("DALTATRO2COUPModel.FK__Aktion__Abwickle__4376EBDB", "Unternehmen", value);
+                    ((IEntityWithRelationships)this).RelationshipManager.InitializeRelatedReference<Unternehmen>("AIT2COUPModel.FK__Aktion__Abwickle__4376EBDB", "Unternehmen", value);
                 }
             }
         }
@@ -1036,14 +1036,14 @@ namespace DAL
         [XmlIgnoreAttribute()]
         [SoapIgnoreAttribute()]
         [DataMemberAttribute()]
-        [EdmRelationshipNavigationPropertyAttribute("DALTATRO2COUPModel", "FK__Coupon__Aktion__5C4299A5", "Coupon")]
+        [EdmRelationshipNavigationPropertyAttribute("AIT2COUPModel", "FK__Coupon__Aktion__5C4299A5", "Coupon")]
         public EntityCollection<Coupon> Coupon
         {
             get
             {
                 // The collection is created on first access and is the same object for the life of
                 // this entity. It reflects only the rows that have already been loaded or added.
-                return ((IEntityWithRelationships)this).RelationshipManager.GetRelatedCollection<Coupon>("DALTATRO2COUPModel.FK__Coupon__Aktion__5C4299A5", "Coupon");
+                return ((IEntityWithRelationships)this).RelationshipManager.GetRelatedCollection<Coupon>("AIT2COUPModel.FK__Coupon__Aktion__5C4299A5", "Coupon");
             }
             set
             {
@@ -1051,7 +1051,7 @@ namespace DAL
                 // manager, and setting it exists to support deserialisation.
                 if ((value != null))
                 {
-                    ((IEntityWithRelationships)this).RelationshipManager.InitializeRelatedCollection<Coupon>("DALTATRO2COUPModel.FK__Coupon__Aktion__5C4299A5", "Coupon", value);
+                    ((IEntityWithRelationships)this).RelationshipManager.InitializeRelatedCollection<Coupon>("AIT2COUPModel.FK__Coupon__Aktion__5C4299A5", "Coupon", value);
                 }
             }
         }
@@ -1062,19 +1062,19 @@ namespace DAL
         [XmlIgnoreAttribute()]
         [SoapIgnoreAttribute()]
         [DataMemberAttribute()]
-        [EdmRelationshipNavigationPropertyAttribute("DALTATRO2COUPModel", "FK__Beleg__AktionNr__2200E977", "Beleg")]
+        [EdmRelationshipNavigationPropertyAttribute("AIT2COUPModel", "FK__Beleg__AktionNr__2200E977", "Beleg")]
         public EntityCollection<Beleg> Beleg
         {
             get
             {
-                return ((IEntityWithRelationships)this).RelationshipManager.GetRelatedCollection<Beleg>("DALTATRO2COUPModel.FK__Beleg__AktionNr__2200E977", "Beleg");
+                return ((IEntityWithRelationships)this).RelationshipManager.GetRelatedCollection<Beleg>("AIT2COUPModel.FK__Beleg__AktionNr__2200E977", "Beleg");
             }
             set
             {
                 // A null assignment is ignored, in the same way as for the Coupon collection.
                 if ((value != null))
                 {
-                    ((IEntityWithRelationships)this).RelationshipManager.InitializeRelatedCollection<Beleg>("DALTATRO2COUPModel.FK__Beleg__AktionNr__2200E977", "Beleg", value);
+                    ((IEntityWithRelationships)this).RelationshipManager.InitializeRelatedCollection<Beleg>("AIT2COUPModel.FK__Beleg__AktionNr__2200E977", "Beleg", value);
                 }
             }
         }
@@ -1205,11 +1205,11 @@ namespace DAL
         /// <summary>
         /// No Metadata Documentation available.
         /// </summary>
-        public static int EXPORTSTATUS_ABGELAUFEN { get; set; }
+        public static int EXPORTSTATUS_ABGELAUFEN { get { return DAL.Coupon.EXPORTSTATUS_ABGELAUFEN; } set { DAL.Coupon.EXPORTSTATUS_ABGELAUFEN = value; } }
         /// <summary>
         /// No Metadata Documentation available.
         /// </summary>
-        public static int EXPORTSTATUS_ABGELAUFENG { get; set; }
+        public static int EXPORTSTATUS_ABGELAUFENG { get { return DAL.Coupon.EXPORTSTATUS_ABGELAUFENG; } set { DAL.Coupon.EXPORTSTATUS_ABGELAUFENG = value; } }
         /// <summary>
         /// No Metadata Documentation available.
         /// </summary>
@@ -1235,9 +1235,8 @@ namespace DAL
         /// </summary>
         public bool ShowAsGrau_ApoMode_Abgelaufen()
         {
-            // Both statuses start at 0 until they are assigned. While they are unassigned, an
-            // Aktion with ExportStatus 0 counts as expired. The two values are shared by every
-            // Aktion in the process, so assign them before any display check runs.
+            // The two statuses are the ones set on Coupon (Coupon.EXPORTSTATUS_ABGELAUFEN/G), shared
+            // by every Aktion in the process.
             return (this.ExportStatus == EXPORTSTATUS_ABGELAUFEN || this.ExportStatus == EXPORTSTATUS_ABGELAUFENG);
         }
         /// <summary>

@@ -65,8 +65,8 @@ namespace DAL
 			if (relatedEnd == null) return null;
 			var query = relatedEnd.CreateSourceQuery() as ObjectQuery;
 			if (query == null) return "Unknown - Null!";
-			if (query.Context is DALTATRO2COUPEntities)
-				return (query.Context as DALTATRO2COUPEntities).UniqueId;
+			if (query.Context is AIT2COUPEntities)
+				return (query.Context as AIT2COUPEntities).UniqueId;
 			return "Unknown!";
 		}
 

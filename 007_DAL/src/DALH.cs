@@ -9,7 +9,7 @@ namespace DAL
         /// gibt den Wert des angegebenen Keys im Reader zureuck.
         /// Ist der Wert vom Typ DbNull wird einfach null zurückgegeben.
         /// </summary>
-        public static T GetValue<T>(IDataReader dr, string key)
+        public static T GetValue<T>(this IDataReader dr, string key)
         {
             // An unknown column name throws here. It is not turned into default(T).
             object o = dr[key];
@@ -20,6 +20,14 @@ namespace DAL
             // The cast unboxes exactly, so T must match the stored type. For example, an int
             // column read as long throws InvalidCastException.
             return (T)o;
+        }
+
+        /// <summary>
+        /// Wert der ersten Spalte (DbNull wird null).
+        /// </summary>
+        public static T GetValue<T>(IDataReader dr)
+        {
+            return GetValue<T>(dr, 0);
         }
 
         public static T GetValue<T>(IDataReader dr, int nColumnID)
@@ -35,7 +43,7 @@ namespace DAL
         /// <summary>
         /// DBNull becomes String.Empty only when T is string. Other types still get default(T).
         /// </summary>
-        public static T GetValueLeerstring<T>(IDataReader dr, string key)
+        public static T GetValueLeerstring<T>(this IDataReader dr, string key)
         {
             object o = dr[key];
             if ((o == DBNull.Value) && (typeof(T) == typeof(string)))

@@ -8,7 +8,7 @@ namespace DAL
 	/// <summary>
 	/// Maps to DatendienstInfo. All its columns are scalar, and it has no navigation properties.
 	/// </summary>
-	[EdmEntityType(NamespaceName = "DALTATRO2COUPModel", Name = "DatendienstInfo")]
+	[EdmEntityType(NamespaceName = "AIT2COUPModel", Name = "DatendienstInfo")]
 	[DataContract(IsReference = true)]
 	[Serializable()]
 	public class DatendienstInfo : EntityObject

@@ -11,7 +11,7 @@ namespace DAL
 	/// Maps to Dokument. It links to a DokumentZuordnung and a DokumentDBInfo through two separate
 	/// associations.
 	/// </summary>
-	[EdmEntityType(NamespaceName = "DALTATRO2COUPModel", Name = "Dokument")]
+	[EdmEntityType(NamespaceName = "AIT2COUPModel", Name = "Dokument")]
 	[DataContract(IsReference = true)]
 	[Serializable()]
 	public class Dokument : EntityObject
@@ -244,18 +244,18 @@ namespace DAL
 		[XmlIgnore]
 		[SoapIgnore]
 		[DataMember]
-		[EdmRelationshipNavigationProperty("DALTATRO2COUPModel", "FK__Dokument__Dokume__44CA3770", "DokumentZuordnung")]
+		[EdmRelationshipNavigationProperty("AIT2COUPModel", "FK__Dokument__Dokume__44CA3770", "DokumentZuordnung")]
 		public DokumentZuordnung DokumentZuordnung
 		{
 			get
 			{
 				// The association name must match the model exactly, or the lookup fails at run
 				// time.
-				return ((IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<DokumentZuordnung>("DALTATRO2COUPModel.FK__Dokument__Dokume__44CA3770", "DokumentZuordnung").Value;
+				return ((IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<DokumentZuordnung>("AIT2COUPModel.FK__Dokument__Dokume__44CA3770", "DokumentZuordnung").Value;
 			}
 			set
 			{
-				((IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<DokumentZuordnung>("DALTATRO2COUPModel.FK__Dokument__Dokume__44CA3770", "DokumentZuordnung").Value = value;
+				((IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<DokumentZuordnung>("AIT2COUPModel.FK__Dokument__Dokume__44CA3770", "DokumentZuordnung").Value = value;
 			}
 		}
 		[Browsable(false)]
@@ -264,7 +264,7 @@ namespace DAL
 		{
 			get
 			{
-				return ((IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<DokumentZuordnung>("DALTATRO2COUPModel.FK__Dokument__Dokume__44CA3770", "DokumentZuordnung");
+				return ((IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<DokumentZuordnung>("AIT2COUPModel.FK__Dokument__Dokume__44CA3770", "DokumentZuordnung");
 			}
 			set
 			{
@@ -272,7 +272,7 @@ namespace DAL
 				// reference after deserialisation.
 				if (value != null)
 				{
-					((IEntityWithRelationships)this).RelationshipManager.InitializeRelatedReference<DokumentZuordnung>("DALTATRO2COUPModel.FK__Dokument__Dokume__44CA3770", "DokumentZuordnung", value);
+					((IEntityWithRelationships)this).RelationshipManager.InitializeRelatedReference<DokumentZuordnung>("AIT2COUPModel.FK__Dokument__Dokume__44CA3770", "DokumentZuordnung", value);
 				}
 			}
 		}
@@ -280,17 +280,17 @@ namespace DAL
 		[XmlIgnore]
 		[SoapIgnore]
 		[DataMember]
-		[EdmRelationshipNavigationProperty("DALTATRO2COUPModel", "FK__Dokument__Dokume__489AC854", "DokumentDBInfo")]
+		[EdmRelationshipNavigationProperty("AIT2COUPModel", "FK__Dokument__Dokume__489AC854", "DokumentDBInfo")]
 		public DokumentDBInfo DokumentDBInfo
 		{
 			get
 			{
 				// Same pattern as DokumentZuordnung, but with its own association name.
-				return ((IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<DokumentDBInfo>("DALTATRO2COUPModel.FK__Dokument__Dokume__489AC854", "DokumentDBInfo").Value;
+				return ((IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<DokumentDBInfo>("AIT2COUPModel.FK__Dokument__Dokume__489AC854", "DokumentDBInfo").Value;
 			}
 			set
 			{
-				((IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<DokumentDBInfo>("DALTATRO2COUPModel.FK__Dokument__Dokume__489AC854", "DokumentDBInfo").Value = value;
+				((IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<DokumentDBInfo>("AIT2COUPModel.FK__Dokument__Dokume__489AC854", "DokumentDBInfo").Value = value;
 			}
 		}
 		[Browsable(false)]
@@ -299,13 +299,13 @@ namespace DAL
 		{
 			get
 			{
-				return ((IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<DokumentDBInfo>("DALTATRO2COUPModel.FK__Dokument__Dokume__489AC854", "DokumentDBInfo");
+				return ((IEntityWithRelationships)this).RelationshipManager.GetRelatedReference<DokumentDBInfo>("AIT2COUPModel.FK__Dokument__Dokume__489AC854", "DokumentDBInfo");
 			}
 			set
 			{
 				if (value != null)
 				{
-					((IEntityWithRelationships)this).RelationshipManager.InitializeRelatedReference<DokumentDBInfo>("DALTATRO2COUPModel.FK__Dokument__Dokume__489AC854", "DokumentDBInfo", value);
+					((IEntityWithRelationships)this).RelationshipManager.InitializeRelatedReference<DokumentDBInfo>("AIT2COUPModel.FK__Dokument__Dokume__489AC854", "DokumentDBInfo", value);
 				}
 			}
 		}

@@ -5,7 +5,7 @@ using System.Runtime.Serialization;
 using System;
 namespace DAL
 {
-    [EdmEntityTypeAttribute(NamespaceName="TALNELORModel", Name="DokumentDBInfo")]
+    [EdmEntityTypeAttribute(NamespaceName="AIT2COUPModel", Name="DokumentDBInfo")]
     [Serializable()]
     [DataContractAttribute(IsReference=true)]
     public partial class DokumentDBInfo : EntityObject
@@ -186,7 +186,7 @@ namespace DAL
         [XmlIgnoreAttribute()]
         [SoapIgnoreAttribute()]
         [DataMemberAttribute()]
-        [EdmRelationshipNavigationPropertyAttribute("TALNELORModel", "FK__Dokument__Dokume__489AC854", "Dokument")]
+        [EdmRelationshipNavigationPropertyAttribute("AIT2COUPModel", "FK__Dokument__Dokume__489AC854", "Dokument")]
         public EntityCollection<Dokument> Dokument
         {
             get
@@ -194,7 +194,7 @@ namespace DAL
                 // The relationship and role names must match the model exactly. The relationship
                 // manager returns its own tracked collection, so adding to it links documents to
                 // this record.
-                return ((IEntityWithRelationships)this).RelationshipManager.GetRelatedCollection<Dokument>("TALNELORModel.FK__Dokument__Dokume__489AC854", "Dokument");
+                return ((IEntityWithRelationships)this).RelationshipManager.GetRelatedCollection<Dokument>("AIT2COUPModel.FK__Dokument__Dokume__489AC854", "Dokument");
             }
             set
             {
@@ -202,7 +202,7 @@ namespace DAL
                 // value goes to InitializeRelatedCollection.
                 if ((value != null))
                 {
-                    ((IEntityWithRelationships)this).RelationshipManager.InitializeRelatedCollection<Dokument>("TALNELORModel.FK__Dokument__Dokume__489AC854", "Dokument", value);
+                    ((IEntityWithRelationships)this).RelationshipManager.InitializeRelatedCollection<Dokument>("AIT2COUPModel.FK__Dokument__Dokume__489AC854", "Dokument", value);
                 }
             }
         }

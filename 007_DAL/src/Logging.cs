@@ -73,10 +73,15 @@ namespace DAL
                 GLOBAL_pfad = GetTempPath();
             }
             // A non-zero console handle means the process has a console window attached.
-            if (GetConsoleWindow() != IntPtr.Zero)
+            // Without kernel32 (Mono on Linux) the call throws; then there is no console window.
+            try
             {
-                _bConsoleAvailable = true;
+                if (GetConsoleWindow() != IntPtr.Zero)
+                {
+                    _bConsoleAvailable = true;
+                }
             }
+            catch (Exception) { }
             _bConsoleAvailable = _bConsoleAvailable;
         }
 

@@ -1,4 +1,3 @@
-using DALTATRO.DAL.Core;
 
 namespace DAL
 {

@@ -11,6 +11,18 @@ namespace DAL
 [Serializable(), DataContract(IsReference = true), EdmEntityType(NamespaceName="AIT2COUPModel", Name="Position")]
 public class Position: EntityObject, INotifyPropertyChanged
 {
+	/// <summary>Werte von PositionTyp (wie JournalBO.GetPositionen sie anzeigt).</summary>
+	public const int PositionsTyp_CouponEintrag = 2;
+	public const int PositionsTyp_CouponBeigabe = 5;
+	public const int PositionsTyp_CouponBonus = 10;
+
+	/// <summary>Werte von PositionDebug.Flag, wie BelegBO sie schreibt (DRUCK_FARBE_SCHWARZ 0, GRAU 1, ROT 2, GRAU_INHALT 3 = Bon-Inhalt).</summary>
+	public const int FARBE_WEISS = 0;
+	public const int FARBE_POSITION = 1;
+	public const int FARBE_ROT = 2;
+	public const int FARBE_MELDUNGTEXT = 3;
+	public const int FARBE_FINALERPOSDELETED = 4;
+
 	#region Factory Method
 	
     /// <summary>

@@ -16,6 +16,7 @@ namespace DAL
         public const int WAWI_DALTATRO2 = 2;
 
         public const string PELREZO = "PELREZO";
+        public const string PROKAS = "PROKAS";
         public const string DALTATRO = "daltatro";
         public const string DOT_PRAEFIX__ = ".Coup_";
 
@@ -51,7 +52,7 @@ namespace DAL
                 }
                 else if (Wawi == WAWI_DALTATRO2)
                 {
-                    schema = PELREZO;
+                    schema = PROKAS;
                     DBMgr.DBTYP = DBMgr.DBType.DB2;
                 }
                 // This column order is the order of the positional "?" parameters. The GUID is
@@ -142,9 +143,8 @@ namespace DAL
                                         UNION
                                         SELECT CouponNr, BonusPZN, 'Bon' FROM PELREZO.Coup_Coupon WHERE BonusPZN <> '' AND BonusPZN IS NOT NULL
                                     ";
-                // The template names PELREZO, so for the DB2 target this leaves the text
-                // unchanged and for the Oracle target it switches every table to the daltatro
-                // schema.
+                // The template names PELREZO; this switches every table to the target's schema
+                // (PROKAS for DB2, where DB2Version001 creates them, daltatro for Oracle).
                 strCouponPZNInsert = strCouponPZNInsert.Replace(WawiCouponExport.PELREZO, schema);
                 strCouponPZNInsert = strCouponPZNInsert.Replace(WawiCouponExport.DOT_PRAEFIX__, WawiCouponExport.DOT_PRAEFIX__);
 

@@ -27,7 +27,6 @@ namespace WelneVio
     using PdfSharp.Xps;
     using Ribbon;
     using TaskDialogInterop;
-    using WebDAL.PV.Datendienst;
     #endregion
 
     /// <summary>

@@ -17,7 +17,6 @@ using BLL;
 using DAL;
 using WebDAL;
 using BLL.WebBO;
-using WebDAL.Translator;
 using BLL.Events;
 using AIT2CouponingData.ScanDAL;
 using SelviLia.PflegeControls;

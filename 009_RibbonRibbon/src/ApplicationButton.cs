@@ -92,7 +92,7 @@ namespace Ribbon.Ribbon
         {
             // Speeding up the close storyboard fiftyfold makes the popup disappear almost at once;
             // when the resource is missing it closes at normal speed.
-            Storyboard sbd = this.FindResource("myStoryboard") as Storyboard;
+            Storyboard sbd = this.TryFindResource("myStoryboard") as Storyboard;
             if (sbd != null)
             {
                 sbd.SetSpeedRatio(50);

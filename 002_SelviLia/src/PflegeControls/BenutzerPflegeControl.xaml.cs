@@ -2,7 +2,7 @@ using System.Printing;
 using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Win32;
-using DALTATRO2CouponingData;
+using AIT2CouponingData;
 using DAL;
 using System.Windows.Markup;
 

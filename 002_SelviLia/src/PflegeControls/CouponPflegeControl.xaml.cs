@@ -3,24 +3,15 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using DALTATRO2CouponingData;
 using DAL;
 using Ribbon;
-using WPFToolkit.Extended.Controls;
-using DALTATRO2CouponingData.DBObjects.SubDBObjects;
-using DALTATRO2CouponingData.DBObjects;
 using System.Windows.Threading;
-using WPFToolkit.Extended.Controls.CollectionControls;
 using System.Windows.Ink;
-using DAL.DALExceptions;
 using System.Windows.Baml2006;
 using System.Xaml;
 using System.Windows.Markup;
 using System.Data;
-using DALTATRO2CouponingData.DBObjects.WhereConditions;
 using System.Data.SqlClient;
-using SelviLia.MessageBoxes;
-using SelviLia.ProgressBar;
 
 namespace SelviLia.PflegeControls
 {

@@ -15,11 +15,11 @@ namespace SelviLia.PflegeControls
         }
 
         /// <summary>
-        /// Both read-only flags belong to PflegeListBox, so they are owned by that type, not
-        /// PflegeControl. IsReadOnly defaults to false.
+        /// Both read-only flags are owned by PflegeControl, so bindings by ElementName see their
+        /// changes. IsReadOnly defaults to false.
         /// </summary>
         public static readonly DependencyProperty IsReadOnlyProperty =
-            DependencyProperty.Register("IsReadOnly", typeof(bool), typeof(PflegeListBox), new PropertyMetadata(false));
+            DependencyProperty.Register("IsReadOnly", typeof(bool), typeof(PflegeControl), new PropertyMetadata(false));
 
         public bool IsReadOnly
         {
@@ -39,7 +39,7 @@ namespace SelviLia.PflegeControls
         /// Defaults to true, so user editing starts locked until it is cleared.
         /// </summary>
         public static readonly DependencyProperty IsReadOnlyUserEditProperty =
-            DependencyProperty.Register("IsReadOnlyUserEdit", typeof(bool), typeof(PflegeListBox), new PropertyMetadata(true));
+            DependencyProperty.Register("IsReadOnlyUserEdit", typeof(bool), typeof(PflegeControl), new PropertyMetadata(true));
 
         public bool IsReadOnlyUserEdit
         {

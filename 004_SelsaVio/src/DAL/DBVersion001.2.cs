@@ -6,7 +6,7 @@ namespace SelsaVio.DAL
     /// Each IDBVersionInit step adds its definitions to lstCreates. This class is schema version 1,
     /// so it creates every table from scratch rather than altering existing ones.
     /// </summary>
-    public class DBVersion001 : DBVersionBase, IDBVersionInit
+    public partial class DBVersion001 : DBVersionBase, IDBVersionInit
     {
         #region IDBVersionInit Member
 

@@ -1,5 +1,4 @@
 using System.Data.SqlClient;
-using SelsaVio.BLL.BaseClasses;
 
 namespace SelsaVio.DAL
 {

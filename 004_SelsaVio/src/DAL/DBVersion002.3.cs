@@ -6,7 +6,7 @@ namespace SelsaVio.DAL
     /// This is schema version 2. It collects trigger, view and upgrade definitions into the
     /// inherited lists; each entry carries its own create and drop text.
     /// </summary>
-    public class DBVersion002: DBVersionBase, IDBVersionInit
+    public partial class DBVersion002: DBVersionBase, IDBVersionInit
     {
         public void InitTriggers()
         {

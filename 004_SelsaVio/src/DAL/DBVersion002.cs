@@ -2,7 +2,7 @@ using System.Data.SqlClient;
 
 namespace SelsaVio.DAL
 {
-    public class DBVersion002 : DBVersionBase, IDBVersionInit
+    public partial class DBVersion002 : DBVersionBase, IDBVersionInit
     {
         public void InitTables()
         {

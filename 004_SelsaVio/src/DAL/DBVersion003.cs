@@ -4,7 +4,7 @@ namespace SelsaVio.DAL
 	/// Lists the complete schema for database version 3 as DBDefinition entries in lstCreates. Each
 	/// entry carries either a CREATE TABLE, a CREATE INDEX or a data statement.
 	/// </summary>
-	public class DBVersion003 : DBVersionBase, IDBVersionInit
+	public partial class DBVersion003 : DBVersionBase, IDBVersionInit
 	{
 		#region IDBVersionInit member
 

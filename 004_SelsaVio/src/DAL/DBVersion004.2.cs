@@ -8,7 +8,7 @@ namespace SelsaVio.DAL
   /// Holds the stored procedures for schema version 4. InitProcs only fills lstProcs with name,
   /// create and drop scripts; running those scripts is left to whatever consumes the list.
   /// </summary>
-  public class DBVersion004 : DBVersionBase, IDBVersionInit
+  public partial class DBVersion004 : DBVersionBase, IDBVersionInit
   {
     #region IDBVersionInit Members
 

@@ -7,7 +7,7 @@ namespace SelsaVio.DAL
     /// table create, an index create or an update command, and they are queued in the order they
     /// are added.
     /// </summary>
-    public class DBVersion004 : DBVersionBase, IDBVersionInit
+    public partial class DBVersion004 : DBVersionBase, IDBVersionInit
     {
         #region Members from IDBVersionInit
 

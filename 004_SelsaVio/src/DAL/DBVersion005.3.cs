@@ -7,7 +7,7 @@ namespace SelsaVio.DAL
 	/// <history>
 	///   05/2012 erstellt
 	/// </history>
-	public class DBVersion005 : DBVersionBase, IDBVersionInit
+	public partial class DBVersion005 : DBVersionBase, IDBVersionInit
 	{
 		/// <summary>Setzt alle Triggeranweisungen für die Definition der Datenbank.</summary>
 		public void InitTriggers()

@@ -8,7 +8,7 @@ namespace SelsaVio.DAL
     /// lstCreates. Table entries set Name and CommandCreate. Index entries set only CommandIndex.
     /// Version entries set only CommandUpdate.
     /// </summary>
-    public class DBVersion005 : DBVersionBase, IDBVersionInit
+    public partial class DBVersion005 : DBVersionBase, IDBVersionInit
     {
         /// <summary>
         /// Fills lstCreates in dependency order. A table named in a REFERENCES clause is always

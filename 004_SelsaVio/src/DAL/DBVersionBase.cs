@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Data.SqlClient;
-using SelsaVio.BL_DB;
 
 namespace SelsaVio.DAL
 {

@@ -432,6 +432,21 @@ namespace SelsaVio.IPC
                             return "Fehler\r\nbye";
 
                     }
+                case "ForceBackupTest":
+                    {
+                        //nur prüfen, ob gesichert werden könnte (Einstellungen, Sicherungsordner) - es wird nichts gesichert
+                        try
+                        {
+                            var settings = DAL.DB.GetBackupSettings();
+                            if (settings != null && settings.Time != null && !String.IsNullOrWhiteSpace(settings.Path) && DAL.DB.CreateSubFolder(settings.Path))
+                                return "OK\r\nbye";
+                        }
+                        catch (Exception ex)
+                        {
+                            Logging.TryWriteError(ex);
+                        }
+                        return "Fehler\r\nbye";
+                    }
                 case "TestSicherungsstrecke":
                     {
                         var result = Aufgaben.TestSicherungsstrecke();

@@ -11,8 +11,8 @@ using System.Data.Common;
 
 using DAL;
 using BLL;
-using BLL.XPSOpt;
-using AnyConnectionHelper;
+using SelsaVio;
+using static DAL.AnyConnectionHelper;
 using WebDAL.PV;
 
 
@@ -47,7 +47,7 @@ namespace DAL
             public List<string> Fehler { get; set; }
         }
 
-        public static DatendienstResult Export(DALTATRO2COUPEntities en,  SqlConnection sqlConn, SqlTransaction st, string FilePath)
+        public static DatendienstResult Export(AIT2COUPEntities en,  SqlConnection sqlConn, SqlTransaction st, string FilePath)
         {
             // KOPIE!
             List<DDCoupon> lstCoupExpDatendienst = GetCouponListe(en);
@@ -196,7 +196,7 @@ namespace DAL
         }
 
 
-        public static List<DDAktion> GetAktionsListe(DALTATRO2COUPEntities en)
+        public static List<DDAktion> GetAktionsListe(AIT2COUPEntities en)
         {
             List<DDAktion> lst = new List<DDAktion>();
             lock (en)
@@ -213,7 +213,7 @@ namespace DAL
             return lst;
         }
 
-        public static List<DDCoupon> GetCouponListe(DALTATRO2COUPEntities en)
+        public static List<DDCoupon> GetCouponListe(AIT2COUPEntities en)
         {
             List<DDCoupon> lst = new List<DDCoupon>();
             lock (en)
@@ -236,7 +236,7 @@ namespace DAL
             return lst;
         }
 
-        public static List<DDUnternehmen> GetUnternehmenListe(DALTATRO2COUPEntities en, bool bIncludeDeaktivierte)
+        public static List<DDUnternehmen> GetUnternehmenListe(AIT2COUPEntities en, bool bIncludeDeaktivierte)
         {
             List<DDUnternehmen> lst = new List<DDUnternehmen>();
             List<Unternehmen> lowlst = new List<Unternehmen>();
@@ -351,7 +351,7 @@ namespace DAL
                 using (FileStream fs = new FileStream(FilePath, FileMode.Open, FileAccess.Read))
                 {
                     ZipInManager zipMgmt = new ZipInManager(fs);
-                    ZipFileInfo zfi = zipMgmt.GetFilesFromFolder("", null).FirstOrDefault(n => n.FileName == DATENDIENST_XML);
+                    ZipFileInfo zfi = zipMgmt.GetFilesFromFolder("").FirstOrDefault(n => n.FileName == DATENDIENST_XML);
                     if (zfi == null)
                     {
                         rdr.ExceptionOccured = true;
@@ -374,12 +374,12 @@ namespace DAL
                         el.RemoveAttribute("Hash");
                         string sTime = el.Attributes["Datum"].Value;
                         rdr.DateiDatum = sTime;
-                        rdr.DateiDatum_Date = DateTime.Parse(sTime);
+                        rdr.DateiDatum_Date = DateTime.ParseExact(sTime, "dd.MM.yyyy HH:mm:ss", deDE);
 
                         string sDateiVersion = el.Attributes["Dateiversion"].Value;
                         rdr.DateiVersion = sDateiVersion;
 
-                        int dDateiVersion = DALTATRO2CouponingData.Fixwerte.GetDatendienstversion(sDateiVersion);
+                        int dDateiVersion = AIT2CouponingData.Fixwerte.GetDatendienstversion(sDateiVersion);
                         if (dDateiVersion == -1)
                         {
                             return new DatendienstImportResult()
@@ -575,7 +575,7 @@ namespace DAL
         {
             List<DDAktion> lstAktAll = null;
 
-            using (DALTATRO2COUPEntities en = BLL.DT.GetNewEntities())
+            using (AIT2COUPEntities en = BLL.DT.GetNewEntities())
             {
                 lstAktAll = GetAktionsListe(en);
             }
@@ -614,7 +614,7 @@ namespace DAL
 
 
             // Lokale Liste erstellen, Datendienst-Id's stehen nur im Datendienst-Properties-Bereich!;
-            using (DALTATRO2COUPEntities en = BLL.DT.GetNewEntities())
+            using (AIT2COUPEntities en = BLL.DT.GetNewEntities())
             {
                 lstCoupAll = GetCouponListe(en);
             }
@@ -730,7 +730,7 @@ namespace DAL
 
             // Liste aller lokalen Lieferanten
             List<DDUnternehmen> lstLiefAll = null;
-            using (DALTATRO2COUPEntities en = BLL.DT.GetNewEntities())
+            using (AIT2COUPEntities en = BLL.DT.GetNewEntities())
             {
                 lstLiefAll = GetUnternehmenListe(en, true);
             }
@@ -817,7 +817,7 @@ namespace DAL
 
         public delegate void dlgReportProgress(int p);
         public delegate void dlgReportStatus(string text);
-        public delegate void dlgLogStatus(DALTATRO2COUPEntities en);
+        public delegate void dlgLogStatus(AIT2COUPEntities en);
         public delegate void dlgLogStatusWithNewContext();
         public delegate void dlgLogClearStatus();
 
@@ -838,7 +838,7 @@ namespace DAL
                 lstRemoveNow.Clear();
 
                 ReportStatus("Öffne Datenbankverbindung ...");
-                using (DALTATRO2COUPEntities en = BLL.DT.GetNewEntities())
+                using (AIT2COUPEntities en = BLL.DT.GetNewEntities())
                 {
                     foreach (DDUnternehmen lief in lstToDoCreateUnternehmen)
                     {
@@ -923,7 +923,7 @@ namespace DAL
 
 
                 ReportStatus("Öffne Datenbankverbindung ...");
-                using (DALTATRO2COUPEntities en = BLL.DT.GetNewEntities())
+                using (AIT2COUPEntities en = BLL.DT.GetNewEntities())
                 {
 
                     foreach (DDAktion aktionToCreate in lstToDoCreateAktion)
@@ -1007,7 +1007,7 @@ namespace DAL
 
 
                 ReportStatus("Öffne Datenbankverbindung ...");
-                using (DALTATRO2COUPEntities en = BLL.DT.GetNewEntities())
+                using (AIT2COUPEntities en = BLL.DT.GetNewEntities())
                 {
 
                     foreach (DDCoupon sm in lstToDoCreateCoupon)
@@ -1180,7 +1180,7 @@ namespace DAL
 
             public static bool IsFullEingespielt()
             {
-                using (DALTATRO2COUPEntities en = BLL.DT.GetNewEntities())
+                using (AIT2COUPEntities en = BLL.DT.GetNewEntities())
                 {
                     DatendienstInfo ddi = null;
                     ddi = en.DatendienstInfo.Where(n => n.Typ == TYP_PV_VOLL).OrderByDescending(n => n.Datum).FirstOrDefault();
@@ -1198,7 +1198,7 @@ namespace DAL
 
             public static bool IsInkrEingespielt(DateTime monat)
             {
-                using (DALTATRO2COUPEntities en = BLL.DT.GetNewEntities())
+                using (AIT2COUPEntities en = BLL.DT.GetNewEntities())
                 {
                     DatendienstInfo ddi = null;
                     ddi = en.DatendienstInfo.Where(n => (n.Typ == TYP_PV_VOLL || n.Typ == TYP_PV_INKRE) && n.Success).OrderByDescending(n => n.Datum).FirstOrDefault();
@@ -1233,7 +1233,7 @@ namespace DAL
                     }
                 }
 
-                using (DALTATRO2COUPEntities en = BLL.DT.GetNewEntities())
+                using (AIT2COUPEntities en = BLL.DT.GetNewEntities())
                 {
                     DatendienstInfo ddi = new DatendienstInfo();
                     ddi.Dateiversion = "0";

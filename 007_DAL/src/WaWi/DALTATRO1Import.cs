@@ -32,10 +32,10 @@ namespace DAL.WaWi
     /// <summary>
     /// Line data for DALTATRO1; no fields beyond AnyLineData.
     /// </summary>
-    public class DALTATRO1LineData : AnyLineData
+    public class AIT1LineData : AnyLineData
     {
         #region Constructor
-        public DALTATRO1LineData()
+        public AIT1LineData()
             : base()
         {
 

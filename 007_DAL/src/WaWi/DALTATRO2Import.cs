@@ -19,10 +19,10 @@ namespace DAL.WaWi
     }
 
 
-    public class DALTATRO2StammData : AnyStammData
+    public class AIT2StammData : AnyStammData
     {        
         #region Constructor
-        public DALTATRO2StammData()
+        public AIT2StammData()
             : base()
         {
 
@@ -33,13 +33,13 @@ namespace DAL.WaWi
     /// <summary>
     /// Line data with the extra columns this connection supplies on top of AnyLineData.
     /// </summary>
-    public class DALTATRO2LineData : AnyLineData
+    public class AIT2LineData : AnyLineData
     {
         public String RPTyp { get; set; }
         public int VorgTyp { get; set; }
         public short Abr_Stapel_Status { get; set; }
         #region Constructor
-        public DALTATRO2LineData()
+        public AIT2LineData()
             : base()
         {
 

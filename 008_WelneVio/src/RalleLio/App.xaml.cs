@@ -21,7 +21,6 @@ using DAL;
 using System.Data.SqlClient;
 using System.Windows.Controls;
 using RalleLioData;
-using WebDAL.PV.Datendienst;
 
 namespace RalleLio
 {

@@ -147,8 +147,8 @@ namespace WebDAL.PV
                         break;
 
                     default:
-                        // Fields with ids this switch does not handle are remembered, so the
-                        // completeness check below does not list them as missing.
+                        // Fields with ids this switch does not handle are remembered; the
+                        // completeness check below does not require them.
                         this.kSatzIgnorieren.Add(d);
                         break;
                 }
@@ -160,8 +160,7 @@ namespace WebDAL.PV
             // every field is present.
             if (Enum.GetValues(typeof(KSatz.DatenFeld)).GetLength(0) != this.kSatzGefunden.Count())
             {
-                IEnumerable<KSatz.DatenFeld> Check = this.kSatzGefunden.Except(this.kSatzIgnorieren)
-                                                                       .Except(new List<KSatz.DatenFeld>()
+                IEnumerable<KSatz.DatenFeld> Check = new List<KSatz.DatenFeld>()
                                                                        {
                                                                             KSatz.DatenFeld.DateiName,
                                                                             KSatz.DatenFeld.Kennung,
@@ -169,7 +168,7 @@ namespace WebDAL.PV
                                                                             KSatz.DatenFeld.GueltigkeitsdatumLetzte,
                                                                             KSatz.DatenFeld.AnzahlFSaetze,
                                                                             KSatz.DatenFeld.Dateinummer
-                                                                       });
+                                                                       }.Except(this.kSatzGefunden);
                 if (Check.Any())
                 {
                     String test = "";

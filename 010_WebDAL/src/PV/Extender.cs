@@ -28,7 +28,7 @@ namespace WebDAL.PV
             return line;
         }
 
-        public static DateTime? ParseDateTime(string value, long line)
+        public static DateTime? ParseDateTime(this string value, long line)
         {
             try {
                 // Empty or whitespace-only input means no date and returns null. Any other value
@@ -41,13 +41,13 @@ namespace WebDAL.PV
             catch (Exception) { throw new PVException("[Datendienst] Der Wert in Zeile " + line.ToString() + " (" + value + ") konnte nicht in ein Datum umgewandelt werden"); }
         }
 
-        public static int ParseInt(string value, long line)
+        public static int ParseInt(this string value, long line)
         {
             try { return Int32.Parse(value); }
             catch (Exception) { throw new PVException("[Datendienst] Der Wert in Zeile " + line.ToString() + " (" + value + ") konnte nicht in ein Integer umgewandelt werden"); }
         }
 
-        public static Boolean ParseBool(string value, long line)
+        public static Boolean ParseBool(this string value, long line)
         {
             // Only exactly "0" or "1" is accepted, with no trimming, so " 1" fails.
             if (value == "0")
@@ -57,14 +57,14 @@ namespace WebDAL.PV
             throw new PVException("[Datendienst] Der Wert in Zeile " + line.ToString() + " (" + value + ") konnte nicht in ein Boolean (0/1) umgewandelt werden");
         }
 
-        public static DatenTyp ParseDatenTyp(string value, long line)
+        public static DatenTyp ParseDatenTyp(this string value, long line)
         {
             // Matches names without regard to case, so "pzn" gives PZN.
             try { return (DatenTyp) Enum.Parse(typeof(DatenTyp), value, true); }
             catch { throw new PVException("[Datendienst] Der Wert in Zeile " + line.ToString() + " (" + value + ") konnte nicht in DatenTyp umgewandelt werden");  }
         }
 
-        public static object ParseDB(string value, DatenTyp datenTyp, Boolean nullable, long line)
+        public static object ParseDB(this string value, DatenTyp datenTyp, Boolean nullable, long line)
         {
             object ret;
 

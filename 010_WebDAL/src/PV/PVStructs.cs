@@ -22,6 +22,7 @@ namespace WebDAL.PV
 
     public enum DatenSatz
     {
+        Kein,
         KSatz,
         FSatz,
         ISatz,

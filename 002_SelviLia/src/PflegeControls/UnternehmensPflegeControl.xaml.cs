@@ -3,12 +3,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Microsoft.Win32;
-using DALTATRO2CouponingData;
+using AIT2CouponingData;
 using DAL;
 using System.Windows.Markup;
-using DALWin = DAL.Win;
-using DAL.Win;
-using DALTATRO2CouponingData.Model;
 
 namespace SelviLia.PflegeControls
 {

@@ -1,0 +1,10 @@
+namespace AIT2CouponingData
+{
+    /// <summary>
+    /// Entscheidet, ob ein Eintrag in der Sicht bleibt.
+    /// </summary>
+    public interface IFilter
+    {
+        bool FilterItem(object item);
+    }
+}

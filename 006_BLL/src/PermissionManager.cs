@@ -1,0 +1,168 @@
+using System;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using DAL;
+
+namespace BLL
+{
+    /// <summary>
+    /// Anmeldung gegen die Tabelle Benutzer (Passwort = Hash aus Kennwort und Salt) und Rechte des angemeldeten Benutzers.
+    /// </summary>
+    public static class PermissionManager
+    {
+        public const string SUPERUSER = "superuser";
+
+        public static Benutzer CurrentUser { get; set; }
+
+        /// <summary>
+        /// SHA1 über Text + Salt (UTF-8), als Hex-Großbuchstaben. Signiert auch die Datendienst-Dateien.
+        /// </summary>
+        public static string GeneratePasswordHash(string text, string salt)
+        {
+            using (SHA1 sha = SHA1.Create())
+            {
+                byte[] hash = sha.ComputeHash(Encoding.UTF8.GetBytes((text ?? "") + (salt ?? "")));
+                return BitConverter.ToString(hash).Replace("-", "");
+            }
+        }
+
+        /// <summary>
+        /// Prüft das Kennwort gegen den gespeicherten Hash; ein leeres Passwort-Feld passt zu keinem Kennwort.
+        /// </summary>
+        public static bool IsPasswordValid(Benutzer b, string password)
+        {
+            return b != null && !string.IsNullOrEmpty(b.Passwort) && GeneratePasswordHash(password, b.Salt) == b.Passwort;
+        }
+
+        /// <summary>
+        /// Legt den Benutzer "superuser" an, wenn es ihn nicht gibt. Er erhält ein zufälliges, unbekanntes Kennwort:
+        /// anmelden kann er sich erst, wenn ein Kennwort gesetzt wurde.
+        /// </summary>
+        public static void CheckCreateSuperuser()
+        {
+            using (AIT2COUPEntities en = DT.GetNewEntities())
+            {
+                if (en.Benutzer.Any(n => n.BenutzerName == SUPERUSER))
+                    return;
+
+                byte[] rnd = new byte[32];
+                using (RandomNumberGenerator rng = RandomNumberGenerator.Create())
+                    rng.GetBytes(rnd);
+
+                Benutzer b = new Benutzer();
+                b.BenutzerName = SUPERUSER;
+                b.IstSuperUser = true;
+                b.Salt = GeneratePasswordHash(Convert.ToBase64String(rnd, 0, 16), "");
+                b.Passwort = GeneratePasswordHash(Convert.ToBase64String(rnd, 16, 16), b.Salt);
+                b.AngelegtAm = DateTime.Now;
+                en.AddToBenutzer(b);
+                en.SaveChanges();
+            }
+        }
+
+        /// <summary>
+        /// bAnmeldung: Name und Kennwort stimmen; bDeaktiviert: der Benutzer ist deaktiviert.
+        /// </summary>
+        public static void TryLogin(string user, string password, out Benutzer benutzer, out bool bAnmeldung, out bool bDeaktiviert)
+        {
+            using (AIT2COUPEntities en = DT.GetNewEntities())
+            {
+                benutzer = en.Benutzer.ToList().FirstOrDefault(n => string.Equals(n.BenutzerName, user, StringComparison.OrdinalIgnoreCase));
+                CheckLogin(benutzer, password, out bAnmeldung, out bDeaktiviert);
+                if (benutzer != null)
+                    en.Detach(benutzer);
+            }
+        }
+
+        internal static void CheckLogin(Benutzer benutzer, string password, out bool bAnmeldung, out bool bDeaktiviert)
+        {
+            bAnmeldung = IsPasswordValid(benutzer, password);
+            bDeaktiviert = bAnmeldung && benutzer.istDeaktiviert;
+        }
+
+        /// <summary>
+        /// Item1: angemeldet, Item2: Benutzer deaktiviert. Nur bei (true, false) ist CurrentUser gesetzt.
+        /// </summary>
+        public static Tuple<bool, bool> Login(string user, string password)
+        {
+            Benutzer b;
+            bool bAnmeldung, bDeaktiviert;
+            TryLogin(user, password, out b, out bAnmeldung, out bDeaktiviert);
+            if (bAnmeldung && !bDeaktiviert)
+                CurrentUser = b;
+            else
+                CurrentUser = null;
+            return new Tuple<bool, bool>(bAnmeldung, bDeaktiviert);
+        }
+
+        public static void Logout()
+        {
+            CurrentUser = null;
+        }
+
+        public static bool CheckPassword(string user, string password)
+        {
+            Benutzer b;
+            bool bAnmeldung, bDeaktiviert;
+            TryLogin(user, password, out b, out bAnmeldung, out bDeaktiviert);
+            return bAnmeldung;
+        }
+
+        /// <summary>
+        /// Neues Salt und neuer Hash; gespeichert wird über den Kontext des übergebenen Benutzers.
+        /// </summary>
+        public static void ChangePassword(Benutzer b, string password)
+        {
+            SetPassword(b, password);
+            ObjectContextOf(b).SaveChanges();
+        }
+
+        internal static void SetPassword(Benutzer b, string password)
+        {
+            byte[] saltBytes = new byte[4];
+            using (RandomNumberGenerator rng = RandomNumberGenerator.Create())
+                rng.GetBytes(saltBytes);
+            b.Salt = GeneratePasswordHash((BitConverter.ToInt32(saltBytes, 0) & int.MaxValue).ToString(), "");
+            b.Passwort = GeneratePasswordHash(password, b.Salt);
+        }
+
+        private static System.Data.Objects.ObjectContext ObjectContextOf(Benutzer b)
+        {
+            var ctx = ((System.Data.Objects.DataClasses.IEntityWithRelationships)b).GetContext();
+            if (ctx == null)
+                throw new InvalidOperationException("Der Benutzer ist an keinen Kontext gebunden.");
+            return ctx;
+        }
+
+        public static string GetCurrentUsername()
+        {
+            return CurrentUser == null ? "" : CurrentUser.BenutzerName;
+        }
+
+        public static string GetCurrentUsernameForTitle()
+        {
+            if (CurrentUser == null) return "";
+            string name = ((CurrentUser.Titel ?? "") + " " + (CurrentUser.Vorname ?? "") + " " + (CurrentUser.Nachname ?? "")).Trim();
+            return name.Length == 0 ? CurrentUser.BenutzerName : name + " (" + CurrentUser.BenutzerName + ")";
+        }
+
+        public static bool GetPermissionBridalinSuperuser()
+        {
+            return CurrentUser != null && CurrentUser.IsHardcodedSuperUser;
+        }
+
+        public static bool GetPermissionSuperuser()
+        {
+            return CurrentUser != null && (CurrentUser.IstSuperUser || CurrentUser.IsHardcodedSuperUser);
+        }
+
+        public static bool GetPermissionGeschaeftspartnerView() { return CurrentUser != null; }
+        public static bool GetPermissionAktionDeaktivieren() { return CurrentUser != null; }
+        public static bool GetPermissionAktionReaktivieren() { return CurrentUser != null; }
+        public static bool GetPermissionCouponDeaktivieren() { return CurrentUser != null; }
+        public static bool GetPermissionCouponReaktivieren() { return CurrentUser != null; }
+        public static bool GetPermissionBenutzerDeaktivieren() { return GetPermissionSuperuser(); }
+        public static bool GetPermissionBenutzerReaktivieren() { return GetPermissionSuperuser(); }
+    }
+}

@@ -1,0 +1,62 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using DAL;
+using Xunit;
+
+namespace Tests.DAL
+{
+    public class DALRulesTests
+    {
+        [Fact]
+        public void FilterCouponsForSyncDropsExpiredAndExcludedStatesSortedByName()
+        {
+            DateTime heute = DateTime.Now.Date;
+            var lst = new List<Coupon>
+            {
+                new Coupon { Bezeichnung = "C", Bis = heute, ExportStatus = 0 },
+                new Coupon { Bezeichnung = "A", Bis = heute.AddDays(-1), BisKulanz = heute.AddDays(3), ExportStatus = 1 },
+                new Coupon { Bezeichnung = "B", Bis = heute.AddDays(-1), ExportStatus = 0 },
+                new Coupon { Bezeichnung = "D", Bis = heute.AddDays(9), ExportStatus = 17 },
+            };
+            var res = AnyConnectionHelper.FilterCouponsForSync(lst, 15, 16, 17, 18);
+            Assert.Equal(new[] { "A", "C" }, res.Select(n => n.Bezeichnung));
+        }
+
+        [Theory]
+        [InlineData("12345", "0012345")]
+        [InlineData("0001234567", "1234567")]
+        [InlineData("12345678", "12345678")]
+        [InlineData(null, "")]
+        public void PadPZN(string pzn, string erwartet)
+        {
+            Assert.Equal(erwartet, Coupon.PadPZN(pzn));
+        }
+
+        [Theory]
+        [InlineData("12345", "0012345", true)]
+        [InlineData("01234567", "1234567", true)]
+        [InlineData("1234567", "1234568", false)]
+        public void ComparePZN(string a, string b, bool gleich)
+        {
+            Assert.Equal(gleich, Coupon.ComparePZN(a, b));
+        }
+
+        [Theory]
+        [InlineData("Kennwort 123!")]
+        [InlineData("äöü")]
+        public void MiniCryptRoundTrip(string text)
+        {
+            string enc = MiniCrypt.EncodeString(text);
+            Assert.Equal(2 * text.Length, enc.Length);
+            Assert.NotEqual(text, enc);
+            Assert.Equal(text, MiniCrypt.DecodeString(enc));
+        }
+
+        [Fact]
+        public void MiniCryptRejectsUnicode()
+        {
+            Assert.Throws<Exception>(() => MiniCrypt.EncodeString("5 €"));
+        }
+    }
+}
