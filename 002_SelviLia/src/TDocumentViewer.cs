@@ -73,7 +73,7 @@ namespace SelviLia
                 h = h * 793.7 / w;
                 w = 793.7;
             }
-            var img = new Image { Source = bmp, Stretch = Stretch.Fill, Width = turned ? h : w, Height = turned ? w : h, RenderTransformOrigin = new Point(0.5, 0.5) };
+            var img = new Image { Source = bmp, Stretch = Stretch.Fill, Width = turned ? h : w, Height = turned ? w : h };
             var page = new FixedPage { Width = w, Height = h };
             var holder = new Grid { Width = w, Height = h };
             img.LayoutTransform = new RotateTransform(rotation);
@@ -240,9 +240,9 @@ namespace SelviLia
             Dispatcher.BeginInvoke(new Action(() =>
             {
                 if (scrollableWidth > 0)
-                    docViewer.HorizontalOffset = horizontalOffset / scrollableWidth * docViewer.ScrollableWidth;
+                    docViewer.HorizontalOffset = horizontalOffset / scrollableWidth * (docViewer.ExtentWidth - docViewer.ViewportWidth);
                 if (scrollableHeight > 0)
-                    docViewer.VerticalOffset = verticalOffset / scrollableHeight * docViewer.ScrollableHeight;
+                    docViewer.VerticalOffset = verticalOffset / scrollableHeight * (docViewer.ExtentHeight - docViewer.ViewportHeight);
             }), System.Windows.Threading.DispatcherPriority.Loaded);
         }
     }

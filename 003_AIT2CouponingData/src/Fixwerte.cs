@@ -266,7 +266,7 @@ namespace AIT2CouponingData
                      Environment.Exit(2);
             }
 
-            RegistryKey rk = hklm64.OpenSubKey(@"Software\Contoso Pharma\AIT2 Couponing");
+            RegistryKey rk = hklm64.OpenSubKey(DAL.Consts.REGPATH);
             if (rk == null)
             {
                 System.Windows.Forms.MessageBox.Show("Ein erforderlicher Registrierungswert konnte nicht gelesen werden. Das Programm kann nicht fortgesetzt werden. Bitte wenden Sie sich an den Kundendienst!",
@@ -281,7 +281,7 @@ namespace AIT2CouponingData
         {
             var hklm64 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
 
-            var rk = hklm64?.OpenSubKey(@"Software\Contoso Pharma\AIT2 Couponing");
+            var rk = hklm64?.OpenSubKey(DAL.Consts.REGPATH);
             var val = rk?.GetValue("SetupTypeSingle", "0");
             return val != null && val.ToString() == "1";
 
@@ -290,7 +290,7 @@ namespace AIT2CouponingData
         {
             var hklm64 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
 
-            var rk = hklm64?.OpenSubKey(@"Software\Contoso Pharma\AIT2 Couponing");
+            var rk = hklm64?.OpenSubKey(DAL.Consts.REGPATH);
             var val = rk?.GetValue("SetupTypeServer", "0");
             return val != null && val.ToString() == "1";
 
@@ -299,7 +299,7 @@ namespace AIT2CouponingData
         {
             var hklm64 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
 
-            var rk = hklm64?.OpenSubKey(@"Software\Contoso Pharma\AIT2 Couponing");
+            var rk = hklm64?.OpenSubKey(DAL.Consts.REGPATH);
             var val = rk?.GetValue("SetupTypeClient", "0");
             return val != null && val.ToString() == "1";
         }

@@ -38,7 +38,15 @@ namespace BLL
         /// as queued. Both are only added to the context; nothing is saved until the caller saves
         /// en.
         /// </summary>
-        public static DokumentZuordnung AddDocumentWithNewZuordnung(AIT2COUPEntities en, byte[] data, string type, int Pages, int Rotation)
+        /// <summary>
+        /// Dokumenttypen (Dokument.Typ).
+        /// </summary>
+        public static class DocTypes
+        {
+            public const string XPS = DOKUMENTTYP_XPS;
+        }
+
+        public static DokumentZuordnung AddDocumentWithNewZuordnung(AIT2COUPEntities en, byte[] data, string type, int Pages, int Rotation = 0)
         {
             DocumentStore.DBDokumentStoreResult storeResult = DocumentStore.AddToStore(en, data);
 

@@ -1,5 +1,3 @@
-using System.Collections.Generic;
-
 namespace BLL
 {
     /// <summary>
@@ -28,7 +26,10 @@ namespace BLL
         Abgelaufen = 15,
         AbgelaufenG = 16,
         ZuDeaktivieren = 20,
-        Deaktiviert = 25
+        Deaktiviert = 25,
+        ExportOK = Online,
+        Exportfehler = 30,
+        PruefungNOK = 35
     }
 
     public enum ListenArt
@@ -116,11 +117,5 @@ namespace BLL
         public const int Warning = 2;
         public const int Error = 3;
         public const int Delete = 4;
-    }
-
-    public class TList<T> : List<T>
-    {
-        public TList() { }
-        public TList(IEnumerable<T> collection) : base(collection) { }
     }
 }

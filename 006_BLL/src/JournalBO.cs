@@ -111,6 +111,42 @@ namespace BLL
             en.Refresh(RefreshMode.StoreWins, en.CouponInitial);
             return en.CouponInitial.Count();
         }
+
+        /// <summary>
+        /// Kopf des zuletzt eingespielten PV-Pakets; null vor dem Einspielen und nach einem Fehler.
+        /// </summary>
+        public class PVImportData
+        {
+            public int? EpPacketid { get; set; }
+            public DateTime Monat { get; set; }
+            public int Typ { get; set; }
+        }
+
+        public PVImportData ImportData { get; private set; }
+
+        /// <summary>
+        /// Spielt ein PV-Paket ein (Dateiname Daten+yyyyMM bzw. PV+yyyyMM), mit denselben Prüfungen wie /ddpvfull und /ddpvincr.
+        /// </summary>
+        public void ImportPVPackage(string zipFile, bool incremental)
+        {
+            ImportData = null;
+            int typ = incremental ? DatendienstManager.TYP_PV_INKRE : DatendienstManager.TYP_PV_VOLL;
+            string name = new System.IO.FileInfo(zipFile).Name.Replace(".zip", "").Replace(incremental ? Consts.PVPraefix_PV : Consts.PVPraefix_Daten, "");
+            DateTime monat;
+            if (!DateTime.TryParseExact(name, "yyyyMM", new System.Globalization.CultureInfo("de-DE"), System.Globalization.DateTimeStyles.None, out monat))
+                throw new ArgumentException("Der Dateiname " + zipFile + " enthält keinen Monat (yyyyMM).");
+
+            if (en.DatendienstInfo.Any(n => n.Datum > monat && n.Success && n.Typ == typ))
+                throw new InvalidOperationException("Es wurde bereits ein neueres Paket eingespielt.");
+            DateTime vormonat = monat.AddMonths(-1);
+            if (incremental && !en.DatendienstInfo.Any(n => n.Datum == vormonat && n.Success && (n.Typ == DatendienstManager.TYP_PV_INKRE || n.Typ == DatendienstManager.TYP_PV_VOLL)))
+                throw new InvalidOperationException("Das Paket des Vormonats wurde noch nicht eingespielt.");
+
+            DatendienstManager.PVMgmt.InsertPV(zipFile, s => Logging.WriteMessage("ImportPVPackage", s), null, typ, monat);
+
+            var info = en.DatendienstInfo.Where(n => n.Typ == typ && n.Datum == monat && n.Success).OrderByDescending(n => n.Einspieldatum).FirstOrDefault();
+            ImportData = new PVImportData { EpPacketid = info == null ? (int?)null : info.DatendienstInfoId, Monat = monat, Typ = typ };
+        }
 		
 	}
 }

@@ -16,6 +16,11 @@ namespace BLL
         public static Benutzer CurrentUser { get; set; }
 
         /// <summary>
+        /// Kontext, an dem CurrentUser hängt (bis Logout).
+        /// </summary>
+        private static AIT2COUPEntities _en;
+
+        /// <summary>
         /// SHA1 über Text + Salt (UTF-8), als Hex-Großbuchstaben. Signiert auch die Datendienst-Dateien.
         /// </summary>
         public static string GeneratePasswordHash(string text, string salt)
@@ -68,11 +73,14 @@ namespace BLL
         {
             using (AIT2COUPEntities en = DT.GetNewEntities())
             {
-                benutzer = en.Benutzer.ToList().FirstOrDefault(n => string.Equals(n.BenutzerName, user, StringComparison.OrdinalIgnoreCase));
+                benutzer = Find(en, user);
                 CheckLogin(benutzer, password, out bAnmeldung, out bDeaktiviert);
-                if (benutzer != null)
-                    en.Detach(benutzer);
             }
+        }
+
+        private static Benutzer Find(AIT2COUPEntities en, string user)
+        {
+            return en.Benutzer.ToList().FirstOrDefault(n => string.Equals(n.BenutzerName, user, StringComparison.OrdinalIgnoreCase));
         }
 
         internal static void CheckLogin(Benutzer benutzer, string password, out bool bAnmeldung, out bool bDeaktiviert)
@@ -86,19 +94,29 @@ namespace BLL
         /// </summary>
         public static Tuple<bool, bool> Login(string user, string password)
         {
-            Benutzer b;
+            Logout();
             bool bAnmeldung, bDeaktiviert;
-            TryLogin(user, password, out b, out bAnmeldung, out bDeaktiviert);
+            AIT2COUPEntities en = DT.GetNewEntities();
+            Benutzer b = Find(en, user);
+            CheckLogin(b, password, out bAnmeldung, out bDeaktiviert);
             if (bAnmeldung && !bDeaktiviert)
+            {
+                _en = en;
                 CurrentUser = b;
+            }
             else
-                CurrentUser = null;
+                en.Dispose();
             return new Tuple<bool, bool>(bAnmeldung, bDeaktiviert);
         }
 
         public static void Logout()
         {
             CurrentUser = null;
+            if (_en != null)
+            {
+                _en.Dispose();
+                _en = null;
+            }
         }
 
         public static bool CheckPassword(string user, string password)
@@ -110,12 +128,11 @@ namespace BLL
         }
 
         /// <summary>
-        /// Neues Salt und neuer Hash; gespeichert wird über den Kontext des übergebenen Benutzers.
+        /// Neues Salt und neuer Hash; speichern muss der Aufrufer (Kontext des Benutzers).
         /// </summary>
         public static void ChangePassword(Benutzer b, string password)
         {
             SetPassword(b, password);
-            ObjectContextOf(b).SaveChanges();
         }
 
         internal static void SetPassword(Benutzer b, string password)
@@ -125,14 +142,6 @@ namespace BLL
                 rng.GetBytes(saltBytes);
             b.Salt = GeneratePasswordHash((BitConverter.ToInt32(saltBytes, 0) & int.MaxValue).ToString(), "");
             b.Passwort = GeneratePasswordHash(password, b.Salt);
-        }
-
-        private static System.Data.Objects.ObjectContext ObjectContextOf(Benutzer b)
-        {
-            var ctx = ((System.Data.Objects.DataClasses.IEntityWithRelationships)b).GetContext();
-            if (ctx == null)
-                throw new InvalidOperationException("Der Benutzer ist an keinen Kontext gebunden.");
-            return ctx;
         }
 
         public static string GetCurrentUsername()

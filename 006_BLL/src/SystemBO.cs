@@ -44,7 +44,7 @@ namespace BLL
                 jahre = en.Beleg.Where(n => n.Jahr <= bis.Year).Select(n => n.Jahr).Distinct().OrderBy(n => n).ToList();
             }
 
-            using (SqlConnection sqlConn = new SqlConnection(ViewAccess.GetConnProgAdmin()))
+            using (SqlConnection sqlConn = new SqlConnection(ViewAccess.GetConn()))
             {
                 sqlConn.Open();
                 foreach (int jahr in jahre)

@@ -44,6 +44,16 @@ namespace DAL
     public class DokumentZuordnung : EntityObject
     {
         /// <summary>
+        /// Werte von What (wie BelegBO sie setzt).
+        /// </summary>
+        public static class WhatDokWerte
+        {
+            public const int AnforderungZeitraum = 1;
+            public const int EinzelnachweisZeitraum = 2;
+            public const int Auswertungsprotokoll = 3;
+        }
+
+        /// <summary>
         /// Erstellen Sie eine neue DokumentZuordnung-Objekt.
         /// </summary>
         /// <param name="dokumentZuordnungNr">Ausgangswert der DokumentZuordnungNr-Eigenschaft.</param>

@@ -558,8 +558,10 @@ namespace DAL
         /// These display properties have no mapping attributes and raise no change notification, so
         /// they are not stored. A view sees new values only after StatusChanged or a rebind.
         /// </summary>
-        public Brush ForegroundBrush { get; set; }
-        public Brush Background { get; set; }
+        public Brush ForegroundBrush { get { return (Brush)_ForegroundBrush; } set { _ForegroundBrush = value; } }
+        private object _ForegroundBrush;
+        public Brush Background { get { return (Brush)_Background; } set { _Background = value; } }
+        private object _Background;
         /// <summary>
         /// Strikethrough for a cancelled document, null otherwise. Setting Storniert reports a
         /// change only for "Storniert", so a bound view refreshes this value only after

@@ -137,7 +137,8 @@ namespace DAL
 			get { return System.Windows.Media.Brushes.Black; }
 		}
 
-		public Brush Background { get; set; }
+		public Brush Background { get { return (Brush)_Background; } set { _Background = value; } }
+		private object _Background;
 
 		/// <summary>
 		/// Coupon takes precedence over Aktion. A missing Ab shows "[ohne Datum]", and the result
@@ -155,11 +156,11 @@ namespace DAL
 		/// <summary>
 		/// Starts black until a caller assigns another brush.
 		/// </summary>
-		private Brush _AbForeground = System.Windows.Media.Brushes.Black;
+		private object _AbForeground;
 
 		public Brush AbForeground
 		{
-			get { return _AbForeground; }
+			get { return (Brush)_AbForeground ?? System.Windows.Media.Brushes.Black; }
 			set
 			{ 
 				_AbForeground = value;

@@ -101,9 +101,10 @@ namespace DAL
 		/// </summary>
 		public static bool EnsureLoad<T>(this EntityReference<T> entity) where T : EntityObject
 		{
-			// Unlike the collection overload, this calls Load with no context check.
+			// Like the collection overload, a detached entity skips the Load call.
 			if (entity.IsLoaded) return false;
-			entity.Load();
+			var query = entity.CreateSourceQuery();
+			if (query != null && query.Context != null) entity.Load();
 			return true;
 		}
 	}

@@ -210,7 +210,8 @@ public class Protokoll: EntityObject
         }
     }
 
-    public Brush Background { get; set; }
+    public Brush Background { get { return (Brush)_Background; } set { _Background = value; } }
+    private object _Background;
     #endregion
 }
 }

@@ -11,7 +11,8 @@ namespace DAL
         public Aktion Aktion { get; set; }
         public bool IsSelected { get; set; }
         public DateTime Stichtag { get; set; }
-        public Brush Background { get; set; }
+        public Brush Background { get { return (Brush)_Background; } set { _Background = value; } }
+        private object _Background;
 
         /// <summary>Gültigkeit (Bis) liegt vor dem Stichtag.</summary>
         public bool GueltigkeitAbgelaufen { get { return Aktion.Bis.Date < Stichtag.Date; } }
@@ -28,7 +29,8 @@ namespace DAL
         public Coupon Coupon { get; set; }
         public bool IsSelected { get; set; }
         public DateTime Stichtag { get; set; }
-        public Brush Background { get; set; }
+        public Brush Background { get { return (Brush)_Background; } set { _Background = value; } }
+        private object _Background;
 
         /// <summary>Gültigkeit (Bis) liegt vor dem Stichtag.</summary>
         public bool GueltigkeitAbgelaufen { get { return Coupon.Bis.Date < Stichtag.Date; } }

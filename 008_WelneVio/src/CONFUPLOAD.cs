@@ -4,7 +4,6 @@ namespace WelneVio
     using AIT2CouponingData;
     using AIT2CouponingData.ScanDAL;
     using BLL;
-    using BLL.BOs;
     using DAL;
     using System;
     using System.Collections.Generic;

@@ -15,24 +15,21 @@ namespace WelneVio
     using SelviLia;
     using SelviLia.PflegeControls;
     using AIT2CouponingData;
-    using AIT2CouponingData.Reports;
     using BLL;
-    using BLL.ExportIndividualVoucher;
     using DAL;
-    using DAL.DatendienstManager;
-    using DAL.DatendienstManager.Structure;
-    using DAL.SPAccess;
-    using DAL.View_Classes;
+    using static DAL.DatendienstManager;
+    using static DAL.SPAccess;
     using Microsoft.Win32;
     using PdfSharp.Xps;
     using Ribbon;
+    using RibbonTab = Ribbon.Ribbon.RibbonTab;
     using TaskDialogInterop;
     #endregion
 
     /// <summary>
     /// Interaction logic for Main.xaml
     /// </summary>
-    public partial class Main : RibbonWindow
+    public partial class Main : Ribbon.Ribbon.RibbonWindow
     {
         #region <Opt>
         /// <summary>
@@ -79,7 +76,7 @@ namespace WelneVio
         /// </summary>
         public class TabZuordnung
         {
-            public TabZuordnung(RibbonRadioButton rrb, RibbonTab rt, TabControl tc, TTabItem ti, Delegate loadData, Action<Buchungsstatus> selectFirstField, Buchungsstatus buchungsstatus, QUAVABEXFocusManager fm)
+            public TabZuordnung(RibbonRadioButton rrb, RibbonTab rt, TabControl tc, TTabItem ti, Delegate loadData, Action<Buchungsstatus> selectFirstField = null, Buchungsstatus buchungsstatus = null, QUAVABEXFocusManager focusedElement = null)
             {
                 this.RRB = rrb;
                 this.RT = rt;
@@ -88,7 +85,7 @@ namespace WelneVio
                 this.LoadData = loadData;
                 this.SelectFirstField = selectFirstField;
                 this.Buchungsstatus = buchungsstatus;
-                this.FM = fm;
+                this.FM = focusedElement;
             }
             public RibbonRadioButton RRB
             {

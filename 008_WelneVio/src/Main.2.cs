@@ -16,13 +16,10 @@ using SelviLia;
 using AIT2CouponingData;
 using WelneVio.Dialoge;
 using BLL;
-using BLL.Filter;
 using DAL;
-using DAL.Filter;
 using Microsoft.Win32;
 using PdfSharp.Xps;
 using Expression = System.Linq.Expressions.Expression;
-using WelneVio.StForm;
 using System.Diagnostics;
 using Ribbon;
 using TaskDialogInterop;
@@ -295,6 +292,14 @@ namespace WelneVio
             }
         }
 
+
+        /// <summary>
+        /// Wandelt das XPS-Dokument (erstes Dokument der Sequenz) in eine PDF-Datei um.
+        /// </summary>
+        private void XpsToPDF(XpsDocument xps, string file)
+        {
+            XpsConverter.Convert(xps, file, 0);
+        }
 
         private void ribAbrechnungStornieren_Click(object sender, RoutedEventArgs e)
         {

@@ -20,19 +20,15 @@ using System.Runtime.InteropServices;
 using TaskDialogInterop;
 using Ribbon;
 using Ribbon.Ribbon;
-using CommunityControls.UserSettings;
-using SelviLia.Charting;
-using CommunityControls;
 using System.Threading;
 using AIT2CouponingData;
 using System.IO.Compression;
-using WelneVio.Controls;
 using System.Xml.Linq;
 using System.Data.Objects;
 
 namespace WelneVio
 {
-    public partial class Main : RibbonWindow
+    public partial class Main : Ribbon.Ribbon.RibbonWindow
     {
         //-------------------------------------------------
         #region CheckSicherung
@@ -44,7 +40,7 @@ namespace WelneVio
                 // backup and was created before yesterday, or has a last backup older than
                 // yesterday. A database created yesterday or today without a backup is not
                 // flagged.
-                List<DBBackupStatus> lstBackupHistory = SPAccess.GetBackupHistory();
+                List<SPAccess.DBBackupStatus> lstBackupHistory = SPAccess.GetBackupHistory();
                 DateTime dtYesterday = DateTime.Today.AddDays(-1);
                 if (lstBackupHistory.Any(n => (n.LastBackup ?? n.DBCreateDate) == null || (n.LastBackup == null && n.DBCreateDate < dtYesterday) || (n.LastBackup != null && n.LastBackup < dtYesterday)))
                 {

@@ -10,12 +10,9 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using System.Xaml;
 using SelviLia;
-using SelviLia.Domänendaten;
-using SelviLia.Druckvorschau;
 using SelviLia.PflegeControls;
 using SelviLia.Throbber;
 using AIT2CouponingData;
-using WelneVio.Auswertungen;
 using WelneVio.Dialoge;
 using BLL;
 using DAL;
@@ -331,7 +328,7 @@ namespace WelneVio
 			#region System
 
 			lstRibbonRadioButtonTabItemZuordnung.Add(new TabZuordnung(rrbDatenbestand, rtSystem, tcSystemMain, tiDatenbestand, LoadDatenbestand, focusedElement: mcb._fmDatenbestand));
-			lstRibbonRadioButtonTabItemZuordnung.Add(new TabZuordnung(rrbProtokoll, rtSystem, tcSystemMain, tiProtokoll, LoadProtokollListe, focusedElement: mcb._fmProtokoll));
+			lstRibbonRadioButtonTabItemZuordnung.Add(new TabZuordnung(rrbProtokoll, rtSystem, tcSystemMain, tiProtokoll, (Action)LoadProtokollListe, focusedElement: mcb._fmProtokoll));
 
 			#endregion System
 		}
@@ -367,7 +364,7 @@ namespace WelneVio
 			if (tup != null)
 			{
 				tup.TC.SelectedItem = tup.TI;
-				tcContent.SelectedItem = tup.TC;
+				tcContent.SelectedItem = tup.TC.Parent; // the page (TabItem) holding the sub-TabControl
 				rbnMenu.SelectedItem = tup.RT;
 
 				LoadDataAndFocusTabZuordnung(tup);
@@ -391,7 +388,7 @@ namespace WelneVio
 				if (tup.RRB.IsChecked == true)
 				{
 					tup.TC.SelectedItem = tup.TI;
-					tcContent.SelectedItem = tup.TC;
+					tcContent.SelectedItem = tup.TC.Parent;
 
 					// The loader runs here and again inside LoadDataAndFocusTabZuordnung, so every
 					// active entry loads twice.

@@ -9,7 +9,6 @@ using System.Windows.Input;
 using DAL;
 using BLL;
 using BLL.Events;
-using BLL.RCT;
 using SelviLia;
 using WelneVio.Dialoge;
 using System.Data.Objects;
@@ -29,7 +28,7 @@ namespace WelneVio
     /// <summary>
     /// Interaction logic for Main.xaml
     /// </summary>
-    public partial class Main : Ribbon.RibbonWindow
+    public partial class Main : Ribbon.Ribbon.RibbonWindow
     {
         #region DeaktiviereUnternehmen
         void DeaktiviereUnternehmen(bool bDeaktivieren)

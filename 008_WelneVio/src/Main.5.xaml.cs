@@ -18,11 +18,10 @@ using BLL.Events;
 using DAL;
 using Ribbon;
 using WelneVio.Dialoge;
-using WelneVio.Helper;
 
 namespace WelneVio
 {
-    public partial class Main
+    public partial class Main : Ribbon.Ribbon.RibbonWindow
     {
         #region Druckvorschau
 
@@ -381,7 +380,7 @@ namespace WelneVio
             if (e.OriginalSource is Ribbon.Ribbon.RibbonTab && e.Key == Key.Tab)
             {
                 TabZuordnung zuordnung;
-                foreach (TabZuordnung item in lstRibbonRadioButtonTabItemZuordnung.Where(_ => _.RB.IsChecked == true).ToList())
+                foreach (TabZuordnung item in lstRibbonRadioButtonTabItemZuordnung.Where(_ => _.RRB.IsChecked == true).ToList())
                 {
                     zuordnung = item;
                     if (zuordnung.TI.IsSelected && zuordnung != null && zuordnung.FM != null)

@@ -16,7 +16,6 @@ using SelviLia;
 using BLL;
 using DAL;
 using WebDAL;
-using BLL.WebBO;
 using BLL.Events;
 using AIT2CouponingData.ScanDAL;
 using SelviLia.PflegeControls;
@@ -251,7 +250,7 @@ namespace WelneVio
             PermissionManagerUI.ShowLogin();
             SetTitle();
 
-            ThreadExtensions.Start2(new Thread(() =>
+            SelviLia.ThreadExtensions.Start2(new Thread(() =>
             {
                 Thread.Sleep(400);
                 Dispatcher.Invoke(new Action(() => { this.txtBenutzer.Focus(); }));
@@ -698,6 +697,61 @@ namespace WelneVio
                 Focusmanager.SelectFirst(false);
             }
         }
+
+        #region Übertragung per Web
+        private void rbAnforderungWebservice_Click(object sender, RoutedEventArgs e)
+        {
+            Beleg beleg = lvJournal.SelectedItems.OfType<Beleg>().FirstOrDefault();
+            if (beleg == null || !CheckWebserviceParameter())
+                return;
+
+            string meldung;
+            bool? result = UebertrageBelegPerWeb(beleg, out meldung, true);
+            WebStatusAnzeigen(result, beleg.BelegNummerWithFlag, meldung);
+            this.LoadJournalListView(true);
+        }
+
+        /// <summary>
+        /// Prüft, ob URL, IDF, Benutzername und Kennwort für die Übertragung per Web in den
+        /// Parametern eingetragen sind; sonst Hinweis und false.
+        /// </summary>
+        private bool CheckWebserviceParameter()
+        {
+            Parameter p = Fixwerte.Parameter;
+            if (String.IsNullOrWhiteSpace(p.WebserviceURL) || String.IsNullOrWhiteSpace(p.WebserviceIDF)
+                || String.IsNullOrWhiteSpace(p.WebserviceUser) || String.IsNullOrWhiteSpace(p.WebservicePassword))
+            {
+                TMessageBox.Show("Für die Übertragung per Web sind in den Parametern URL, IDF, Benutzername und Kennwort einzutragen.", "Gutschein Clearing", MessageBoxButton.OK, MessageBoxImage.Warning);
+                return false;
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Überträgt eine Gutschriftsanforderung per Web: null = nicht gesendet, false = Fehler,
+        /// true = gesendet (UebertragungenWebservice + 1). Der Herbapoint-Dienst (WebDAL.SAPConnection)
+        /// bietet nur Lieferübersicht und Lieferbestätigung an; für Gutschriftsanforderungen ist
+        /// keine Operation definiert, daher wird nichts gesendet.
+        /// </summary>
+        private bool? UebertrageBelegPerWeb(Beleg beleg, out string meldung, bool einzeln)
+        {
+            meldung = "Der Herbapoint-Dienst bietet keine Übertragung von Gutschriftsanforderungen an.";
+            return null;
+        }
+
+        private void WebStatusAnzeigen(bool? result, string belegNr, string meldung)
+        {
+            if (result == true)
+                TMessageBox.Show("Die Gutschriftsanforderung " + belegNr + " wurde per Web übertragen.", "Gutschein Clearing", MessageBoxButton.OK, MessageBoxImage.Information);
+            else
+                TMessageBox.Show("Die Gutschriftsanforderung " + belegNr + " wurde " + (result == false ? "wegen eines Fehlers " : "") + "nicht per Web übertragen.\r\n\r\n" + meldung, "Gutschein Clearing", MessageBoxButton.OK, result == false ? MessageBoxImage.Error : MessageBoxImage.Warning);
+        }
+
+        private void WebStatusErfolgeAnzeigen(List<string> belegNummern)
+        {
+            TMessageBox.Show("Per Web übertragen: " + String.Join(", ", belegNummern), "Gutschein Clearing", MessageBoxButton.OK, MessageBoxImage.Information);
+        }
+        #endregion
 
         private bool IstO1UngleichNullUndO1ungleichO2(object o1, object o2)
         {

@@ -38,7 +38,7 @@ namespace WelneVio
     /// <summary>
     /// Interaction logic for Main.xaml
     /// </summary>
-    public partial class Main : RibbonWindow
+    public partial class Main : Ribbon.Ribbon.RibbonWindow
     {
         private void CheckifSelectedDocumentExists(Buchungsstatus currState, PreviewListBox pvLB, TDocumentViewer dv)
         {

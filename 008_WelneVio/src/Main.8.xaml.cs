@@ -18,8 +18,6 @@ using AIT2CouponingData;
 using BLL;
 using BLL.Events;
 using DAL;
-using DAL.CSV;
-using DAL.ImportExport;
 using DAL.WaWi;
 using Microsoft.Win32;
 using System.Windows.Controls.Primitives;
@@ -166,20 +164,23 @@ namespace WelneVio
 					           				{
 					           					this.Dispatcher.Invoke((Action) (() =>
 					           					                                 	{
-					           					                                 		tcMain.SelectedItem = tiJournal;
-					           					                                 		tcMain.Dispatcher.Invoke((Action) (() => LoadProtokollListe(true)));
+					           					                                 		tcContent.SelectedItem = tiJournal;
+					           					                                 		tcContent.Dispatcher.Invoke((Action) (() => LoadProtokollListe(true)));
 					           					                                 		this.rbDaDiPVImportieren.IsEnabled = true;
 					           					                                 	}));
 					           				}
 					           				else
 					           				{
-					           					this.Dispatcher.Invoke((Action) (() => tcMain.SelectedItem = tiJournal));
+					           					this.Dispatcher.Invoke((Action) (() => { tcContent.SelectedItem = tiJournal; this.rbDaDiPVImportieren.IsEnabled = true; }));
 					           				}
 					           			}
 					           			catch(Exception ex)
 					           			{
-					           				TMessageBox.Show("Import fehlgeschlagen!\r\nWenn der Import des Datendienstes nicht gelingt, wenden Sie sich bitte an den Kundendienst:\r\n" + ex.GetBaseException().Message);
-					           				this.rbDaDiPVImportieren.IsEnabled = true;
+					           				this.Dispatcher.Invoke((Action) (() =>
+					           				{
+					           					TMessageBox.Show("Import fehlgeschlagen!\r\nWenn der Import des Datendienstes nicht gelingt, wenden Sie sich bitte an den Kundendienst:\r\n" + ex.GetBaseException().Message);
+					           					this.rbDaDiPVImportieren.IsEnabled = true;
+					           				}));
 					           			}	
 					           			finally
 					           			{
@@ -485,7 +486,7 @@ namespace WelneVio
 			// The first position of every group of four is always a plain coupon position.
 			if (iCount == 0)
 			{
-				p.PositionTyp = (int)PositionType.Coupon;
+				p.PositionTyp = (int)PositionTyp.Coupon;
 				p.PZN = p.Coupon.PZN;
 			}
 			else
@@ -495,7 +496,7 @@ namespace WelneVio
 				switch (next)
 				{
 					case 1:
-						p.PositionTyp = (int)PositionType.Coupon;
+						p.PositionTyp = (int)PositionTyp.Coupon;
 						p.PZN = p.Coupon.PZN;
 						p.Bezeichnung = p.Coupon.Bezeichnung;
 						break;
@@ -504,13 +505,13 @@ namespace WelneVio
 					case 2:
 						if (p.Coupon.BonusPZNIsSet)
 						{
-							p.PositionTyp = (int)PositionType.Bonus;
+							p.PositionTyp = (int)PositionTyp.BonusArtikel;
 							p.PZN = p.Coupon.BonusPZN;
 							p.Bezeichnung = p.Coupon.BonusBezeichnung;
 						}
 						else
 						{
-							p.PositionTyp = (int)PositionType.Produktverkauf;
+							p.PositionTyp = (int)PositionTyp.Produktverkauf;
 							p.Coupon.CouponInhalt.EnsureLoad();
 							p.PZN = p.Coupon.CouponInhalt.ToList()[new Random().Next(0, p.Coupon.CouponInhalt.Count()-1)].PZN;
 							p.Bezeichnung = p.Coupon.CouponInhalt.ToList()[0].Bezeichnung;
@@ -520,21 +521,21 @@ namespace WelneVio
 					case 3:
 						if (p.Coupon.BeigabePZNIsSet)
 						{
-							p.PositionTyp = (int) PositionType.Beigabe;
+							p.PositionTyp = (int)PositionTyp.Beigabe;
 							p.Coupon.CouponInhalt.EnsureLoad();
 							p.PZN = p.Coupon.BeigabePZN;
 							p.Bezeichnung = p.Coupon.BeigabeBezeichnung;
 						}
 						else
 						{
-							p.PositionTyp = (int)PositionType.Produktverkauf;
+							p.PositionTyp = (int)PositionTyp.Produktverkauf;
 							p.Coupon.CouponInhalt.EnsureLoad();
 							p.PZN = p.Coupon.CouponInhalt.ToList()[0].PZN;
 							p.Bezeichnung = p.Coupon.CouponInhalt.ToList()[0].Bezeichnung;
 						}
 						break;
 					case 4:
-						p.PositionTyp = (int) PositionType.Produktverkauf;
+						p.PositionTyp = (int)PositionTyp.Produktverkauf;
 						p.Coupon.CouponInhalt.EnsureLoad();
 						p.PZN = p.Coupon.CouponInhalt.ToList()[0].PZN;
 						p.Bezeichnung = p.Coupon.CouponInhalt.ToList()[0].Bezeichnung;
@@ -545,7 +546,7 @@ namespace WelneVio
 			// The value is the quantity times the fixed price. Example: 5 × 10.99 = 54.95.
 			p.Verrechnungswert = iAnzahl * p.Verrechnungspreis;
 
-			p.PositionTyp = (int) PositionType.Coupon;
+			p.PositionTyp = (int)PositionTyp.Coupon;
 
 			var random = new Random();
 
@@ -697,6 +698,82 @@ namespace WelneVio
 		private void rbGSAnforderungMailen_Click(object sender, RoutedEventArgs e)
 		{
 			this.MaileoderDrucke(MaileoderDruckeArt.GSAnforderung, false, true, false);
+		}
+	
+
+		/// <summary>
+		/// Erstellt für jede markierte Gutschriftsanforderung das Dokument der gewählten Art
+		/// (Anforderung, Einzelnachweis, Auswertungsprotokoll). print zeigt es in der Druckvorschau
+		/// und zählt AusdruckAnzahl hoch; pdf speichert es im PDF-Ordner; mail speichert es ebenso
+		/// und erstellt eine Mail an den Abwickler (zählt UebertragungenMail hoch).
+		/// </summary>
+		internal void MaileoderDrucke(MaileoderDruckeArt art, bool pdf, bool mail, bool print)
+		{
+			List<Beleg> belege = lvJournal.SelectedItems.OfType<Beleg>().OrderBy(n => n.BelegNummer).ToList();
+			if (belege.Count == 0)
+				return;
+
+			if ((pdf || mail) && !Directory.Exists(Fixwerte.Parameter.PDFDirectory))
+			{
+				TMessageBox.Show("Der PDF-Ordner \"" + Fixwerte.Parameter.PDFDirectory + "\" existiert nicht. Bitte prüfen Sie die Parameter.", MessageBoxImage.Error);
+				return;
+			}
+
+			try
+			{
+				using (new CursorManager(this, true))
+				{
+					foreach (Beleg beleg in belege)
+					{
+						ListenBO l = new ListenBO(this.Dispatcher);
+						l.AktuelleListe = art == MaileoderDruckeArt.GSAnforderung ? ListenArt.Anforderung
+							: art == MaileoderDruckeArt.Einzelnachweis ? ListenArt.Einzelnachweise : ListenArt.Auswertungsprotokoll;
+						l.Anforderung = beleg;
+						l.Anforderungen = new List<Beleg>() { beleg };
+						l.StatusChanged += UpdateStatus;
+						if (print)
+							l.DocumentEvent += StopCursor_PreviewCreatedDocument;
+						else
+							l.DocumentEvent += (o, le) => SpeichereOderMaile(le, beleg, mail);
+
+						CreateCurrentList(l, true, true, true, pdf || mail);
+
+						if (print)
+							Anforderung_AusdruckAnzahlPlus1(beleg);
+					}
+				}
+			}
+			catch (Exception ex)
+			{
+				TMessageBox.ShowError("Fehler beim Erstellen des Dokuments:\r\n\r\n" + ex.Message);
+			}
+			this.LoadJournalListView(true);
+		}
+
+		/// <summary>
+		/// Speichert das erstellte Dokument als PDF im PDF-Ordner; mit mail wird danach eine Mail an
+		/// den Abwickler erstellt und geöffnet (Mail-Parameter, wie beim Test in den Parametern).
+		/// </summary>
+		private void SpeichereOderMaile(ListenEventArgs le, Beleg beleg, bool mail)
+		{
+			string datei = Path.Combine(Fixwerte.Parameter.PDFDirectory, le.ListenBO.GetPrintTicketName() + " " + beleg.BelegNummerWithFlag + ".pdf");
+			XpsToPDF(le.Document, datei);
+			if (!mail)
+				return;
+
+			Parameter p = Fixwerte.Parameter;
+			var ewsm = WebDAL.EWSManager.GetManager(p.MailURL, p.MailAdresse, p.MailUser, ParameterPflege.DecryptMailPwd(p.MailKennwort), (WebDAL.EWSManager.ExchangeMode)p.Mailtyp);
+			ewsm.CreateMessage(beleg.Abwickler != null ? beleg.Abwickler.Mail : "", "Gutschriftsanforderung " + beleg.BelegNummerWithFlag,
+				"Gutschriftsanforderung " + beleg.BelegNummerWithFlag + " (" + beleg.Aktionsname + ")<br /><br />PDF: " + datei, false);
+			ewsm.SaveCurrentMessage();
+			ewsm.OpenMail();
+			if (ewsm.Mode == WebDAL.EWSManager.ExchangeMode.OWA)
+				new WebDAL.OWABrowser() { EWSManagerInstance = ewsm }.ShowDialog();
+
+			var objCtx = beleg.GetContext();
+			objCtx.Refresh(System.Data.Objects.RefreshMode.StoreWins, beleg);
+			beleg.UebertragungenMail++;
+			objCtx.SaveChanges();
 		}
 	}
 }

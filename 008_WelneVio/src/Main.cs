@@ -10,7 +10,6 @@ using System.Windows.Threading;
 using Microsoft.Win32;
 using SelviLia;
 using System.Printing;
-using System.Windows.Xps.Printing;
 using System.Windows.Xps;
 using System.Windows.Xps.Packaging;
 using Ribbon;

@@ -11,7 +11,6 @@ using System.IO;
 using Ribbon;
 using DAL;
 using AIT2CouponingData;
-using WelneVio.Properties;
 using SelviLia;
 using System.Windows.Threading;
 using System.Windows.Xps;
@@ -20,7 +19,6 @@ using BLL;
 using System.Windows.Xps.Packaging;
 using SelviLia.PflegeControls;
 using System.Windows.Interop;
-using AIT2CouponingData.Converter;
 using System.Threading;
 using System.Drawing.Printing;
 using WelneVio.Dialoge;
@@ -30,7 +28,7 @@ namespace WelneVio
     /// <summary>
     /// Interaktionslogik für Main.xaml
     /// </summary>
-    public partial class Main : RibbonWindow
+    public partial class Main : Ribbon.Ribbon.RibbonWindow
     {
         // Entities öffentlich machen
         internal GeschaeftspartnerBO gpbo;
@@ -313,7 +311,7 @@ namespace WelneVio
             // Background check. It waits about 5 s, then determines the inventory-system mode,
             // then waits about 115 s more (about 120 s after start). Only then does it look for
             // overdue confirmations.
-            ThreadExtensions.Start2(new System.Threading.Thread(new ThreadStart(() =>
+            SelviLia.ThreadExtensions.Start2(new System.Threading.Thread(new ThreadStart(() =>
             {
                 #region WaWiTest
                 // It sleeps in 1-second steps so a shutdown request ends the thread within about a
@@ -490,13 +488,13 @@ namespace WelneVio
             // the master-data part only while that tab is selected.
             Binding bdg = new Binding("IsSelected");
             bdg.Source = this.tiJournal;
-            bdg.Converter = new BoolToVisibilityConverter();
+            bdg.Converter = new BooleanToVisibilityConverter();
             this.tbStatusJournal.SetBinding(UIElement.VisibilityProperty, bdg);
             this.gridStatusJournal.SetBinding(UIElement.VisibilityProperty, bdg);
 
             bdg = new Binding("IsSelected");
             bdg.Source = this.tiStammdaten;
-            bdg.Converter = new BoolToVisibilityConverter();
+            bdg.Converter = new BooleanToVisibilityConverter();
             this.tbStatusStammdaten.SetBinding(UIElement.VisibilityProperty, bdg);
             #endregion Statusbar Sichtbarkeit Binding
 

@@ -12,7 +12,6 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using SelviLia;
 using AIT2CouponingData;
-using AIT2CouponingData.Fixwerte;
 using BLL;
 using DAL;
 
@@ -60,7 +59,7 @@ namespace WelneVio
         {
             // Runs before the reentrancy check, so the notice for disabled product redemption is
             // refreshed even when a reload is already in progress.
-            _m.txtCouponAusloesungDeaktiviert.Visibility = PermissionManagerUI.GetVB(!Parameter.ProduktausloesungAktiv);
+            _m.txtCouponAusloesungDeaktiviert.Visibility = PermissionManagerUI.GetVB(!Fixwerte.Parameter.ProduktausloesungAktiv);
 
             if (_bCouponListeRefreshing)
                 return;
@@ -126,8 +125,8 @@ namespace WelneVio
                                                 , ""
                                                 , n => ((Coupon)n).IstDeaktiviertDD
                                                 , null
-                                                , n => (PermissionManagerUI.ZentraleInstanzUndSSU() ? ((Coupon)n).ExportStatus == (short)ExportStatiE.DeletedForSync : !((Coupon)n).IstAktivApo)
-                                                , n => ((Coupon)n).ExportStatus == (short)ExportStatiE.VisbileFromFutureForApotheke || ((Coupon)n).ExportStatus == (short)ExportStatiE.FinishedVisibilityForApotheke
+                                                , n => (PermissionManagerUI.ZentraleInstanzUndSSU() ? ((Coupon)n).ExportStatus == (short)ExportStatus.Deaktiviert : !((Coupon)n).IstAktivApo)
+                                                , n => ((Coupon)n).ExportStatus == (short)ExportStatus.Abgelaufen || ((Coupon)n).ExportStatus == (short)ExportStatus.AbgelaufenG
                                                 );
                 // Every item uses SearchCoupon, so the search box ranks coupons by their content
                 // and codes and not only by the displayed text.
@@ -262,8 +261,8 @@ namespace WelneVio
                                                 , ""
                                                 , n => ((Aktion)n).IstDeaktiviertDD
                                                 , null
-                                                , n => (PermissionManagerUI.ZentraleInstanzUndSSU() ? ((Aktion)n).ExportStatus == (short)ExportStatiE.DeletedForSync : !((Aktion)n).IstAktivApo)
-                                                , n => ((Aktion)n).ExportStatus == (short)ExportStatiE.VisbileFromFutureForApotheke || ((Aktion)n).ExportStatus == (short)ExportStatiE.FinishedVisibilityForApotheke
+                                                , n => (PermissionManagerUI.ZentraleInstanzUndSSU() ? ((Aktion)n).ExportStatus == (short)ExportStatus.Deaktiviert : !((Aktion)n).IstAktivApo)
+                                                , n => ((Aktion)n).ExportStatus == (short)ExportStatus.Abgelaufen || ((Aktion)n).ExportStatus == (short)ExportStatus.AbgelaufenG
                                                 );
                 lst.ForEach(n => n.SearchFunctionOverride = SearchAktion);
 
@@ -344,10 +343,10 @@ namespace WelneVio
             _m.txtLegendAktionProduktausloesungInaktiv.Background = UIConsts.BrushLokal;
             // The central-instance legend takes its colours from the export-status brushes, so it
             // matches GetExportStatusBrush as used in the list loaders.
-            _m.txtLegendAktionGeaendert.Background = UIConsts.GetExportStatusBrush((short)ExportStatiE.Unsynchronized);
-            _m.txtLegendAktionOnline.Background = UIConsts.GetExportStatusBrush((short)ExportStatiE.SynchronizedWithZentrale);
-            _m.txtLegendAktionAbgelaufen.Background = UIConsts.GetExportStatusBrush((short)ExportStatiE.VisbileFromFutureForApotheke);
-            _m.txtLegendAktionDeaktiviert2.Background = UIConsts.GetExportStatusBrush((short)ExportStatiE.DeletedForSync);
+            _m.txtLegendAktionGeaendert.Background = UIConsts.GetExportStatusBrush((short)ExportStatus.Geaendert);
+            _m.txtLegendAktionOnline.Background = UIConsts.GetExportStatusBrush((short)ExportStatus.Online);
+            _m.txtLegendAktionAbgelaufen.Background = UIConsts.GetExportStatusBrush((short)ExportStatus.Abgelaufen);
+            _m.txtLegendAktionDeaktiviert2.Background = UIConsts.GetExportStatusBrush((short)ExportStatus.Deaktiviert);
             
             // Exactly one legend grid is visible: the central grid on the central instance and the
             // pharmacy grid everywhere else.
@@ -359,10 +358,10 @@ namespace WelneVio
             _m.txtLegendCouponProduktausloesungaktiv.Background = UIConsts.BrushDD;
             _m.txtLegendCouponDeaktiviert.Background = UIConsts.BrushGrau;
             _m.txtLegendCouponProduktausloesungInaktiv.Background = UIConsts.BrushLokal;
-            _m.txtLegendCouponGeaendert.Background = UIConsts.GetExportStatusBrush((short)ExportStatiE.Unsynchronized);
-            _m.txtLegendCouponOnline.Background = UIConsts.GetExportStatusBrush((short)ExportStatiE.SynchronizedWithZentrale);
-            _m.txtLegendCouponAbgelaufen.Background = UIConsts.GetExportStatusBrush((short)ExportStatiE.VisbileFromFutureForApotheke);
-            _m.txtLegendCouponDeaktiviert2.Background = UIConsts.GetExportStatusBrush((short)ExportStatiE.DeletedForSync);
+            _m.txtLegendCouponGeaendert.Background = UIConsts.GetExportStatusBrush((short)ExportStatus.Geaendert);
+            _m.txtLegendCouponOnline.Background = UIConsts.GetExportStatusBrush((short)ExportStatus.Online);
+            _m.txtLegendCouponAbgelaufen.Background = UIConsts.GetExportStatusBrush((short)ExportStatus.Abgelaufen);
+            _m.txtLegendCouponDeaktiviert2.Background = UIConsts.GetExportStatusBrush((short)ExportStatus.Deaktiviert);
 
             _m.gridCouponLegendeZentral.Visibility = PermissionManagerUI.GetVB(PermissionManagerUI.ZentraleInstanzUndSSU());
             _m.gridCouponLegendeApotheke.Visibility = PermissionManagerUI.GetVB(!PermissionManagerUI.ZentraleInstanzUndSSU());
@@ -478,10 +477,10 @@ namespace WelneVio
         }
         public void ColorLegendUnternehmen()
         {
-            _m.txtLegendUnternehmenOnline.Background = UIConsts.GetExportStatusBrush((short)ExportStatiE.SynchronizedWithZentrale);
-            _m.txtLegendUnternehmenGeaendert.Background = UIConsts.GetExportStatusBrush((short)ExportStatiE.Unsynchronized);
-            _m.txtLegendUnternehmenDeaktiviert.Background = UIConsts.GetExportStatusBrush((short)ExportStatiE.DeletedForSync);
-            _m.txtLegendUnternehmenAktiv.Background = UIConsts.GetExportStatusBrush((short)ExportStatiE.SynchronizedWithZentrale);
+            _m.txtLegendUnternehmenOnline.Background = UIConsts.GetExportStatusBrush((short)ExportStatus.Online);
+            _m.txtLegendUnternehmenGeaendert.Background = UIConsts.GetExportStatusBrush((short)ExportStatus.Geaendert);
+            _m.txtLegendUnternehmenDeaktiviert.Background = UIConsts.GetExportStatusBrush((short)ExportStatus.Deaktiviert);
+            _m.txtLegendUnternehmenAktiv.Background = UIConsts.GetExportStatusBrush((short)ExportStatus.Online);
 
             _m.gridUnternehmenLegendeZentral.Visibility = PermissionManagerUI.GetVB(PermissionManagerUI.ZentraleInstanzUndSSU());
             _m.gridUnternehmenLegendeApotheke.Visibility = PermissionManagerUI.GetVB(!PermissionManagerUI.ZentraleInstanzUndSSU());
@@ -954,9 +953,11 @@ namespace WelneVio
             _fmDatenbestand.MainWindow = _m;
             _fmDatenbestand.Add(_m.btnDatenLoeschen);
 
-            // Links the data-stock tab to its focus group. FirstOrDefault returns null if the tab
-            // has no entry in the list, and setting FM on null throws.
+            // Links the data-stock and log tabs to their focus groups (their entries were made
+            // before the managers existed). FirstOrDefault returns null if the tab has no entry in
+            // the list, and setting FM on null throws.
             _m.lstRibbonRadioButtonTabItemZuordnung.FirstOrDefault(n => n.TI == _m.tiDatenbestand).FM = _fmDatenbestand;
+            _m.lstRibbonRadioButtonTabItemZuordnung.FirstOrDefault(n => n.TI == _m.tiProtokoll).FM = _fmProtokoll;
         }
 
         internal QUAVABEXFocusManager _fmListen = null;

@@ -11,11 +11,6 @@ namespace Microsoft.Windows.Controls
     {
         private bool _IsWaterMarkTextEnabled = true;
 
-        static DatePicker()
-        {
-            DefaultStyleKeyProperty.OverrideMetadata(typeof(DatePicker), new FrameworkPropertyMetadata(typeof(System.Windows.Controls.DatePicker)));
-        }
-
         /// <summary>false blendet den Wasserzeichen-Text des leeren Datumsfelds aus.</summary>
         public bool IsWaterMarkTextEnabled
         {

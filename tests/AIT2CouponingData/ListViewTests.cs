@@ -45,6 +45,10 @@ namespace Tests.AIT2CouponingData
 
             view.TSortDescriptions[0] = new TSortDescription("PositionsNummer", "Nr.", ListSortDirection.Descending, 0);
             Assert.Equal(new[] { "[mit Menge]", "Zink 10", "Magnesium", "Zink 9", "[ohne Menge]", "Vitamin D", "Vitamin C" }, Zeilen(view));
+
+            view.SetFilter("zink");                        // leere Gruppen entfallen
+            Assert.Equal(new[] { "[mit Menge]", "Zink 10", "Zink 9" }, Zeilen(view));
+            Assert.Equal(2, view.ItemCount);
         }
 
         [Fact]

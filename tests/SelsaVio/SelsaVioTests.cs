@@ -160,6 +160,26 @@ namespace Tests.SelsaVio
                 Assert.ThrowsAny<Exception>(() => SV.Aufgaben.VerarbeiteDatendienstUpdateZIP(DateTime.Now, 1, new byte[0], zi, "Coupons_1.zip"));
         }
 
+        [Fact]
+        public void DisabledUpdate_DoesNotBlockTheLaterTasks()
+        {
+            // the value as setup writes it under the vendor key (Mono keeps its own registry)
+            Microsoft.Win32.Registry.SetValue(SV.Consts.REGPATH_BASE + SV.Consts.REGPATH, SV.Consts.REG_VALUE_DISABLEDOUPDATE, "1");
+            try
+            {
+                var first = SV.Aufgaben.DoCheckForUpdate_InLocalDB(false);
+                var second = SV.Aufgaben.DoCheckForUpdate_InLocalDB(false);
+                Assert.Equal("Update ist deaktiviert", first.Status);
+                Assert.Equal("Update ist deaktiviert", second.Status);
+                Assert.False(second.BeSilent);
+            }
+            finally
+            {
+                using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(SV.Consts.REGPATH, true))
+                    key?.DeleteValue(SV.Consts.REG_VALUE_DISABLEDOUPDATE, false);
+            }
+        }
+
         // The upload switches as the main program and the setup start them; exit codes as the OS passes them on (low byte on Linux).
         [Theory]
         [InlineData("/uploadddupdate", "fehlt.zip", 7010)]

@@ -8,13 +8,11 @@ using Ribbon;
 using DAL;
 using BLL;
 using DAL.Util;
-using WelneVio.Classes;
 using SelviLia;
 using SelviLia.PflegeControls;
 using AIT2CouponingData;
 using System.Drawing;
 using System.Data.Objects;
-using DAL.Content;
 
 namespace WelneVio.Dialoge
 {

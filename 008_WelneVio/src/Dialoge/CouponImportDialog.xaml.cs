@@ -11,7 +11,7 @@ using SelviLia;
 using DAL;
 using BLL;
 using System.IO;
-using DAL.DatendienstManager;
+using static DAL.DatendienstManager;
 using Microsoft.Win32;
 using SelviLia.PflegeControls;
 using System.Data;

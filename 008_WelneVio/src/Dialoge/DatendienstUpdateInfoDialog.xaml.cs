@@ -165,7 +165,7 @@ namespace WelneVio.Dialoge
 
                     #region prüfen ob bereits in DB
 
-                    using (DALTATRO2COUPEntities DALTATRO = BLL.DT.GetNewEntities())
+                    using (AIT2COUPEntities DALTATRO = BLL.DT.GetNewEntities())
                     {
                         // A successful record of type 3, 4 or 5 with a later file date blocks this
                         // import. Older files are never offered for applying.
@@ -334,7 +334,7 @@ namespace WelneVio.Dialoge
                 {
                     if (isExport)
                     {
-                        using (DALTATRO2COUPEntities DALTATRO = DT.GetNewEntities())
+                        using (AIT2COUPEntities DALTATRO = DT.GetNewEntities())
                         {
                             using (IDbTransaction tr = DT.BeginTransaction(DALTATRO))
                             {
@@ -407,7 +407,7 @@ namespace WelneVio.Dialoge
 
                 #region DatendienstInfo Eintrag - Unternehmen
 
-                using (DAL.DALTATRO2COUPEntities DALTATRO = BLL.DT.GetNewEntities())
+                using (DAL.AIT2COUPEntities DALTATRO = BLL.DT.GetNewEntities())
                 {
                     //Info
                     var di = new DatendienstInfo();
@@ -446,7 +446,7 @@ namespace WelneVio.Dialoge
 
                 #region DatendienstInfo Eintrag - Aktionen
 
-                using (DAL.DALTATRO2COUPEntities DALTATRO = BLL.DT.GetNewEntities())
+                using (DAL.AIT2COUPEntities DALTATRO = BLL.DT.GetNewEntities())
                 {
                     //Info
                     var di = new DatendienstInfo();
@@ -482,7 +482,7 @@ namespace WelneVio.Dialoge
 
                 #region DatendienstInfo Eintrag - Coupons
 
-                using (DAL.DALTATRO2COUPEntities DALTATRO = BLL.DT.GetNewEntities())
+                using (DAL.AIT2COUPEntities DALTATRO = BLL.DT.GetNewEntities())
                 {
                     //Info
                     var di = new DatendienstInfo();

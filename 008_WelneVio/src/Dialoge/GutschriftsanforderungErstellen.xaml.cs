@@ -10,7 +10,6 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using AIT2CouponingData;
 using SelviLia;
-using AIT2CouponingData.Fixwerte;
 using DAL;
 using BLL;
 using Ribbon;
@@ -297,7 +296,7 @@ namespace WelneVio.Dialoge
         {
             // Manual mode: the credit request is edited in a separate dialog and its documents are
             // created from it. Automatic mode runs inside a transaction below.
-            if (Parameter.Automatik == false)
+            if (Fixwerte.Parameter.Automatik == false)
             {
                 btnAbbrechen.IsEnabled = false;
                 btnOK.IsEnabled = false;

@@ -11,11 +11,9 @@ using BLL;
 using DAL;
 using Microsoft.Win32;
 using System.Xml.Serialization;
-using WelneVio.Classes;
 
 using AIT2CouponingData;
 using SelviLia;
-using BLL.Documents;
 using DAL.Util;
 
 namespace WelneVio.Dialoge

@@ -15,12 +15,11 @@ using System.Windows.Xps;
 using System.Windows.Xps.Packaging;
 using SelviLia;
 using WelneVio;
-using WelneVio.Dialoge.CouponDatendienst;
 using BLL;
 using DAL;
 using System.Data.SqlClient;
 using System.Windows.Controls;
-using RalleLioData;
+using AIT2CouponingData;
 
 namespace RalleLio
 {
@@ -290,7 +289,7 @@ namespace RalleLio
                             {
                                 var lstCoupons = boCoupon.GetCoupon();
                                 con.Init();
-                                bOK = con.SyncWawi(lstCoupons, (int)IAnyDBColumn.CouponInhalt.Kundenbin, (int)IAnyDBColumn.CouponInhalt.Opti1Qty, (int)IAnyDBColumn.CouponInhalt.MinBestellwert, (int)IAnyDBColumn.CouponInhalt.MinOpti1Qty, Fixwerte.Parameter.CouponingAktiv, Fixwerte.Parameter.ProduktausloesungAktiv);
+                                bOK = con.SyncWawi(lstCoupons, (int)ExportStatus.Abgelaufen, (int)ExportStatus.AbgelaufenG, (int)ExportStatus.Deaktiviert, (int)ExportStatus.ZuDeaktivieren, Fixwerte.Parameter.CouponingAktiv, Fixwerte.Parameter.ProduktausloesungAktiv);
                                 con.DeInit();
 
                                 if (bOK)
@@ -305,7 +304,7 @@ namespace RalleLio
                         {
                             var lstCoupons = boCoupon.GetCoupon();
                             con.Init();
-                            bOK = con.SyncWawi(lstCoupons, (int)IAnyDBColumn.CouponInhalt.Kundenbin, (int)IAnyDBColumn.CouponInhalt.Opti1Qty, (int)IAnyDBColumn.CouponInhalt.MinBestellwert, (int)IAnyDBColumn.CouponInhalt.MinOpti1Qty, Fixwerte.Parameter.CouponingAktiv, Fixwerte.Parameter.ProduktausloesungAktiv);
+                            bOK = con.SyncWawi(lstCoupons, (int)ExportStatus.Abgelaufen, (int)ExportStatus.AbgelaufenG, (int)ExportStatus.Deaktiviert, (int)ExportStatus.ZuDeaktivieren, Fixwerte.Parameter.CouponingAktiv, Fixwerte.Parameter.ProduktausloesungAktiv);
                             con.DeInit();
                         }
                         else
@@ -353,7 +352,7 @@ namespace RalleLio
                     ExceptionLog.Start();
 
                     if (!InitConnectionStrings(false))
-                        return;
+                        Environment.Exit(2);
 
                     if (CheckDBVersion_Failed(8001))
                     {
@@ -457,7 +456,7 @@ namespace RalleLio
                 if (int.TryParse(e.Args[1], out nMID))
                 {
                     if (!InitConnectionStrings(true))
-                        return;
+                        Environment.Exit(2);
                     if (ViewAccess.SetAVSMandantId(nMID))
                     {
                         MessageBox.Show("OK!\r\naktueller Wert: " + ViewAccess.GetAVSMandantId_TNS());
@@ -801,6 +800,7 @@ namespace RalleLio
                 catch (Exception ex)
                 {
                     MessageBox.Show(ex.ToString());
+                    Environment.Exit(1);
                 }
             }
         }
