@@ -27,6 +27,7 @@ namespace SelviLia
     {
         bool CanUndo { get; }
         bool Undo();
+        bool DoUndo();
     }
 
     /// <summary>

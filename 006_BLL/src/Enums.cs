@@ -32,23 +32,26 @@ namespace BLL
         PruefungNOK = 35
     }
 
+    /// <summary>
+    /// Art der Liste/des Drucks; Namen aus BLL und WelneVio für dieselbe Liste haben denselben Wert.
+    /// </summary>
     public enum ListenArt
     {
-        GutschriftsanforderungDruck,
-        EinzelnachweisDruck,
-        AuswertungsProtokollDruck,
-        CouponDruck,
         Protokoll,
         Coupon,
         Anforderung,
         Einzelnachweise,
-        Einzelnachweis,
         Auswertungsprotokoll,
-        Auswertung,
         Artikelliste,
-        DruckLog,
         ExportFehler,
-        GutschriftsAnforderung
+        CouponDruck = Coupon,
+        DruckLog = Coupon,
+        GutschriftsanforderungDruck = Anforderung,
+        GutschriftsAnforderung = Anforderung,
+        EinzelnachweisDruck = Einzelnachweise,
+        Einzelnachweis = Einzelnachweise,
+        AuswertungsProtokollDruck = Auswertungsprotokoll,
+        Auswertung = Auswertungsprotokoll
     }
 
     public enum PZNTyp

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Security.Cryptography;
-using System.Text;
 using DAL;
 
 namespace BLL
@@ -21,15 +20,11 @@ namespace BLL
         private static AIT2COUPEntities _en;
 
         /// <summary>
-        /// SHA1 über Text + Salt (UTF-8), als Hex-Großbuchstaben. Signiert auch die Datendienst-Dateien.
+        /// Gesalzener Hash (SelsaVio.DALH.GenerateHash, mit dem auch der Dienst die Datendienst-Dateien prüft).
         /// </summary>
         public static string GeneratePasswordHash(string text, string salt)
         {
-            using (SHA1 sha = SHA1.Create())
-            {
-                byte[] hash = sha.ComputeHash(Encoding.UTF8.GetBytes((text ?? "") + (salt ?? "")));
-                return BitConverter.ToString(hash).Replace("-", "");
-            }
+            return SelsaVio.DALH.GenerateHash(text, salt);
         }
 
         /// <summary>

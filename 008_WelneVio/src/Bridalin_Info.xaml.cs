@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Input;
@@ -36,8 +37,9 @@ namespace WelneVio
             try
             {
                 string cLLDatum = "05.04.2022 08:43:20".Split(' ')[0];
-                txtAITCopyright.Text = txtAITCopyright.Text.Replace("BISDAT", cLLDatum.Substring(cLLDatum.Length - 4));
-                txtQUAVABEXCopyright.Text = txtQUAVABEXCopyright.Text.Replace("BISDAT", cLLDatum.Substring(cLLDatum.Length - 4));
+                // Only the Runs are changed: setting TextBlock.Text would drop the Hyperlinks.
+                foreach (Run r in txtAITCopyright.Inlines.Concat(txtQUAVABEXCopyright.Inlines).OfType<Run>())
+                    r.Text = r.Text.Replace("BISDAT", cLLDatum.Substring(cLLDatum.Length - 4));
             }
             catch (Exception err)
             {

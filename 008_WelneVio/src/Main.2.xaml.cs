@@ -559,19 +559,19 @@ namespace WelneVio
             for (int i = 0; i < posList.Count; i++)
             {
                 Beleg s = posList[i];
-                if (s.VerrechnungTyp == (byte)CouponingData.enumVerrechnungTyp.Keine)
+                if (s.VerrechnungTyp == (byte)VerrechnungsTyp.Keine)
                 {
                     s.TypUI = "Kein";
                 }
-                else if (s.VerrechnungTyp == (byte)CouponingData.enumVerrechnungTyp.Mail)
+                else if (s.VerrechnungTyp == (byte)VerrechnungsTyp.Mail)
                 {
                     s.TypUI = "Mail";
                 }
-                else if (s.VerrechnungTyp == (byte)CouponingData.enumVerrechnungTyp.Webservice)
+                else if (s.VerrechnungTyp == (byte)VerrechnungsTyp.Webservice)
                 {
                     s.TypUI = "Webservice";
                 }
-                else if (s.VerrechnungTyp == (byte)CouponingData.enumVerrechnungTyp.Papier)
+                else if (s.VerrechnungTyp == (byte)VerrechnungsTyp.Papier)
                 {
                     s.TypUI = "Papier";
                 }

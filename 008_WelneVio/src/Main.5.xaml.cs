@@ -775,7 +775,7 @@ namespace WelneVio
         {
             dtUnternehmenStamm.Stop();
             UnternehmensPflege.InitializeFields(_currentUnternehmen, detailsUnternehmen);
-            detailsCoupon.HideButtons();
+            detailsUnternehmen.HideDescriptions();
         }
         
         private void listBoxBenutzer_EditElement(object sender, RoutedEventArgs e)

@@ -612,7 +612,7 @@ namespace WelneVio
                 process.StartInfo.FileName = RalleLio.App.GetAssemblyPath() + "\\QuasaLix.exe";
                 // The paths are wrapped in quotes because the assembly path and the handbook file
                 // name may contain spaces.
-                process.StartInfo.Arguments = " /zip=\"" + RalleLio.App.GetAssemblyPath() + "\\JALVORA Couponing Handbuch.zip\"  /url=\"" + URLSuffix + "\" /log=\"" + LogPfad + "\"";
+                process.StartInfo.Arguments = " /zip=\"" + RalleLio.App.GetAssemblyPath() + "\\" + Fixwerte.HILFEZIP + "\"  /url=\"" + URLSuffix + "\" /log=\"" + LogPfad + "\"";
 
                 Logging.WriteMessage("QuasaLix", "Aufruf QuasaLix: \"" + process.StartInfo.FileName + "\" " + process.StartInfo.Arguments);
 

@@ -385,7 +385,7 @@ namespace WelneVio
 						var b = new Beleg();
 						b.Aktion = en.Aktion.FirstOrDefault();
 						b.Abwickler = en.Unternehmen.FirstOrDefault();
-						b.VerrechnungTyp = (int) VerrechnungType.GS;
+						b.VerrechnungTyp = (int) VerrechnungsTyp.GS;
 						// The loop bound is drawn again on every pass, so the number of positions
 						// is random and not a fixed draw of 1 to 119.
 						for (int i = 0; i < new Random().Next(1, 120); i++)

@@ -646,7 +646,7 @@ namespace RalleLio
                 // shows a UI and /ngennoui does not. The process is killed right afterwards.
                 NGenHelper.DoNGen(new List<string>() { DALFixwerte.MAIN_EXE, 
                     "SelviLia.dll",
-                    "RalleLioData.dll",
+                    "AIT2CouponingData.dll",
                     "BLL.dll",
                     "DAL.dll",
                     "ICSharpCode.SharpZipLib.dll",
@@ -865,7 +865,7 @@ namespace RalleLio
         private static bool DoUnternehmenCompare(bool bSuccessDatendienstStart, DatendienstManager.DatendienstImportResult result, AIT2COUPEntities en)
         {
             var lstUnternehmen = DatendienstManager.GetComparedUnternehmenList(result);
-            lstUnternehmen = lstUnternehmen.Where(n => n.SyncStatus != SyncState.None || n.SyncStatusUnternehmenAP != SyncState.None).ToList();
+            lstUnternehmen = lstUnternehmen.Where(n => n.SyncStatus != SyncState.Identical || n.SyncStatusUnternehmenAP != SyncState.Identical).ToList();
 
             if (lstUnternehmen.Count > 0)
             {
@@ -896,7 +896,7 @@ namespace RalleLio
         private static bool DoAktionenCompare(bool bSuccessDatendienstStart, DatendienstManager.DatendienstImportResult result, AIT2COUPEntities en)
         {
             var lstAktionen = DatendienstManager.GetComparedAktionenList(result);
-            lstAktionen = lstAktionen.Where(n => n.SyncStatus != SyncState.None).ToList();
+            lstAktionen = lstAktionen.Where(n => n.SyncStatus != SyncState.Identical).ToList();
 
             if (lstAktionen.Count > 0)
             {
@@ -923,7 +923,7 @@ namespace RalleLio
         private static bool DoSMCompare(bool bSuccessDatendienstStart, DatendienstManager.DatendienstImportResult result, AIT2COUPEntities en)
         {
             var lstCoupon = DatendienstManager.GetComparedCouponList(result);
-            lstCoupon = lstCoupon.Where(n => n.SyncStatus != SyncState.None || n.SyncStatusCouponInhalt != SyncState.None || n.SyncStatusCouponCode != SyncState.None).ToList();
+            lstCoupon = lstCoupon.Where(n => n.SyncStatus != SyncState.Identical || n.SyncStatusCouponInhalt != SyncState.Identical || n.SyncStatusCouponCode != SyncState.Identical).ToList();
 
             if (lstCoupon.Count > 0)
             {
