@@ -3,7 +3,7 @@ namespace DAL
     /// <summary>
     /// Codes für Protokoll.Typ (fern von den im Code direkt verwendeten 11, 30, 35, 36, 50, 51, 71, 72, 10007, 15005, 15006).
     /// </summary>
-    public enum ProtokollTyp { Fehler = 3, DeaktiviereAktion = 40, ReAktiviereAktion = 41, DeaktiviereUnternehmen = 42, ReAktiviereUnternehmen = 43, DeleteAktion = 44, DeleteCoupon = 45, AutoExportAnstoss = 60, AutoExportAusfuehrung = 61, AutoExportFehler = 62, AutoExportVerzoegerung = 63 }
+    public enum ProtokollTyp { Fehler = 3, DeaktiviereAktion = 40, ReAktiviereAktion = 41, DeaktiviereUnternehmen = 42, ReAktiviereUnternehmen = 43, DeleteAktion = 44, DeleteCoupon = 45, DeaktiviereCoupon = 46, ReAktiviereCoupon = 47, AutoExportAnstoss = 60, AutoExportAusfuehrung = 61, AutoExportFehler = 62, AutoExportVerzoegerung = 63 }
 
     /// <summary>
     /// Priorität eines Protokolleintrags (wie BLL Info/Error).

@@ -438,9 +438,9 @@ namespace WelneVio
                     sm.IstAktivApo = !bDeaktivieren;
                     coupbo.UpdateCoupon(sm);
                     if (bDeaktivieren)
-                        Utils.LogWithNewEntities("Der Coupon '" + sm.Bezeichnung + "' (PZN: " + sm.PZN + ") wurde deaktiviert.", (int)ProtokollTyp.DeaktiviereAktion);
+                        Utils.LogWithNewEntities("Der Coupon '" + sm.Bezeichnung + "' (PZN: " + sm.PZN + ") wurde deaktiviert.", (int)ProtokollTyp.DeaktiviereCoupon);
                     else
-                        Utils.LogWithNewEntities("Der Coupon '" + sm.Bezeichnung + "' (PZN: " + sm.PZN + ") wurde reaktiviert.", (int)ProtokollTyp.ReAktiviereAktion);
+                        Utils.LogWithNewEntities("Der Coupon '" + sm.Bezeichnung + "' (PZN: " + sm.PZN + ") wurde reaktiviert.", (int)ProtokollTyp.ReAktiviereCoupon);
                     mcb.Stammdaten_LoadCouponListe();
                 }
             }
