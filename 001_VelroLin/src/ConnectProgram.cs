@@ -38,7 +38,7 @@ namespace VelroLin
             // process at once, so the code below never runs.
             if (args.Length == 0)
             {
-                MessageBox.Show("Bitte starten Sie die normale Programmversion mittels \"DALTATRO2 Couponing.exe\"", Consts.PROGTITLE);
+                MessageBox.Show("Bitte starten Sie die normale Programmversion mittels \"" + DALFixwerte.MAIN_EXE + "\"", Consts.PROGTITLE);
                 Process.GetCurrentProcess().Kill();
             }
             Logging.Start();
