@@ -9,8 +9,8 @@ namespace Ribbon
     /// </summary>
     public class RibbonRadioButton : RadioButton
     {
-        public static readonly DependencyProperty LabelProperty = DependencyProperty.Register("Label", typeof(string), typeof(RibbonRadioButton));
-        public static readonly DependencyProperty ImageProperty = DependencyProperty.Register("Image", typeof(Brush), typeof(RibbonRadioButton));
+        public static readonly DependencyProperty LabelProperty = RibbonButton.LabelProperty.AddOwner(typeof(RibbonRadioButton));
+        public static readonly DependencyProperty ImageProperty = RibbonButton.ImageProperty.AddOwner(typeof(RibbonRadioButton));
 
         static RibbonRadioButton()
         {
