@@ -18,8 +18,6 @@ namespace DAL
 	[Serializable()]
 	public class CouponCode : EntityObject
 	{
-		public const string CODETYP_DATAMATRIX = DALFixwerte.CODETYP_DATAMATRIX;
-
 		/// <summary>
 		/// Set by CodeToUpper on first use. It is not an EDM property, so it is never loaded or
 		/// saved.

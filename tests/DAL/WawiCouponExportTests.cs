@@ -3,8 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using System.Data.Objects.DataClasses;
-using System.Reflection;
 using DAL;
 using Xunit;
 
@@ -16,17 +14,12 @@ namespace Tests.DAL
 
         static Coupon NewCoupon(Guid guid, string bez)
         {
-            var c = new Coupon
+            return new Coupon
             {
                 DatendienstGuid = guid, PZN = "1234567", Bezeichnung = bez, Von = new DateTime(2024, 1, 1), Bis = new DateTime(2024, 12, 31),
                 IstAktivApo = true, ProduktausloesungApo = true,
                 Initiator = new Unternehmen { Bezeichnung = "Initiator" }, Abwickler = new Unternehmen { Bezeichnung = "Abwickler" }
             };
-            // As if read through the context: the references count as loaded, so EnsureLoad does not query.
-            var loaded = typeof(RelatedEnd).GetField("_isLoaded", BindingFlags.NonPublic | BindingFlags.Instance);
-            loaded.SetValue(c.InitiatorReference, true);
-            loaded.SetValue(c.AbwicklerReference, true);
-            return c;
         }
 
         [Theory]

@@ -50,14 +50,6 @@ namespace Tests.QuasaLix
             }
         }
 
-        [Fact]
-        public void FehlendesZipGibtExitCode13()
-        {
-            var server = new Server(null, Path.Combine(Dir, "fehlt.zip"));
-            Assert.Throws<ApplicationException>(() => server.InitServer());
-            Assert.Equal(13, server.ExitCode);
-        }
-
         // Der Start wie ihn das Hauptprogramm aufruft; WinForms braucht unter Mono ein X-Display.
         [Fact]
         public void StartMitFehlendemZipEndetMit13()
