@@ -81,7 +81,7 @@ namespace BLL
 
         public void KennwortZuruecksetzen(Benutzer b)
         {
-            PermissionManager.SetPassword(b, STANDARDKENNWORT);
+            PermissionManager.ChangePassword(b, STANDARDKENNWORT);
             en.SaveChanges();
             Utils.LogWithNewEntities("Das Kennwort des Benutzers '" + b.BenutzerName + "' wurde zurückgesetzt.", Logtype.Warning);
         }

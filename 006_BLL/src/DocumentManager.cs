@@ -34,11 +34,6 @@ namespace BLL
         }
 
         /// <summary>
-        /// Stores the bytes first, then creates a document inside a new assignment that is marked
-        /// as queued. Both are only added to the context; nothing is saved until the caller saves
-        /// en.
-        /// </summary>
-        /// <summary>
         /// Dokumenttypen (Dokument.Typ).
         /// </summary>
         public static class DocTypes
@@ -46,6 +41,11 @@ namespace BLL
             public const string XPS = DOKUMENTTYP_XPS;
         }
 
+        /// <summary>
+        /// Stores the bytes first, then creates a document inside a new assignment that is marked
+        /// as queued. Both are only added to the context; nothing is saved until the caller saves
+        /// en.
+        /// </summary>
         public static DokumentZuordnung AddDocumentWithNewZuordnung(AIT2COUPEntities en, byte[] data, string type, int Pages, int Rotation = 0)
         {
             DocumentStore.DBDokumentStoreResult storeResult = DocumentStore.AddToStore(en, data);

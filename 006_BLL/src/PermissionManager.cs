@@ -127,11 +127,6 @@ namespace BLL
         /// </summary>
         public static void ChangePassword(Benutzer b, string password)
         {
-            SetPassword(b, password);
-        }
-
-        internal static void SetPassword(Benutzer b, string password)
-        {
             byte[] saltBytes = new byte[4];
             using (RandomNumberGenerator rng = RandomNumberGenerator.Create())
                 rng.GetBytes(saltBytes);

@@ -68,13 +68,6 @@ namespace BLL
         /// </summary>
         public static void LogWithEntities(string text, int typ, int maxGANr, int maxPosNr, AIT2COUPEntities en, bool bSave = true)
         {
-            en.AddToProtokoll(NewProtokoll(text, typ, maxGANr, maxPosNr, en.Benutzer));
-            if (bSave)
-                en.SaveChanges();
-        }
-
-        internal static Protokoll NewProtokoll(string text, int typ, int maxGANr, int maxPosNr, IQueryable<Benutzer> benutzer)
-        {
             Protokoll p = new Protokoll();
             p.Zeitpunkt = DateTime.Now;
             p.Detailtext = text;
@@ -85,9 +78,11 @@ namespace BLL
             if (PermissionManager.CurrentUser != null)
             {
                 int nr = PermissionManager.CurrentUser.BenutzerNr;
-                p.Benutzer = benutzer.FirstOrDefault(n => n.BenutzerNr == nr);
+                p.Benutzer = en.Benutzer.FirstOrDefault(n => n.BenutzerNr == nr);
             }
-            return p;
+            en.AddToProtokoll(p);
+            if (bSave)
+                en.SaveChanges();
         }
 
         public static string GetTypText(int? typ)

@@ -21,7 +21,7 @@ using WelneVio.Dialoge;
 
 namespace WelneVio
 {
-    public partial class Main : Ribbon.Ribbon.RibbonWindow
+    public partial class Main
     {
         #region Druckvorschau
 

@@ -36,7 +36,7 @@ namespace Ribbon.Ribbon
             this.SourceInitialized += (s, e) =>
             {
                 HwndSource.FromHwnd(new WindowInteropHelper(this).Handle).AddHook(WndProc);
-                if (_EnableGlass) ExtendGlass();
+                ExtendGlass();
             };
         }
 
@@ -58,7 +58,7 @@ namespace Ribbon.Ribbon
             set
             {
                 _EnableGlass = value;
-                if (value) ExtendGlass();
+                ExtendGlass();
             }
         }
 

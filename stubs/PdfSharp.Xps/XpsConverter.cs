@@ -17,12 +17,6 @@ namespace PdfSharp.Xps
     {
         private const double DPI = 150;
 
-        public static void Convert(string xpsFilename, string pdfFilename, int docIndex)
-        {
-            using (var xps = new XpsDocument(xpsFilename, FileAccess.Read))
-                Convert(xps, pdfFilename, docIndex);
-        }
-
         public static void Convert(XpsDocument xpsDocument, string pdfFilename, int docIndex)
         {
             DocumentPaginator paginator = xpsDocument.GetFixedDocumentSequence().DocumentPaginator;

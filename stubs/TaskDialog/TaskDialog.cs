@@ -6,11 +6,11 @@ using System.Windows.Controls;
 
 namespace TaskDialogInterop
 {
-    public enum VistaTaskDialogIcon { None, Information, Warning, Error, Shield }
+    public enum VistaTaskDialogIcon { None, Information }
 
     public enum TaskDialogCommonButtons { None, Cancel }
 
-    public enum TaskDialogSimpleResult { None, Ok, Cancel, Command }
+    public enum TaskDialogSimpleResult { Cancel, Command }
 
     public class TaskDialogOptions
     {

@@ -48,7 +48,7 @@ namespace Tests.BLL
         public void KennwortHashUndPruefung()
         {
             var b = new Benutzer { BenutzerName = "meier" };
-            PermissionManager.SetPassword(b, "geheim");
+            PermissionManager.ChangePassword(b, "geheim");
             Assert.NotEqual("geheim", b.Passwort);
             Assert.Equal(PermissionManager.GeneratePasswordHash("geheim", b.Salt), b.Passwort);
 

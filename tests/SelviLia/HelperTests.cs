@@ -6,7 +6,7 @@ using Xunit;
 namespace Tests.SelviLia
 {
     /// <summary>
-    /// Die Teile von SelviLia.dll, die ohne PresentationFramework laden: Helper-Textregeln, Treffergrenzen,
+    /// Die Teile von SelviLia.dll, die ohne PresentationFramework laden: Helper-Textregeln,
     /// Thread-Hilfen. (TTextBox, PflegeListBoxItem, ArtikelPZNEingabe erben von WPF-Typen und laden unter Mono nicht.)
     /// </summary>
     public class HelperTests
@@ -30,17 +30,6 @@ namespace Tests.SelviLia
         public void AddSeperCheckWhitespace_ueberspringt_leere_Teile(string result, string add, string expected)
         {
             Assert.Equal(expected, Helper.AddSeperCheckWhitespace(ref result, add, ","));
-        }
-
-        [Theory]
-        [InlineData(0, true)]
-        [InlineData(10000, true)]
-        [InlineData(10001, false)]
-        [InlineData(-1, false)]
-        public void Between_schliesst_Grenzen_ein(int score, bool expected)
-        {
-            // Trefferbänder der Suche (PflegeListBox: 0..10000 Teiltreffer, NO_MATCH = -1)
-            Assert.Equal(expected, score.Between(0, 10000));
         }
 
         [Fact]

@@ -13,21 +13,13 @@ namespace SelviLia.PflegeControls
     /// Auswahlfeld mit Suche über PflegeListBoxItems (gleiche Trefferregeln wie die PflegeListBox):
     /// Tippen filtert die Liste im Popup, Enter oder Klick übernimmt; "Neu anlegen..." ruft CreateNewElement.
     /// </summary>
-    public class TExtendedAutoCompleteBox : UserControl, IDefaultable
+    public class TExtendedAutoCompleteBox : UserControl
     {
         public delegate object CreateNewEventHandler(object sender, string searchText);
         public event CreateNewEventHandler CreateNewElement;
 
         public class AcbSelectionChangedEventArgs : EventArgs
         {
-            public AcbSelectionChangedEventArgs(PflegeListBoxItem oldItem, PflegeListBoxItem newItem)
-            {
-                OldItem = oldItem;
-                NewItem = newItem;
-            }
-
-            public PflegeListBoxItem OldItem { get; private set; }
-            public PflegeListBoxItem NewItem { get; private set; }
         }
 
         private readonly TextBox _Text = new TextBox();
@@ -35,8 +27,6 @@ namespace SelviLia.PflegeControls
         private readonly Popup _Popup = new Popup { StaysOpen = false, Placement = PlacementMode.Bottom };
         private IEnumerable _ItemsSource;
         private PflegeListBoxItem _SelectedItem;
-        private PflegeListBoxItem _Default;
-        private bool _InDefaultValueChange;
         private bool _InSetText;
 
         public TExtendedAutoCompleteBox()
@@ -175,38 +165,10 @@ namespace SelviLia.PflegeControls
                 Select(_SelectedItem);
         }
 
-        #region IDefaultable
-        public object GetCurrentValue()
-        {
-            return _SelectedItem;
-        }
-
-        public object GetDefault()
-        {
-            return _Default;
-        }
-
-        public void ResetValue_ToDefaultValue()
-        {
-            Select(_Default);
-        }
-
+        /// <summary>Ohne Auswahl steht das Feld auf seiner Vorgabe.</summary>
         public bool IsValue_DefaultValue()
         {
-            return _InDefaultValueChange || ReferenceEquals(_SelectedItem, _Default);
+            return _SelectedItem == null;
         }
-
-        /// <summary>Die Auswahl, die bis EndDefaultValueChange gesetzt wird, gilt als Vorgabe.</summary>
-        public void BeginDefaultValueChange()
-        {
-            _InDefaultValueChange = true;
-        }
-
-        public void EndDefaultValueChange()
-        {
-            _InDefaultValueChange = false;
-            _Default = _SelectedItem;
-        }
-        #endregion
     }
 }

@@ -97,7 +97,6 @@ namespace WelneVio.Dialoge
             var initiator = en.Unternehmen.FirstOrDefault(n => n.Grosshandelskennung == InitiatorCode);
             if (initiator != null)
                 p.acbInitiator.SetSelectedItemContentByKey((Unternehmen n) => n.UnternehmenNr, initiator.UnternehmenNr);
-            ShowListen();
             p.ValidateAndFormatAll();
         }
 
@@ -124,13 +123,6 @@ namespace WelneVio.Dialoge
             p.btnDelStrichcode.Click += (s, e) => { if (p.lstCodeliste.SelectedItem is CouponCode cc) { lstCodes.Remove(cc); ShowListen(); } };
             p.acbCodeTyp.ItemsSource = ControlHelper.ToPflegeList(DALFixwerte.GetCodeTypes(), "Bezeichnung", null);
 
-            Loaded += (s, e) =>
-            {
-                gridRoot.LayoutTransform = LayoutTransform;
-                ResizeMode = System.Windows.ResizeMode.CanResize;
-                MinWidth = 550 * ZoomFactor;
-                MaxWidth = 550 * ZoomFactor;
-            };
             Thread thr = new Thread(() =>
             {
                 Thread.Sleep(250);
@@ -149,6 +141,10 @@ namespace WelneVio.Dialoge
 
         private void TDialogWindow_Loaded(object sender, RoutedEventArgs e)
         {
+            gridRoot.LayoutTransform = LayoutTransform;
+            ResizeMode = System.Windows.ResizeMode.CanResize;
+            MinWidth = 550 * ZoomFactor;
+            MaxWidth = 550 * ZoomFactor;
             ShowListen();
         }
 
