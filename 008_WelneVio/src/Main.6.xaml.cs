@@ -16,6 +16,8 @@ using SelviLia;
 using BLL;
 using DAL;
 using WebDAL;
+using BLL.WebBO;
+using WebDAL.Translator;
 using BLL.Events;
 using AIT2CouponingData.ScanDAL;
 using SelviLia.PflegeControls;
@@ -729,14 +731,32 @@ namespace WelneVio
 
         /// <summary>
         /// Überträgt eine Gutschriftsanforderung per Web: null = nicht gesendet, false = Fehler,
-        /// true = gesendet (UebertragungenWebservice + 1). Der Herbapoint-Dienst (WebDAL.SAPConnection)
-        /// bietet nur Lieferübersicht und Lieferbestätigung an; für Gutschriftsanforderungen ist
-        /// keine Operation definiert, daher wird nichts gesendet.
+        /// true = gesendet (UebertragungenWebservice + 1). Jeder Versuch setzt StatusLetzteUebertragung.
+        /// Einzeln wird vor einer erneuten Übertragung nachgefragt.
         /// </summary>
         private bool? UebertrageBelegPerWeb(Beleg beleg, out string meldung, bool einzeln)
         {
-            meldung = "Der Herbapoint-Dienst bietet keine Übertragung von Gutschriftsanforderungen an.";
-            return null;
+            meldung = "";
+            if (beleg.VerrechnungTyp != (int)VerrechnungsTyp.Webservice)
+            {
+                meldung = "Der Abwickler rechnet nicht per Web ab.";
+                return null;
+            }
+            if (einzeln && beleg.UebertragungenWebservice > 0
+                && MessageBoxResult.Yes != TMessageBox.Show("Die Gutschriftsanforderung " + beleg.BelegNummerWithFlag + " wurde bereits per Web übertragen. Möchten Sie sie erneut senden?", "Gutschein Clearing", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No))
+                return null;
+
+            bool erfolg;
+            using (new CursorManager(this, true))
+                erfolg = GutschriftsanforderungBO.Uebertrage(beleg, out meldung);
+
+            var objCtx = beleg.GetContext();
+            objCtx.Refresh(System.Data.Objects.RefreshMode.StoreWins, beleg);
+            beleg.StatusLetzteUebertragung = erfolg ? Beleg.HC_STATUS_OK : Beleg.HC_STATUS_FEHLER;
+            if (erfolg)
+                beleg.UebertragungenWebservice++;
+            objCtx.SaveChanges();
+            return erfolg;
         }
 
         private void WebStatusAnzeigen(bool? result, string belegNr, string meldung)

@@ -4,11 +4,12 @@ using System.Web.Services.Protocols;
 using WebDAL.GET;
 using WebDAL.SAPCoupon;
 using WebDAL.SAPDeliveryOverview;
+using WebDAL.Translator;
 
 namespace WebDAL
 {
     /// <summary>
-    /// Verbindung zu den SAP-Webservices (Lieferübersicht, Lieferbestätigung) für eine Apotheke (IDF).
+    /// Verbindung zu den SAP-Webservices (Lieferübersicht, Lieferbestätigung, Gutschriftsanforderung) für eine Apotheke (IDF).
     /// </summary>
     public class SAPConnection : IDisposable
     {
@@ -65,6 +66,14 @@ namespace WebDAL
                 AllPositionsOk = allPositionsOk,
                 ConfirmationDate = confDatum
             });
+        }
+
+        /// <summary>
+        /// Sendet eine Gutschriftsanforderung an den Coupon-Abrechnungsdienst.
+        /// </summary>
+        public void SendeGutschriftsanforderung(DAL.Beleg beleg)
+        {
+            _Coupon.CouponCreditRequest_O(BelegTranslator.ToCreditRequest(beleg, _IDF));
         }
 
         public void Dispose()

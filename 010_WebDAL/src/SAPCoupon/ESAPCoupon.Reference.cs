@@ -59,6 +59,13 @@ namespace WebDAL.SAPCoupon {
         }
         
         /// <remarks/>
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://sap.com/xi/WebService/soap1.1", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Bare)]
+        public void CouponCreditRequest_O([System.Xml.Serialization.XmlElementAttribute(Namespace="urn:sap:couponsettlement")] CouponCreditRequest CouponCreditRequest) {
+            this.Invoke("CouponCreditRequest_O", new object[] {
+                        CouponCreditRequest});
+        }
+        
+        /// <remarks/>
         public new void CancelAsync(object userState) {
             base.CancelAsync(userState);
         }
@@ -84,5 +91,56 @@ namespace WebDAL.SAPCoupon {
         
         /// <remarks/>
         public System.DateTime ConfirmationDate { get; set; }
+    }
+    
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.6.1038.0")]
+    [System.SerializableAttribute()]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="urn:sap:couponsettlement")]
+    public partial class CouponCreditRequest {
+        
+        /// <remarks/>
+        public string CustomerId { get; set; }
+        
+        /// <remarks/>
+        public string CreditRequestNumber { get; set; }
+        
+        /// <remarks/>
+        public System.DateTime Date { get; set; }
+        
+        /// <remarks/>
+        public decimal Sum { get; set; }
+        
+        /// <remarks/>
+        public string WholesalerId { get; set; }
+        
+        /// <remarks/>
+        public string Campaign { get; set; }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlElementAttribute("Position")]
+        public CouponCreditRequestPosition[] Positions { get; set; }
+    }
+    
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.6.1038.0")]
+    [System.SerializableAttribute()]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="urn:sap:couponsettlement")]
+    public partial class CouponCreditRequestPosition {
+        
+        /// <remarks/>
+        public int PositionNumber { get; set; }
+        
+        /// <remarks/>
+        public int CouponNumber { get; set; }
+        
+        /// <remarks/>
+        public string PZN { get; set; }
+        
+        /// <remarks/>
+        public decimal Quantity { get; set; }
+        
+        /// <remarks/>
+        public decimal Value { get; set; }
     }
 }
