@@ -36,8 +36,8 @@ namespace BLL
         }
 
         /// <summary>
-        /// Legt den Benutzer "superuser" an, wenn es ihn nicht gibt. Er erhält ein zufälliges, unbekanntes Kennwort:
-        /// anmelden kann er sich erst, wenn ein Kennwort gesetzt wurde.
+        /// Legt den Benutzer "superuser" an, wenn es ihn nicht gibt. Er erhält das Standardkennwort wie ein neuer
+        /// oder zurückgesetzter Benutzer und ändert es nach der ersten Anmeldung unter "Kennwort ändern".
         /// </summary>
         public static void CheckCreateSuperuser()
         {
@@ -46,15 +46,10 @@ namespace BLL
                 if (en.Benutzer.Any(n => n.BenutzerName == SUPERUSER))
                     return;
 
-                byte[] rnd = new byte[32];
-                using (RandomNumberGenerator rng = RandomNumberGenerator.Create())
-                    rng.GetBytes(rnd);
-
                 Benutzer b = new Benutzer();
                 b.BenutzerName = SUPERUSER;
                 b.IstSuperUser = true;
-                b.Salt = GeneratePasswordHash(Convert.ToBase64String(rnd, 0, 16), "");
-                b.Passwort = GeneratePasswordHash(Convert.ToBase64String(rnd, 16, 16), b.Salt);
+                ChangePassword(b, BenutzerBO.STANDARDKENNWORT);
                 b.AngelegtAm = DateTime.Now;
                 en.AddToBenutzer(b);
                 en.SaveChanges();

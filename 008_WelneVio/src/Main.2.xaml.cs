@@ -510,6 +510,8 @@ namespace WelneVio
                     mcb.ResetUIAfterLogin();
                     SetTitle();
                     SPAccess.SetLastLogin(PermissionManager.CurrentUser.BenutzerNr);
+                    if (!Fixwerte.NoSAPConfUpload)
+                        UploadManager.StartThread();
                 }
             }
             catch (Exception ex)

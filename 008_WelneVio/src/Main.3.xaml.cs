@@ -329,6 +329,7 @@ namespace WelneVio
 
 			lstRibbonRadioButtonTabItemZuordnung.Add(new TabZuordnung(rrbDatenbestand, rtSystem, tcSystemMain, tiDatenbestand, LoadDatenbestand, focusedElement: mcb._fmDatenbestand));
 			lstRibbonRadioButtonTabItemZuordnung.Add(new TabZuordnung(rrbProtokoll, rtSystem, tcSystemMain, tiProtokoll, (Action)LoadProtokollListe, focusedElement: mcb._fmProtokoll));
+			lstRibbonRadioButtonTabItemZuordnung.Add(new TabZuordnung(rrbLieferbestaetigungen, rtSystem, tcSystemMain, tiLieferbestaetigungen, null));
 
 			#endregion System
 		}

@@ -590,6 +590,11 @@ namespace WelneVio
             SelectTabAndLoadData(rrbDatenbestand);
         }
 
+        private void rrbLieferbestaetigungen_Checked(object sender, RoutedEventArgs e)
+        {
+            SelectTabAndLoadData(rrbLieferbestaetigungen);
+        }
+
         private void datenUebernahme_FailureReportGenerated(object sender, AltdatenEventArgs e)
         {
             ShowCreatedDocument(sender, new ListenEventArgs(e.Dokument));

@@ -476,6 +476,10 @@ namespace WelneVio
             mcb.DokumentQueues_Init();
             #endregion DocQueues
 
+            #region Lieferbestätigungen
+            ucConfUpload.Init();
+            #endregion Lieferbestätigungen
+
             #region Permission & Security
             // A superuser must exist before permissions are evaluated and the login is shown.
             PermissionManager.CheckCreateSuperuser();
