@@ -1,11 +1,8 @@
 using System;
-using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
-using System.Threading.Tasks;
 using BLL.WebBO;
 using DAL;
+using Tests.WebDAL;
 using Xunit;
 
 namespace Tests.BLL
@@ -20,39 +17,19 @@ namespace Tests.BLL
 
         static bool Sende(int status, string antwort, out string meldung, out string auth, out string anfrage)
         {
-            TcpListener frei = new TcpListener(IPAddress.Loopback, 0);
-            frei.Start();
-            string url = "http://localhost:" + ((IPEndPoint)frei.LocalEndpoint).Port + "/upload/coupon/";
-            frei.Stop();
-            global::AIT2CouponingData.Fixwerte.Parameter = new Parameter { WebserviceURL = url, WebserviceIDF = "1234567", WebserviceUser = "apo", WebservicePassword = "geheim" };
-
             var beleg = new Beleg { BelegNummer = 105, Flag = 2, Datum = new DateTime(2026, 11, 30), Summe = 12.5m, VerrechnungTyp = 5,
                 Abwickler = new Unternehmen { UnternehmenNr = 1, Grosshandelskennung = "GH42" } };
             beleg.Position.Add(new Position { PositionsNummer = 1, PZN = "1111111", Menge = 2, Verrechnungswert = 10m, Coupon = new Coupon { CouponNr = 7 } });
             beleg.Position.Add(new Position { PositionsNummer = 2, PZN = "3333333", Menge = 1, Verrechnungswert = 2.5m });
 
-            using (HttpListener server = new HttpListener())
+            string m = null;
+            bool erfolg = LoopbackService.Call("/upload/coupon/", status, antwort, url =>
             {
-                server.Prefixes.Add(url);
-                server.Start();
-                string a = null, q = null;
-                Task t = Task.Run(() =>
-                {
-                    HttpListenerContext ctx = server.GetContext();
-                    a = ctx.Request.Headers["Authorization"];
-                    q = new StreamReader(ctx.Request.InputStream).ReadToEnd();
-                    ctx.Response.StatusCode = status;
-                    ctx.Response.ContentType = "text/xml";
-                    byte[] b = Encoding.UTF8.GetBytes(antwort);
-                    ctx.Response.OutputStream.Write(b, 0, b.Length);
-                    ctx.Response.Close();
-                });
-                bool erfolg = GutschriftsanforderungBO.Uebertrage(beleg, out meldung);
-                t.Wait(5000);
-                auth = a;
-                anfrage = q;
-                return erfolg;
-            }
+                global::AIT2CouponingData.Fixwerte.Parameter = new Parameter { WebserviceURL = url, WebserviceIDF = "1234567", WebserviceUser = "apo", WebservicePassword = "geheim" };
+                return GutschriftsanforderungBO.Uebertrage(beleg, out m);
+            }, out auth, out anfrage);
+            meldung = m;
+            return erfolg;
         }
 
         [Fact]
