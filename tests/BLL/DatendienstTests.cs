@@ -66,5 +66,15 @@ namespace Tests.BLL
             Assert.StartsWith("Die Datei ist beschädigt!", res.Exception);
             Assert.Null(res.lstAktionen);
         }
+
+        /// <summary>
+        /// Die PV-Schalter des Hauptprogramms (/ddpvfull, /ddpvincr) übergeben DDInfoTyp an InsertPV, das mit den Konstanten des DatendienstManagers vergleicht.
+        /// </summary>
+        [Fact]
+        public void PVTypenDesHauptprogrammsPassenZumDatendienstManager()
+        {
+            Assert.Equal(DatendienstManager.TYP_PV_VOLL, (int)global::AIT2CouponingData.DDInfoTyp.PV_Full);
+            Assert.Equal(DatendienstManager.TYP_PV_INKRE, (int)global::AIT2CouponingData.DDInfoTyp.PV_Incr);
+        }
     }
 }
