@@ -12,16 +12,25 @@ namespace BLL
     public static class SAPBO
     {
         /// <summary>
+        /// Verbindung zu den SAP-Webservices mit IDF, Benutzer, Kennwort und URL aus den Parametern.
+        /// </summary>
+        internal static SAPConnection Verbinde()
+        {
+            Parameter p = AIT2CouponingData.Fixwerte.Parameter;
+            SAPConnection conn = new SAPConnection();
+            conn.Init(p.WebserviceIDF, p.WebserviceUser, p.WebservicePassword, p.WebserviceURL);
+            return conn;
+        }
+
+        /// <summary>
         /// Setzt ConfStatus: UPLOAD_OK bzw. UPLOAD_DIFFERENT (nicht alle Positionen ok), bei Fehlern des Dienstes ERROR_UPLOAD.
         /// </summary>
         public static void BestaetigeLieferung(BelegConf beleg)
         {
-            Parameter p = AIT2CouponingData.Fixwerte.Parameter;
             try
             {
-                using (SAPConnection conn = new SAPConnection())
+                using (SAPConnection conn = Verbinde())
                 {
-                    conn.Init(p.WebserviceIDF, p.WebserviceUser, p.WebservicePassword, p.WebserviceURL);
                     conn.BestaetigeLieferung(beleg.DeliveryNumber, beleg.WarehouseJobNumber, beleg.AllPositionsOk == true, beleg.ConfDatum ?? DateTime.Now);
                 }
                 beleg.ConfStatus = beleg.AllPositionsOk == true ? BelegConf.UPLOAD_OK : BelegConf.UPLOAD_DIFFERENT;

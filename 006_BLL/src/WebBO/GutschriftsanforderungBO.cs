@@ -16,13 +16,11 @@ namespace BLL.WebBO
         /// </summary>
         public static bool Uebertrage(Beleg beleg, out string meldung)
         {
-            Parameter p = AIT2CouponingData.Fixwerte.Parameter;
             meldung = "";
             try
             {
-                using (SAPConnection conn = new SAPConnection())
+                using (SAPConnection conn = SAPBO.Verbinde())
                 {
-                    conn.Init(p.WebserviceIDF, p.WebserviceUser, p.WebservicePassword, p.WebserviceURL);
                     conn.SendeGutschriftsanforderung(beleg);
                 }
                 return true;
