@@ -77,6 +77,7 @@ namespace SelviLia
             else
             {
                 newText = "";
+                currentSelectionStart = 0;
             }
 
             // MaxLength of zero means no limit, matching TextBox.
@@ -402,8 +403,8 @@ namespace SelviLia
         }
 
         /// <summary>
-        /// Returns null when the input does not parse for the format type, or for types with no
-        /// formatting.
+        /// Returns null when the input does not parse for the format type; types with no
+        /// formatting return the input as is.
         /// </summary>
         private string GetFormattedValueWithoutExtension(string input)
         {
@@ -446,6 +447,10 @@ namespace SelviLia
                     {
                         result = dDecimal2.ToString("#,##0.00");
                     }
+                    break;
+
+                default:
+                    result = input;
                     break;
             }
 
