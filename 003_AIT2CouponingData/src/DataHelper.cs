@@ -179,8 +179,8 @@ namespace AIT2CouponingData
                 return 0;
 
             int res = 0;
-            string[] xs = x.Split('.');
-            string[] ys = y.Split('.');
+            string[] xs = (x ?? "").Split('.');
+            string[] ys = (y ?? "").Split('.');
             if (xs.Length == 4 && ys.Length == 4)
             {
                 bool diff = true;

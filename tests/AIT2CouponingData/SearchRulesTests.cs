@@ -54,6 +54,7 @@ namespace Tests.AIT2CouponingData
         [InlineData("192.168.1.1", "10.0.0.1", 1)]
         [InlineData("10.0.0.1", "10.0.0.1", 0)]
         [InlineData("10.0.1", "10.0.0.1", 0)]    // keine vier Teile: gleich
+        [InlineData(null, "10.0.0.1", 0)]        // eine Adresse fehlt
         public void IPCompare(string x, string y, int erwartet)
         {
             Assert.Equal(erwartet, Math.Sign(DataHelper.IPCompare(x, y)));
