@@ -16,7 +16,7 @@ namespace AIT2CouponingData
         public DynamicAccessor(PropertyInfo propertyInfo)
         {
             _getter = EmitGetter(propertyInfo);
-            if (propertyInfo.CanWrite)
+            if (propertyInfo.CanWrite && propertyInfo.GetSetMethod() != null)
             {
                 _setter = EmitSetter(propertyInfo);
             }

@@ -35,6 +35,15 @@ namespace Tests.AIT2CouponingData
             return view.Cast<object>().Select(n => n is TCollectionViewGroup ? "[" + ((TCollectionViewGroup)n).Name + "]" : ((Position)n).Bezeichnung).ToArray();
         }
 
+        public class MitPrivatemSetter { public string Name { get; private set; } = "A"; }
+
+        [Fact]
+        public void AccessorLiestEigenschaftMitPrivatemSetter()
+        {
+            var accessor = new DynamicAccessor(typeof(MitPrivatemSetter).GetProperty("Name"));
+            Assert.Equal("A", accessor.Get(new MitPrivatemSetter()));
+        }
+
         [Fact]
         public void GruppiertSortiertUndFlach()
         {
