@@ -302,16 +302,16 @@ namespace SelsaVio.DAL
             def.CommandCreate += "             VALUES(@SortOrderId, @QueueId, @ClientAliveSystemId, @Typ, @ImageBytes, @ImageBytesLowRes, @ImageBytesHighRes, @SVNr, @RezeptNr, @SGVignetteNr, @NAR, @HERNAR, @Rotation)\r\n";
             def.CommandCreate += "  --SELECT IDENT_CURRENT('TemporaryScan')\r\n";
             def.CommandCreate += "  \r\n";
+            // SCOPE_IDENTITY returns the identity created in this scope, so identities created
+            // inside the nested exec or by triggers do not leak in. The value is numeric, not int.
+            def.CommandCreate += "  SELECT SCOPE_IDENTITY() \r\n";
+            def.CommandCreate += "  \r\n";
             // A scan inserted with a client id starts out held by that client and refreshes the
             // client's heartbeat. A scan inserted with NULL is free in its queue at once.
             def.CommandCreate += "  IF (@ClientAliveSystemId IS NOT NULL)\r\n";
             def.CommandCreate += "  BEGIN\r\n";
             def.CommandCreate += "    exec spClientAliveSystem_Alive @ClientAliveSystemId\r\n";
             def.CommandCreate += "  END\r\n";
-            def.CommandCreate += "  \r\n";
-            // SCOPE_IDENTITY returns the identity created in this scope, so identities created
-            // inside the nested exec or by triggers do not leak in. The value is numeric, not int.
-            def.CommandCreate += "  SELECT SCOPE_IDENTITY() \r\n";
             def.CommandCreate += "END\r\n";
             def.CommandDrop = "";
             def.CommandDrop += "IF EXISTS(SELECT * FROM sys.procedures where name = 'spInsTemporaryScan')\r\n";
@@ -1847,7 +1847,7 @@ namespace SelsaVio.DAL
             def.CommandCreate += "        FROM SicherungsstreckeHistory\r\n";
             def.CommandCreate += "        GROUP BY DBName) Status\r\n";
             def.CommandCreate += "        INNER JOIN SicherungsstreckeHistory Letzter ON Status.LetzterSicherungsstreckeHistoryNr = Letzter.SicherungsstreckeHistoryNr\r\n";
-            def.CommandCreate += "        INNER JOIN SicherungsstreckeHistory Erfolgreich ON Status.ErfolgreichSicherungsstreckeHistoryNr = Erfolgreich.SicherungsstreckeHistoryNr\r\n";
+            def.CommandCreate += "        LEFT JOIN SicherungsstreckeHistory Erfolgreich ON Status.ErfolgreichSicherungsstreckeHistoryNr = Erfolgreich.SicherungsstreckeHistoryNr\r\n";
             def.CommandCreate += "  ) x\r\n";
             def.CommandCreate += "  RIGHT JOIN @tmpBackup t\r\n";
             def.CommandCreate += "  ON t.DBName = x.DBName\r\n";
