@@ -601,26 +601,21 @@ namespace SelsaVio.DAL
       def.CommandCreate += "  " + "\r\n";
       def.CommandCreate += "  DECLARE @ConsistencyCheckTable TABLE(Col1 int)" + "\r\n";
       def.CommandCreate += "  " + "\r\n";
-      def.CommandCreate += "  INSERT INTO @ConsistencyCheckTable" + "\r\n";
-      // INSERT ... EXEC captures the result set of the check procedure into the table variable.
+      def.CommandCreate += "  BEGIN TRY" + "\r\n";
+      // The check procedures report a failure by raising an error, which TRY ... CATCH intercepts.
       def.CommandCreate += "  exec spCheckConsistencyPosition" + "\r\n";
       def.CommandCreate += "  " + "\r\n";
-      // When the captured value is 0, the surrounding transaction is rolled back and the changeset
-      // refresh is skipped.
-      def.CommandCreate += "  IF((SELECT Col1 FROM @ConsistencyCheckTable) = 0)" + "\r\n";
-      def.CommandCreate += "  BEGIN" + "\r\n";
-      def.CommandCreate += "    SET @bAllOk = 0" + "\r\n";
-      def.CommandCreate += "    ROLLBACK" + "\r\n";
-      def.CommandCreate += "  END" + "\r\n";
-      def.CommandCreate += "  " + "\r\n";
-      def.CommandCreate += "  INSERT INTO @ConsistencyCheckTable" + "\r\n";
       def.CommandCreate += "  exec spCheckConsistencyBeleg" + "\r\n";
-      def.CommandCreate += "  " + "\r\n";
-      def.CommandCreate += "  IF((SELECT Col1 FROM @ConsistencyCheckTable) = 0)" + "\r\n";
-      def.CommandCreate += "  BEGIN" + "\r\n";
+      def.CommandCreate += "  END TRY" + "\r\n";
+      // When a check raises an error, the surrounding transaction is rolled back, the changeset
+      // refresh is skipped and the error is passed on to the caller.
+      def.CommandCreate += "  BEGIN CATCH" + "\r\n";
+      def.CommandCreate += "    DECLARE @ErrorVar nvarchar(2048)" + "\r\n";
+      def.CommandCreate += "    SET @ErrorVar = ERROR_MESSAGE()" + "\r\n";
       def.CommandCreate += "    SET @bAllOk = 0" + "\r\n";
       def.CommandCreate += "    ROLLBACK" + "\r\n";
-      def.CommandCreate += "  END" + "\r\n";
+      def.CommandCreate += "    raiserror(@ErrorVar, 16, 2)" + "\r\n";
+      def.CommandCreate += "  END CATCH" + "\r\n";
       def.CommandCreate += "  " + "\r\n";
       // The changeset is refreshed only when neither check reported a failure.
       def.CommandCreate += "  IF(@bAllOk = 1)" + "\r\n";
