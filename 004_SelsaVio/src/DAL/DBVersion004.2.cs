@@ -413,6 +413,7 @@ namespace SelsaVio.DAL
       objDB.CommandCreate += "    RAISERROR('Fehler bei der Konsistenzprüfung: Es existieren Belege mit unbekanntem Erfassungsdatum!', 16, 2)\r\n";
       objDB.CommandCreate += "    SET @AllOk = 0\r\n";
       objDB.CommandCreate += "  END\r\n";
+      objDB.CommandCreate += "  RETURN @AllOk\r\n";
       objDB.CommandCreate += "END\r\n";
       objDB.CommandDrop = "";
       objDB.CommandDrop += "IF EXISTS(SELECT * FROM sys.procedures where name = 'spCheckConsistencyBeleg')\r\n";
@@ -451,6 +452,7 @@ namespace SelsaVio.DAL
       objDB.CommandCreate += "    RAISERROR('Fehler bei der Konsistenzprüfung: Es existieren Positionen mit unbekanntem Erfassungsdatum!', 16, 2)\r\n";
       objDB.CommandCreate += "    SET @AllOk = 0\r\n";
       objDB.CommandCreate += "  END\r\n";
+      objDB.CommandCreate += "  RETURN @AllOk\r\n";
       objDB.CommandCreate += "END\r\n";
       objDB.CommandDrop = "";
       objDB.CommandDrop += "IF EXISTS(SELECT * FROM sys.procedures where name = 'spCheckConsistencyPosition')\r\n";
@@ -483,21 +485,20 @@ namespace SelsaVio.DAL
       // Clearing the table ends the disabled state before the checks run.
       objDB.CommandCreate += "  DELETE FROM TemporaryCheckDisable\r\n";
       objDB.CommandCreate += "  \r\n";
-      objDB.CommandCreate += "  DECLARE @ConsistencyCheckTable TABLE(Col1 int)\r\n";
+      objDB.CommandCreate += "  DECLARE @CheckResult INT\r\n";
       objDB.CommandCreate += "  \r\n";
-      objDB.CommandCreate += "  INSERT INTO @ConsistencyCheckTable\r\n";
-      objDB.CommandCreate += "  exec spCheckConsistencyPosition\r\n";
+      // The check procedure returns 1 when all its checks pass and 0 otherwise.
+      objDB.CommandCreate += "  exec @CheckResult = spCheckConsistencyPosition\r\n";
       objDB.CommandCreate += "  \r\n";
-      objDB.CommandCreate += "  IF((SELECT Col1 FROM @ConsistencyCheckTable) = 0)\r\n";
+      objDB.CommandCreate += "  IF(@CheckResult = 0)\r\n";
       objDB.CommandCreate += "  BEGIN\r\n";
       objDB.CommandCreate += "    SET @bAllOk = 0\r\n";
       objDB.CommandCreate += "    ROLLBACK\r\n";
       objDB.CommandCreate += "  END\r\n";
       objDB.CommandCreate += "  \r\n";
-      objDB.CommandCreate += "  INSERT INTO @ConsistencyCheckTable\r\n";
-      objDB.CommandCreate += "  exec spCheckConsistencyBeleg\r\n";
+      objDB.CommandCreate += "  exec @CheckResult = spCheckConsistencyBeleg\r\n";
       objDB.CommandCreate += "  \r\n";
-      objDB.CommandCreate += "  IF((SELECT Col1 FROM @ConsistencyCheckTable) = 0)\r\n";
+      objDB.CommandCreate += "  IF(@CheckResult = 0)\r\n";
       objDB.CommandCreate += "  BEGIN\r\n";
       objDB.CommandCreate += "    SET @bAllOk = 0\r\n";
       objDB.CommandCreate += "    ROLLBACK\r\n";
