@@ -436,6 +436,7 @@ namespace SelsaVio.DAL
       current.CommandCreate += "    RAISERROR('Fehler bei der Konsistenzprüfung: Es existieren Belege mit unbekanntem Erfassungsdatum!', 16, 2)\r\n";
       current.CommandCreate += "    SET @AllOk = 0\r\n";
       current.CommandCreate += "  END\r\n";
+      current.CommandCreate += "  RETURN @AllOk\r\n";
       current.CommandCreate += "END\r\n";
       current.CommandDrop = "";
       current.CommandDrop += "IF EXISTS(SELECT * FROM sys.procedures where name = 'spCheckConsistencyBeleg')\r\n";
@@ -476,6 +477,7 @@ namespace SelsaVio.DAL
       current.CommandCreate += "    RAISERROR('Fehler bei der Konsistenzprüfung: Es existieren Positionen mit unbekanntem Erfassungsdatum!', 16, 2)\r\n";
       current.CommandCreate += "    SET @AllOk = 0\r\n";
       current.CommandCreate += "  END\r\n";
+      current.CommandCreate += "  RETURN @AllOk\r\n";
       current.CommandCreate += "END\r\n";
       current.CommandDrop = "";
       current.CommandDrop += "IF EXISTS(SELECT * FROM sys.procedures where name = 'spCheckConsistencyPosition')\r\n";
@@ -510,14 +512,12 @@ namespace SelsaVio.DAL
       current.CommandCreate += "  SET @bAllOk = 1\r\n";
       current.CommandCreate += "  DELETE FROM TemporaryCheckDisable\r\n";
       current.CommandCreate += "  \r\n";
-      current.CommandCreate += "  DECLARE @ConsistencyCheckTable TABLE(Col1 int)\r\n";
+      current.CommandCreate += "  DECLARE @CheckResult INT\r\n";
       current.CommandCreate += "  \r\n";
-      current.CommandCreate += "  INSERT INTO @ConsistencyCheckTable\r\n";
-      // INSERT ... EXEC captures the result sets of the check procedure. A non-zero Col1 value is
-      // needed for this check to pass.
-      current.CommandCreate += "  exec spCheckConsistencyPosition\r\n";
+      // The check procedure returns 1 when all its checks pass and 0 otherwise.
+      current.CommandCreate += "  exec @CheckResult = spCheckConsistencyPosition\r\n";
       current.CommandCreate += "  \r\n";
-      current.CommandCreate += "  IF((SELECT Col1 FROM @ConsistencyCheckTable) = 0)\r\n";
+      current.CommandCreate += "  IF(@CheckResult = 0)\r\n";
       current.CommandCreate += "  BEGIN\r\n";
       current.CommandCreate += "    SET @bAllOk = 0\r\n";
       // ROLLBACK with no name undoes the caller's whole open transaction, not just this
@@ -525,10 +525,9 @@ namespace SelsaVio.DAL
       current.CommandCreate += "    ROLLBACK\r\n";
       current.CommandCreate += "  END\r\n";
       current.CommandCreate += "  \r\n";
-      current.CommandCreate += "  INSERT INTO @ConsistencyCheckTable\r\n";
-      current.CommandCreate += "  exec spCheckConsistencyBeleg\r\n";
+      current.CommandCreate += "  exec @CheckResult = spCheckConsistencyBeleg\r\n";
       current.CommandCreate += "  \r\n";
-      current.CommandCreate += "  IF((SELECT Col1 FROM @ConsistencyCheckTable) = 0)\r\n";
+      current.CommandCreate += "  IF(@CheckResult = 0)\r\n";
       current.CommandCreate += "  BEGIN\r\n";
       current.CommandCreate += "    SET @bAllOk = 0\r\n";
       current.CommandCreate += "    ROLLBACK\r\n";
