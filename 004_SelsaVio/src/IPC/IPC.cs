@@ -303,6 +303,11 @@ namespace SelsaVio.IPC
                 }
                 catch
                 {
+                    lock (lock_output)
+                    {
+                        _output = false;
+                        output.Clear();
+                    }
                     Thread.Sleep(500);
                 }
             } while (!_bShutdown);
@@ -379,7 +384,7 @@ namespace SelsaVio.IPC
                     {
                         int iArg = -1;
                         if (!Int32.TryParse(arg, out iArg))
-                            return "Invalid Argument!";
+                            return "Invalid Argument!\r\nbye";
                         DAL.DUpdateInfo updInfo;
                         bool bupdAvail = false;
                         ConfigMgmt.FindDBAndSetConnStrFromFile();
