@@ -8,8 +8,8 @@ namespace SelsaVio
     public static class ImportUpdate
     {
         /// <summary>
-        /// Checks the package signature before reading the file for install; returns a status text,
-        /// and any exception becomes "Unbekannter Fehler" text.
+        /// Reads the package once, checks its signature and installs those same bytes; returns a
+        /// status text, and any exception becomes "Unbekannter Fehler" text.
         /// </summary>
         public static string ImportFile(string sFilename)
         {
@@ -20,9 +20,16 @@ namespace SelsaVio
 
                 using (var fs = new FileStream(sFilename, FileMode.Open, FileAccess.Read, FileShare.Read))
                 {
-                    string signatureResult = CheckZipFileSignature(fs);
+                    byte[] content;
+                    using (var ms = new MemoryStream())
+                    {
+                        fs.CopyTo(ms);
+                        content = ms.ToArray();
+                    }
 
-                    // Closed early so the file is no longer held open while it is read again and
+                    string signatureResult = CheckZipFileSignature(new MemoryStream(content, false));
+
+                    // Closed early so the file is no longer held open while the package is
                     // installed.
                     fs.Close();
                     fs.Dispose();
@@ -34,7 +41,7 @@ namespace SelsaVio
 
                     FileInfo fi = new FileInfo(sFilename);
 
-                    ServiceMain.ServiceActionResult ret = Aufgaben.VerarbeiteProgZip(fi.CreationTime, fi.Length, File.ReadAllBytes(sFilename), Path.GetFileName(sFilename));
+                    ServiceMain.ServiceActionResult ret = Aufgaben.VerarbeiteProgZip(fi.CreationTime, content.Length, content, Path.GetFileName(sFilename));
 
                     try
                     {
