@@ -877,6 +877,7 @@ namespace SelsaVio
                         {
                             //lädt einfach weiter...
                         }
+                        QuitProgram(Program.EXITCODE_UPLOAD_DD_UPDATE_ERROR_4);
                     }
                 }
                 else if (args.Any(n => n.ToLower() == "/uploadpvupdate"))
@@ -963,6 +964,7 @@ namespace SelsaVio
                         {
                             //lädt einfach weiter...
                         }
+                        QuitProgram(Program.EXITCODE_UPLOAD_PV_DD_UPDATE_ERROR_4);
                     }
                 }
                 else if (args.Any(n => n.ToLower() == "/deletedb"))
