@@ -232,7 +232,7 @@ namespace SelsaVio
 
         internal void Extract(ZipEntry zipEntry, MemoryStream msTemp)
         {
-            ZipFile zf = new ZipFile(this.inStream);
+            ZipFile zf = this._zipfile;
             var s = zf.GetInputStream(zipEntry);
 
             byte[] buffer = new byte[4096];
