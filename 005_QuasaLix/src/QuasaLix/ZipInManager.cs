@@ -104,7 +104,7 @@ namespace QuasaLix
 
             byte[] data = new byte[4096];
 
-            var zipF = new ICSharpCode.SharpZipLib.Zip.ZipFile(this.inStream);
+            var zipF = this._zipfile;
             Stream inStream = zipF.GetInputStream(zipEntry);
             ICSharpCode.SharpZipLib.Core.StreamUtils.Copy(inStream, msTemp, data);
         }
