@@ -900,6 +900,7 @@ namespace DAL
                         {
                             AllSuccessful = false;
                             ReportStatus("Fehler: " + ex.ToString());
+                            break;
                         }
                     }
                 }
@@ -984,6 +985,7 @@ namespace DAL
                         {
                             AllSuccessful = false;
                             ReportStatus("Fehler: " + ex.ToString());
+                            break;
                         }
                     }
                 }
@@ -1083,7 +1085,7 @@ namespace DAL
                                         ClearStatus();
                                         sqlTransaction.Rollback();
                                         AllSuccessful = false;
-                                        continue;
+                                        break;
                                     }
                                     bCouponInhaltSuccess = true;
                                 }
@@ -1125,7 +1127,7 @@ namespace DAL
                                         ClearStatus();
                                         sqlTransaction.Rollback();
                                         AllSuccessful = false;
-                                        continue;
+                                        break;
                                     }
                                     bCouponCodeSuccess = true;
                                 }
@@ -1155,6 +1157,7 @@ namespace DAL
                         {
                             AllSuccessful = false;
                             ReportStatus("Fehler: " + ex.ToString());
+                            break;
                         }
                     }
                 }
