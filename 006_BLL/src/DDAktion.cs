@@ -105,8 +105,8 @@ namespace BLL
             this.EF_Id = aktion.AktionNr;
             this.Bezeichnung = aktion.Bezeichnung;
             this.Beschreibung = aktion.Beschreibung;
-            // Assumes the handler is present with a GUID; otherwise this throws.
-            this.Abwickler_GUID = aktion.Abwickler.DatendienstGuid.Value.ToString("B");
+            // Without a handler or a handler GUID, Abwickler_GUID is null.
+            this.Abwickler_GUID = (aktion.Abwickler != null && aktion.Abwickler.DatendienstGuid.HasValue) ? aktion.Abwickler.DatendienstGuid.Value.ToString("B") : null;
             this.Von = aktion.Von;
             this.Bis = aktion.Bis;
             this.BisKulanz = aktion.BisKulanz;
