@@ -68,10 +68,10 @@ namespace BLL
             ss.Code = Code;
             ss.CodeTyp = CodeTyp;
 
-            if (DatendienstGuid != null)
+            if (!string.IsNullOrEmpty(DatendienstGuid))
             {
                 // Guid.Parse throws on an empty string, so an empty DatendienstGuid read from XML
-                // fails here.
+                // is skipped here.
                 ss.DatendienstGuid = System.Guid.Parse(DatendienstGuid);
             }
 
