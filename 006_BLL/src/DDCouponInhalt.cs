@@ -76,7 +76,7 @@ namespace BLL
             ss.AVP = this.AVP;
 
             // Guid.Parse throws on an empty string, which FromXML yields for an empty attribute.
-            if (this.DatendienstGuid != null) ss.DatendienstGuid = Guid.Parse(DatendienstGuid);
+            if (!string.IsNullOrEmpty(this.DatendienstGuid)) ss.DatendienstGuid = Guid.Parse(DatendienstGuid);
             ss.Coupon = sm;
             this.Entity = ss;
         }
