@@ -93,9 +93,10 @@ namespace BLL
             Ansprechpartner = stNode.Attributes["Ansprechpartner"].Value;
             Telefon = stNode.Attributes["Telefon"].Value;
             Mail = stNode.Attributes["Mail"].Value;
-            // An empty attribute becomes an empty string here, not null, so the GUID check in
-            // ToEntity treats it as present and new Guid("") throws.
-            DatendienstGuid = stNode.Attributes["DatendienstGuid"].Value;
+            // An empty attribute stands for an absent GUID and is read back as null, matching
+            // the null check in ToEntity.
+            string strGuid = stNode.Attributes["DatendienstGuid"].Value;
+            DatendienstGuid = String.IsNullOrEmpty(strGuid) ? null : strGuid;
         }
 
         #endregion
