@@ -264,13 +264,27 @@ namespace BLL
         {
             while (!ClientAliveSystem_bShutdown)
             {
-                if (ClientAliveSystem_ClientName == null)
-                    ClientAliveSystem_GetId();
+                try
+                {
+                    if (ClientAliveSystem_ClientName == null)
+                        ClientAliveSystem_GetId();
+                }
+                catch
+                {
+
+                }
 
                 ClientAliveSystem_WaitForSeconds(WAITSECONDS);
                 if (!ClientAliveSystem_Alive())
                 {
-                    ClientAliveSystem_GetId();
+                    try
+                    {
+                        ClientAliveSystem_GetId();
+                    }
+                    catch
+                    {
+
+                    }
                 }
             }
         }
