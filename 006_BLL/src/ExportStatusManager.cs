@@ -127,8 +127,10 @@ namespace BLL
                     return ExportStatus.ZuDeaktivieren;
                 case ExportStatus.Deaktiviert:
                     return ExportStatus.Deaktiviert;
+                case ExportStatus.AbgelaufenG:
+                    return ExportStatus.ZuDeaktivieren;
                 default:
-                    // Unlisted values, including AbgelaufenG, fall back to Geaendert, not to a
+                    // Unlisted values fall back to Geaendert, not to a
                     // deactivation state.
                     return ExportStatus.Geaendert;
             }

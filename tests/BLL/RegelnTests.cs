@@ -13,7 +13,7 @@ namespace Tests.BLL
         [InlineData(ExportStatus.Online, ExportStatus.Geaendert, ExportStatus.ZuDeaktivieren, ExportStatus.Geaendert)]
         [InlineData(ExportStatus.Neu, ExportStatus.Neu, ExportStatus.Deaktiviert, ExportStatus.Neu)]
         [InlineData(ExportStatus.Deaktiviert, ExportStatus.ZuDeaktivieren, ExportStatus.Deaktiviert, ExportStatus.Geaendert)]
-        [InlineData(ExportStatus.AbgelaufenG, ExportStatus.Geaendert, ExportStatus.Geaendert, ExportStatus.Geaendert)]
+        [InlineData(ExportStatus.AbgelaufenG, ExportStatus.Geaendert, ExportStatus.ZuDeaktivieren, ExportStatus.Geaendert)]
         public void ExportStatusUebergaenge(ExportStatus vorher, ExportStatus update, ExportStatus deaktivieren, ExportStatus aktivieren)
         {
             Assert.Equal(update, ExportStatusManager.Update(vorher));
