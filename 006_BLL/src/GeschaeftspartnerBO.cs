@@ -163,8 +163,10 @@ namespace BLL
         /// </summary>
         public DAL.Unternehmen CheckUnternehmenDuplicate(string name, int? UnternehmenNr)
         {
-            return (en.Unternehmen.Where(l =>
-                    l.Bezeichnung.ToLower() == name.ToLower() && l.UnternehmenNr != UnternehmenNr)).FirstOrDefault();
+            var q = en.Unternehmen.Where(l => l.Bezeichnung.ToLower() == name.ToLower());
+            if (UnternehmenNr != null)
+                q = q.Where(l => l.UnternehmenNr != UnternehmenNr);
+            return q.FirstOrDefault();
         }
 
 
