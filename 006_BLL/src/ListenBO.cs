@@ -374,13 +374,6 @@ namespace BLL
                 foreach (var t in tempDCs)
                     if (string.IsNullOrEmpty(t.Group)) t.Group = "B";
             }
-            // All request pages are written as one package.
-            CreatePackage(tempVisuals, tempDCs, "", false, null, lstAnforderungen.LastOrDefault());
-
-
-            tempDCs.Clear();
-            tempVisuals.Clear();
-
             // If nothing was ever drawn, a blank page is created so the watermark and the status
             // still show.
             if (cx == null)
@@ -394,6 +387,13 @@ namespace BLL
             }
 
             DrawWasserzeichen(Wasserzeichen, cx);
+
+            // All request pages are written as one package.
+            CreatePackage(tempVisuals, tempDCs, "", false, null, lstAnforderungen.LastOrDefault());
+
+
+            tempDCs.Clear();
+            tempVisuals.Clear();
 
             if (StatusChanged != null)
             {
@@ -579,7 +579,20 @@ namespace BLL
                     }
                     // This flushes the last receipt, which the change check above never reaches.
                     if (lstEinzelpositionen.Any())
-                        PosY = DrawBeleg_Einzelnachweis(couponPosition, produkte, lstEinzelPositionen, lstBeigaben, lstBoni, pLineTable, PosY, cx, ref couponwert, ref couponVerrechnungswert);
+                    {
+                        int iZeilenLetzter = (2 + produkte.Count + (lstBeigaben != null ? 1 : 0) + (lstBoni != null ? 1 : 0));
+                        if (PosY + ListenBO.DEFAULT_LINE_HEIGHT * iZeilenLetzter + 15 >= ListenBO.MAX_HEIGHT)
+                        {
+                            DrawWasserzeichenEnw(Wasserzeichen, cx, gsAnforderung);
+                            CreateNewEmptyVisual(tempVisuals, tempDCs, ref visual, ref cx);
+                            tempDCs.Last().PageNum = iPageCounter++;
+                            PosY = DrawUeberschriften_Einzelnachweise(gsAnforderung, couponPosition, pLineTable, PosY, cx, false);
+                            PosY = DrawLineHeader_Einzelnachweise(gsAnforderung, pLineTable, PosY, cx);
+
+                            DrawWasserzeichen(Wasserzeichen, cx);
+                        }
+                        PosY = DrawBeleg_Einzelnachweis(couponPosition, produkte, lstEinzelPositionen, lstBeigaben, lstBoni, pLineRow, PosY, cx, ref couponwert, ref couponVerrechnungswert);
+                    }
                     zwCouponwertSumme = zwCouponwertSumme + couponwert;
                     zwVerrechnungswertSumme = zwVerrechnungswertSumme + couponVerrechnungswert;
                     PosY = PosY + 2;
