@@ -35,11 +35,12 @@ namespace BLL
                         p.StartInfo.RedirectStandardOutput = true;
                         p.Start();
                         // Reading stdout to its end keeps the child from blocking on a full pipe
-                        // and lets ExitCode be read afterwards.
+                        // while the exit is awaited afterwards.
                         while (!p.StandardOutput.EndOfStream)
                         {
                             sbOut.AppendLine(p.StandardOutput.ReadLine());
                         }
+                        p.WaitForExit();
                         // Collects one exit code per file separated by spaces, e.g. "0 0 ".
                         sCumulatedResults = sCumulatedResults + p.ExitCode.ToString() + " ";
                     }
