@@ -91,6 +91,8 @@ namespace BLL
             int BelegConfNr = 0;
             while (!_bShutdown)
             {
+                try
+                {
                 // On the first pass iCheckThread is 0, so no id is fetched until about 30 seconds
                 // have passed.
                 if (iCheckThread * SECONDS_SLEEP >= SECONDS_CHECK_THREAD) //30 seconds
@@ -158,6 +160,11 @@ namespace BLL
                 }
                 WaitForSeconds(SECONDS_SLEEP);
                 _Alive();
+                }
+                catch (Exception ex)
+                {
+                    Logging.WriteError("Interner Fehler in der UploadManager-Hauptschleife: \r\n" + ex.ToString());
+                }
             }
             // Releases the session id in the database once shutdown is requested.
             _Die();
