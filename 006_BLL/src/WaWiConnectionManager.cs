@@ -35,7 +35,7 @@ namespace BLL
 
         public static bool CheckApoConnection()
         {
-            return ApoConnection.TestAPO(new AnyConnectionHelper.dlgSchreibeLog(SchreibeLog));
+            return ApoConnection.TestAPO(SchreibeLog);
         }
 
         public static bool CheckAVSConnection()
