@@ -176,7 +176,7 @@ namespace DAL
                     // null.
                     for (int nLoopNum = 0; nLoopNum < 30; nLoopNum++)
                     {
-                        if (oProc.HasExited) break;
+                        bool bExited = oProc.HasExited;
                         if (sharedMem.Read(out oData))
                         {
                             if (oData.m_nIsNotEmpty == 1)
@@ -188,6 +188,7 @@ namespace DAL
                                 };
                             }
                         }
+                        if (bExited) break;
                         Thread.Sleep(500);
                     }
                 }
@@ -220,7 +221,7 @@ namespace DAL
                     // AIT1IODrivers with default values is returned.
                     for (int nLoopNum = 0; nLoopNum < 30; nLoopNum++)
                     {
-                        if (oProc.HasExited) break;
+                        bool bExited = oProc.HasExited;
                         if (sharedMem.Read(out oData))
                         {
                             if (oData.m_nIsNotEmpty == 1)
@@ -240,6 +241,7 @@ namespace DAL
                                 };
                             }
                         }
+                        if (bExited) break;
                         Thread.Sleep(500);
                     }
                 }
@@ -335,7 +337,7 @@ namespace DAL
                         int nLoopSubWhile = 0;
                         string sLastGUID = "";
                         int m_LfdNr_Success = 0;
-                        // Main poll loop: each success record (type 11 or 12) resets nLoopMain to
+                        // Main poll loop: each new success record (type 11 or 12) resets nLoopMain to
                         // 0, so the 3000-iteration budget counts idle polls since the last record,
                         // not total time.
                         for (int nLoopMain = 0; nLoopMain < 3000; nLoopMain++)
@@ -357,7 +359,6 @@ namespace DAL
                                         Logging.WriteMessage(LOGACTION + LOGACTIONSUFFIX, "Success! {Type: " + tmpData.m_nType.ToString() + ", " + tmpData.m_str_GUID + ", " + tmpData.LfdNr.ToString() + "} \r\n" + tmpData.m_strMessage);
                                     }
 
-                                    nLoopMain = 0;
                                     m_LfdNr_Success = tmpData.LfdNr;
 
                                     if (data.OUT_Data == null) data.OUT_Data = new List<AnyLineData>();
@@ -372,6 +373,7 @@ namespace DAL
                                         continue;
                                     }
                                     sLastGUID = tmpData.m_str_GUID;
+                                    nLoopMain = 0;
 
                                     // The helper signals an empty result with this exact message;
                                     // such a record still counts as a success (it resets the loop
