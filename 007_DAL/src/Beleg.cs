@@ -628,12 +628,10 @@ namespace DAL
 
         #region INotifyPropertyChanged Members
 
-        public event PropertyChangedEventHandler PropertyChanged;
+        public new event PropertyChangedEventHandler PropertyChanged { add { base.PropertyChanged += value; } remove { base.PropertyChanged -= value; } }
 
         private void NotifyPropertyChanged(String info) {
-            if (PropertyChanged != null) {
-                PropertyChanged(this, new PropertyChangedEventArgs(info));
-            }
+            OnPropertyChanged(info);
         }
 
         #endregion
