@@ -897,7 +897,7 @@ namespace DAL
 
 
 
-        public string ToString()
+        public override string ToString()
         {
             // The result is the PZN and the Bezeichnung joined by one space. A null part becomes
             // empty, so a coupon with neither gives " ".
