@@ -225,7 +225,7 @@ namespace DAL
 		public string CodeToUpper()
 		{
 			if (this._CodeUpper == null)
-				this._CodeUpper = this.Code.ToUpper();
+				this._CodeUpper = this.Code == null ? null : this.Code.ToUpper();
 			return _CodeUpper;
 		}
 

@@ -612,10 +612,10 @@ namespace WelneVio.Dialoge
             // short input cannot match a code by mere containment.
             if (pos == null && searchfor.Length > 10)
             { // prefix überlegen
-                pos = lstPositionen.FirstOrDefault(n => n.Coupon.CouponCode.Any(a => searchfor.Contains(a.CodeToUpper())));
+                pos = lstPositionen.FirstOrDefault(n => n.Coupon.CouponCode.Any(a => a.CodeToUpper() != null && searchfor.Contains(a.CodeToUpper())));
                 if (pos != null)
                 {
-                    string stCode = pos.Coupon.CouponCode.First(a => searchfor.Contains(a.CodeToUpper())).Code;
+                    string stCode = pos.Coupon.CouponCode.First(a => a.CodeToUpper() != null && searchfor.Contains(a.CodeToUpper())).Code;
                     // The text before the found code is taken as the scanner prefix, e.g. scan
                     // "X4012345678901" with code "4012345678901" gives "X". Only a one-character
                     // prefix is kept.
