@@ -454,9 +454,9 @@ namespace DAL
         {
             StringBuilder sb = new StringBuilder();
             sb.AppendLine(LogZeile("Exception][Message", e.Message));
-            // Exact type check: subclasses of SoapException get no detail lines. Detail is read
-            // without a null check.
-            if (e.GetType() == typeof(SoapException)) // spezielle behandlung
+            // Exact type check: subclasses of SoapException get no detail lines. Detail lines
+            // are only written when a detail element is present.
+            if (e.GetType() == typeof(SoapException) && ((SoapException)e).Detail != null) // spezielle behandlung
             {
                 sb.AppendLine(LogZeile("Exception][Detail][Text", ((SoapException)e).Detail.InnerText));
                 sb.AppendLine(LogZeile("Exception][Detail][XML", ((SoapException)e).Detail.InnerXml));
