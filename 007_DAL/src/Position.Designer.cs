@@ -534,13 +534,14 @@ public class Position: EntityObject, INotifyPropertyChanged
     {
         get {
             if (Menge % 1 == 0)
-                Menge = decimal.Round(Menge, 0);
+                return decimal.Round(Menge, 0);
 
             return Menge; 
         }
         set { Menge = decimal.Round(value, 0);
             Verrechnungswert = Verrechnungspreis * Menge;
             RaisePropertyChanged("Menge");
+            RaisePropertyChanged("Menge2");
             RaisePropertyChanged("Verrechnungswert");
             RaisePropertyChanged("Background2");
         }
@@ -604,6 +605,11 @@ public class Position: EntityObject, INotifyPropertyChanged
     }
 
     public event PropertyChangedEventHandler PropertyChanged;
+    protected override void OnPropertyChanged(string property)
+    {
+        base.OnPropertyChanged(property);
+        RaisePropertyChanged(property);
+    }
     protected void RaisePropertyChanged(string propertyName)
     {
         PropertyChangedEventHandler handler = PropertyChanged;
