@@ -84,6 +84,7 @@ namespace DAL
             public Int32 dwX;
             public Int32 dwY;
             public Int32 dwXSize;
+            public Int32 dwYSize;
             public Int32 dwXCountChars;
             public Int32 dwYCountChars;
             public Int32 dwFillAttribute;
@@ -363,6 +364,9 @@ namespace DAL
         [DllImport("wtsapi32.dll")]
         public static extern void WTSFreeMemory(IntPtr memory);
 
+        [DllImport("userenv.dll", SetLastError = true)]
+        private static extern bool DestroyEnvironmentBlock(IntPtr lpEnvironment);
+
 
 
 
@@ -602,9 +606,8 @@ namespace DAL
                 {
                     int lastError1 = Marshal.GetLastWin32Error();
                     write("WTSQueryUserToken 1 lasterror " + lastError1.ToString(), sw);
-                    // The second attempt uses the next session number, e.g. session 1 after 0
-                    // failed, and l_nSessionID keeps the incremented value from here on.
-                    if (!StartProcAsUser.WTSQueryUserToken(++l_nSessionID, out l_ptrTokenHandle))
+                    // The second attempt queries the same session again.
+                    if (!StartProcAsUser.WTSQueryUserToken(l_nSessionID, out l_ptrTokenHandle))
                     {
                         int lastError2 = Marshal.GetLastWin32Error();
                         write("WTSQueryUserToken 2 lasterror " + lastError2.ToString(), sw);
@@ -656,8 +659,7 @@ namespace DAL
                                         "->The call to CreateEnvironmentBlock failed, GetLastError returns: " +
                                         Marshal.GetLastWin32Error());
                 };
-                // Session 1 is queried again because the increment above may have moved away from
-                // the session whose name was read first. This call's result is not checked.
+                // Session 1 is queried again for its user name. This call's result is not checked.
                 if (l_nSessionID == 1)
                 {
                     StartProcAsUser.WTSQuerySessionInformation(IntPtr.Zero, (int)l_nSessionID, WTS_INFO_CLASS.WTSUserName, out pBuffer, out BytesReturned);
@@ -693,7 +695,7 @@ namespace DAL
 
                 if (!StartProcAsUser.CreateProcessAsUser(l_ptrTokenHandle,
                                           in_strTarget,
-                                          in_strArguments,
+                                          "\"" + in_strTarget + "\" " + in_strArguments,
                                          ref l_oThreadAttributes,
                                          ref l_oThreadAttributes,
                                           false,
@@ -738,6 +740,14 @@ namespace DAL
                 }
 
                 StartProcAsUser.CloseHandle(l_oProfileInfo.hProfile);
+                if (l_ptrEnvironmentBlock != IntPtr.Zero)
+                {
+                    StartProcAsUser.DestroyEnvironmentBlock(l_ptrEnvironmentBlock);
+                }
+                if (l_ptrTokenHandle != IntPtr.Zero)
+                {
+                    StartProcAsUser.CloseHandle(l_ptrTokenHandle);
+                }
             }
             return intProcessID;
         }
