@@ -342,11 +342,10 @@ namespace DAL
 								temScan.NAR = DALH.GetValue<string>((IDataReader)reader, "NAR");
 								temScan.HERNAR = DALH.GetValue<string>((IDataReader)reader, "HERNAR");
                                 temScan.Rotation = DALH.GetValue<int>((IDataReader)reader, "Rotation");
-								// Direct casts throw on DBNull; the catch then turns the whole
-								// call into null.
-								temScan.Data = (byte[])reader["ImageBytes"];
-                                temScan.DataLowRes = (byte[])reader["ImageBytesLowRes"];
-                                temScan.DataHighRes = (byte[])reader["ImageBytesHighRes"];
+								// Image columns that are DBNull are read as null.
+								temScan.Data = DALH.GetValue<byte[]>((IDataReader)reader, "ImageBytes");
+                                temScan.DataLowRes = DALH.GetValue<byte[]>((IDataReader)reader, "ImageBytesLowRes");
+                                temScan.DataHighRes = DALH.GetValue<byte[]>((IDataReader)reader, "ImageBytesHighRes");
 								retVal.Add(temScan);
 							}
 						}
