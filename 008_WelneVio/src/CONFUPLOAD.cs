@@ -78,6 +78,8 @@ namespace WelneVio
                 {
                     return;
                 }
+                try
+                {
                 foreach (BelegConf beleg in lstLieferungen)
                 {
                     // Each row gets its own short-lived context, so a failed row does not leave
@@ -104,6 +106,14 @@ namespace WelneVio
                         beleg.ConfStatusChanged();
                     }
                 }
+                }
+                catch (Exception exception)
+                {
+                    base.Dispatcher.Invoke((Action)(() =>
+                    {
+                        TMessageBox.ShowError("Fehler beim Kennzeichnen der Lieferungen als manuell gemeldet.", exception, "Gutschein Clearing");
+                    }));
+                }
                 base.Dispatcher.Invoke((Action)(() =>
                 {
                     this.conf.cmdManuell.IsEnabled = true;
@@ -117,6 +127,8 @@ namespace WelneVio
             while (!Fixwerte.ShouldShutdown)
             {
                 Thread.Sleep(this.sleepDuration);
+                try
+                {
                 // Asks for every row changed since the last seen change stamp; the first poll uses
                 // -1 so all rows count as changed. Each tuple pairs a BelegConfNr with its stamp.
                 List<Tuple<int, long>> list = SPAccess.BelegConfGetChanged(this.currentCS);
@@ -200,6 +212,11 @@ namespace WelneVio
                     // with the default of 2000 ms an idle screen is polled about every four
                     // seconds.
                     Thread.Sleep(0x7d0);
+                }
+                }
+                catch (Exception)
+                {
+                    // A failed poll is tried again after the next pause.
                 }
             }
         }
@@ -325,9 +342,15 @@ namespace WelneVio
                 {
                     foreach (BelegConf beleg in lstLieferungen)
                     {
-                        (from n in entities.BelegConf
+                        BelegConf byNr = (from n in entities.BelegConf
                          where n.BelegConfNr == beleg.BelegConfNr
-                         select n).FirstOrDefault<BelegConf>().ConfStatus = 1;
+                         select n).FirstOrDefault<BelegConf>();
+                        // Rows deleted since they were selected are skipped.
+                        if (byNr == null)
+                        {
+                            continue;
+                        }
+                        byNr.ConfStatus = 1;
                         entities.SaveChanges();
                     }
                 }
