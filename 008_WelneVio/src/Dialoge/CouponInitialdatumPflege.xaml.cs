@@ -359,11 +359,14 @@ namespace WelneVio.Dialoge
                 {
                     //Element in der vorherigen Zeile
 
+                    newIndex = 0;
+
                     int iIndex = lstSource.ItemContainerGenerator.IndexFromContainer(lstSource.ItemContainerGenerator.ContainerFromItem((sender as FrameworkElement).DataContext));
                     if (iIndex - 1 >= 0)
                     {
-                        List<FrameworkElement> lstPrevControls =
-                        (from n in Helper.FindVisualChildren<FrameworkElement>(lstSource.ItemContainerGenerator.ContainerFromIndex(iIndex - 1)) where n.Tag != null && n.IsEnabled && (n is TextBox || n is CheckBox) orderby int.Parse((string)n.Tag) select n).ToList();
+                        DependencyObject prevRow = lstSource.ItemContainerGenerator.ContainerFromIndex(iIndex - 1);
+                        List<FrameworkElement> lstPrevControls = prevRow == null ? new List<FrameworkElement>() :
+                        (from n in Helper.FindVisualChildren<FrameworkElement>(prevRow) where n.Tag != null && n.IsEnabled && (n is TextBox || n is CheckBox) orderby int.Parse((string)n.Tag) select n).ToList();
 
                         if (lstPrevControls.Any())
                         {
@@ -389,8 +392,9 @@ namespace WelneVio.Dialoge
                     int iIndex = lstSource.ItemContainerGenerator.IndexFromContainer(lstSource.ItemContainerGenerator.ContainerFromItem((sender as FrameworkElement).DataContext));
                     if (iIndex + 1 < lstSource.Items.Count)
                     {
-                        List<FrameworkElement> lstPrevControls =
-                        (from n in Helper.FindVisualChildren<FrameworkElement>(lstSource.ItemContainerGenerator.ContainerFromIndex(iIndex + 1)) where n.Tag != null && n.IsEnabled && (n is TextBox || n is CheckBox) orderby int.Parse((string)n.Tag) select n).ToList();
+                        DependencyObject nextRow = lstSource.ItemContainerGenerator.ContainerFromIndex(iIndex + 1);
+                        List<FrameworkElement> lstPrevControls = nextRow == null ? new List<FrameworkElement>() :
+                        (from n in Helper.FindVisualChildren<FrameworkElement>(nextRow) where n.Tag != null && n.IsEnabled && (n is TextBox || n is CheckBox) orderby int.Parse((string)n.Tag) select n).ToList();
 
                         if (lstPrevControls.Any())
                         {
@@ -407,7 +411,7 @@ namespace WelneVio.Dialoge
                 }
 
                 // Reached also when the neighbouring row has no container or no focusable control,
-                // after newIndex has been reset to 0 for the forward case.
+                // after newIndex has been reset to 0.
                 lstControls[newIndex].Focus();
                 e.Handled = true;
             }
