@@ -249,7 +249,7 @@ namespace WelneVio.Dialoge
 
                     // Only new and changed entries count, never identical ones. Zero means there
                     // is nothing to apply, but OK stays enabled and then just closes the dialog.
-                    var totalUpdated = couponsNeu + couponInhalteNeu + couponCodesNeu + couponsAktualisiert + couponInhalteAktualisiert + couponCodesAktualisiert + unternehmenNeu + unternehmenAktualisiert + AnsprechpartnerNeu + AnsprechpartnerAktualisiert;
+                    var totalUpdated = couponsNeu + couponInhalteNeu + couponCodesNeu + couponsAktualisiert + couponInhalteAktualisiert + couponCodesAktualisiert + aktionNeu + aktionAktualisiert + unternehmenNeu + unternehmenAktualisiert + AnsprechpartnerNeu + AnsprechpartnerAktualisiert;
                     if (totalUpdated == 0)
                     {
                         txtStatus.Text = "Die Daten sind bereits auf aktuellem Stand!";
