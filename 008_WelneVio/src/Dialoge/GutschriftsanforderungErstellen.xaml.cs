@@ -331,7 +331,18 @@ namespace WelneVio.Dialoge
                 {
                     using (new CursorManager(this, true))
                     {
-                        this.belegbo.CreateDokumente(gsaBearbeiten.BelegBearbeitung, this.Dispatcher, belegbo_StatusReport);
+                        try
+                        {
+                            this.belegbo.CreateDokumente(gsaBearbeiten.BelegBearbeitung, this.Dispatcher, belegbo_StatusReport);
+                        }
+                        catch (Exception exc)
+                        {
+                            TMessageBox.Show("Fehler: \r\n" + exc.ToString());
+                            pbFortschritt.Visibility = PermissionManagerUI.GetVB(false);
+                            txtStatus.Visibility = PermissionManagerUI.GetVB(false);
+                            btnAbbrechen.IsEnabled = true;
+                            return;
+                        }
 
 
                         // Both buttons are enabled again before DialogResult is set, because
@@ -413,13 +424,16 @@ namespace WelneVio.Dialoge
                             }
 
 
-                            // Runs even if the worker failed and beleg is null; an exception from
-                            // it goes to the outer catch without Commit.
-                            this.belegbo.CreateDokumente(beleg, this.Dispatcher, null);
+                            // Runs only if the worker succeeded; an exception from it goes to the
+                            // outer catch without Commit.
+                            if (bSuccess)
+                            {
+                                this.belegbo.CreateDokumente(beleg, this.Dispatcher, null);
 
-                            //Save
-                            belegbo.en.SaveChanges();
-                            tran.Commit();
+                                //Save
+                                belegbo.en.SaveChanges();
+                                tran.Commit();
+                            }
                         }
                     }
                 }
