@@ -89,14 +89,14 @@ namespace WelneVio.Dialoge
             if (PermissionManager.GetPermissionBridalinSuperuser()) // Nur Superuser dürfen bestimmen
             {
                 sliderZentraleInstanzAktiv.IsEnabled = true;
-                    sliderProduktausloesungAktiv.Value = _Parameter.ProduktausloesungAktiv ? 0 : 1;
-                sliderProduktausloesungAktiv_ValueChanged(null, null);
             }
             else
             {
                 gridZentraleInstanz.Visibility = PermissionManagerUI.GetVB(true); 
                 sliderZentraleInstanzAktiv.IsEnabled = false;
             }
+            sliderProduktausloesungAktiv.Value = _Parameter.ProduktausloesungAktiv ? 0 : 1;
+            sliderProduktausloesungAktiv_ValueChanged(null, null);
             sliderZentraleInstanzAktiv.Value = _Parameter.ZentraleInstanz ? 0 : 1;
             sliderZentraleInstanzAktiv_ValueChanged(null, null);
 
