@@ -106,7 +106,9 @@ namespace WelneVio
                     // txtKorrBBelegMenge. txtEBMenge and txtLBMenge always move focus downward.
                     if ((element.Name == "txtKBMenge" ||  element.Name == "txtKorrBBelegMenge") && element.Tag is bool && !((bool)element.Tag) || element.Name == "txtEBMenge" || element.Name == "txtLBMenge")
                     {
-                        (element.PredictFocus(FocusNavigationDirection.Down) as FrameworkElement).Focus();
+                        var next = element.PredictFocus(FocusNavigationDirection.Down) as FrameworkElement;
+                        if (next != null)
+                            next.Focus();
                     }
                     else
                     {
