@@ -458,6 +458,8 @@ namespace WelneVio
 			}
 			else if (which == 4 || (which == 0 && rrbBenutzer.IsChecked.Value))
 			{
+				if (PermissionManager.GetPermissionSuperuser() == false)
+					return null;
 				pw = new BenutzerPflege();
 			}
 			else
