@@ -82,8 +82,8 @@ namespace WelneVio
             {
                 cAusgabe = "Deaktivierung";
                 cText = "deaktiviert";
-                // This text is built here but never shown by this method.
-                cAusgabe += "Die " + cAusgabe + " eines Benutzers ist irreversibel!";
+                // This text is shown in the confirmation below.
+                cAusgabe = "Die " + cAusgabe + " eines Benutzers ist irreversibel!";
             }
             else
             {
@@ -91,7 +91,9 @@ namespace WelneVio
                 cText = "reaktiviert";
             }
 
-            // Deactivation and reactivation run without asking for confirmation first.
+            // Deactivation asks for confirmation first; reactivation runs without it.
+            if (bDeaktivieren && TMessageBox.Show("Wollen Sie den Benutzer '" + sm.BenutzerName + "' deaktivieren?\r\n\r\n" + cAusgabe, "Gutschein Clearing", MessageBoxButton.YesNo, MessageBoxImage.Warning, MessageBoxResult.No) != MessageBoxResult.Yes)
+                return;
             if (bDeaktivieren)
                 bzbo.BenutzerDeaktivieren(sm);
             else
