@@ -170,17 +170,8 @@ namespace WelneVio
                 }
             }
 
-            if (!bSicherung_atProgrammbeendigung_Done)
+            if (!bSicherung_atProgrammbeendigung_Done && !e.Cancel)
             {
-                TThreadManager.Current.Shutdown();
-                DocumentManager.ClientAliveSystem_Shutdown();
-                Fixwerte.ShouldShutdown = true;
-
-                if (UploadManager.CurrentManager != null)
-                {
-                    UploadManager.CurrentManager.Shutdown();
-                }
-
                 SaveWindowAndZoom();
 
                 if (TDocumentViewer.IsSubWindowOpen() &&
@@ -213,6 +204,18 @@ namespace WelneVio
                             bSicherung_atProgrammbeendigung_Done = sbd;
                         }
                     }
+                }
+
+                if (e.Cancel)
+                    return;
+
+                TThreadManager.Current.Shutdown();
+                DocumentManager.ClientAliveSystem_Shutdown();
+                Fixwerte.ShouldShutdown = true;
+
+                if (UploadManager.CurrentManager != null)
+                {
+                    UploadManager.CurrentManager.Shutdown();
                 }
             }
         }
