@@ -346,6 +346,8 @@ namespace WelneVio
 
         private void cboZoom_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            if (cboZoom.SelectedValue == null)
+                return;
             Global.Zoom = int.Parse(cboZoom.SelectedValue.ToString());
             this.zoombar.ScaleX = Math.Max((float)Global.Zoom, 100) / 100;
             scaleZoombar.ScaleX = (Math.Max((float)Global.Zoom, 100)) / 100;
