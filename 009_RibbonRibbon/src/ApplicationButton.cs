@@ -22,8 +22,8 @@ namespace Ribbon.Ribbon
         public static readonly DependencyProperty IsPressedProperty = DependencyProperty.Register("IsPressed", typeof(bool), typeof(ApplicationButton));
         public static readonly DependencyProperty IsMouseDownProperty = DependencyProperty.Register("IsMouseDown", typeof(bool), typeof(ApplicationButton));
         /// <summary>
-        /// This default collection instance is shared by every ApplicationButton that does not
-        /// assign its own BottomItems, so items added to one appear in all.
+        /// Each ApplicationButton is given its own collection in its constructor; assigning
+        /// BottomItems replaces it.
         /// </summary>
         public static readonly DependencyProperty BottomItemsProperty = DependencyProperty.Register("BottomItems", typeof(ObservableCollection<Object>), typeof(ApplicationButton), new FrameworkPropertyMetadata(new ObservableCollection<Object>()));
         public static readonly DependencyProperty ImageProperty = DependencyProperty.Register("Image", typeof(Brush), typeof(ApplicationButton));
@@ -48,6 +48,7 @@ namespace Ribbon.Ribbon
         {
             this.IsRightPanelVisible = false;
             this.Focusable = false;
+            this.BottomItems = new ObservableCollection<Object>();
             // Class handlers are application-wide and are registered again for every instance
             // constructed, so each ApplicationButton receives these events from every element in
             // the process.
