@@ -347,6 +347,7 @@ namespace WelneVio.Dialoge
                 // the first row focus goes to the cancel button.
                 if (pos < 0)
                 {
+                    pos = 0;
                     int containerPos = lstSource.ItemContainerGenerator.IndexFromContainer(lstSource.ItemContainerGenerator.ContainerFromItem((sender as FrameworkElement).DataContext));
                     if (containerPos - 1 < 0)
                     {
@@ -354,7 +355,8 @@ namespace WelneVio.Dialoge
                         btnAbbrechen.Focus();
                         return;
                     }
-                    var lst = lstSource.ItemContainerGenerator.ContainerFromIndex(containerPos - 1).FindVisualChildren<FrameworkElement>().Where(n => n.Tag != null && n.IsEnabled && (n is TextBox || n is CheckBox)).OrderBy(n => int.Parse((string)n.Tag)).ToList();
+                    var prevRow = lstSource.ItemContainerGenerator.ContainerFromIndex(containerPos - 1);
+                    var lst = prevRow == null ? new List<FrameworkElement>() : prevRow.FindVisualChildren<FrameworkElement>().Where(n => n.Tag != null && n.IsEnabled && (n is TextBox || n is CheckBox)).OrderBy(n => int.Parse((string)n.Tag)).ToList();
                     if (lst.Any())
                     {
                         lst.LastOrDefault().Focus();
@@ -368,7 +370,8 @@ namespace WelneVio.Dialoge
                     int containerPos = lstSource.ItemContainerGenerator.IndexFromContainer(lstSource.ItemContainerGenerator.ContainerFromItem((sender as FrameworkElement).DataContext));
                     if (containerPos + 1 >= lstSource.Items.Count)
                         return;
-                    var lst = lstSource.ItemContainerGenerator.ContainerFromIndex(containerPos + 1).FindVisualChildren<FrameworkElement>().Where(n => n.Tag != null && n.IsEnabled && (n is TextBox || n is CheckBox)).OrderBy(n => int.Parse((string)n.Tag)).ToList();
+                    var nextRow = lstSource.ItemContainerGenerator.ContainerFromIndex(containerPos + 1);
+                    var lst = nextRow == null ? new List<FrameworkElement>() : nextRow.FindVisualChildren<FrameworkElement>().Where(n => n.Tag != null && n.IsEnabled && (n is TextBox || n is CheckBox)).OrderBy(n => int.Parse((string)n.Tag)).ToList();
                     if (lst.Any())
                     {
                         lst.FirstOrDefault().Focus();

@@ -475,6 +475,7 @@ namespace WelneVio.Dialoge
                 // element; before the first row, focus returns to the barcode field.
                 if (iCurrentIndex < 0)
                 {
+                    iCurrentIndex = 0;
                     int i = curItem;
                     if (i - 1 < 0)
                     {
