@@ -345,7 +345,16 @@ namespace WelneVio
 
                 if (!Fixwerte.ShouldShutdown)
                 {
-                    if (SPAccess.BelegConfGetUeberfaellige() > 0)
+                    // As above, a failing database query must not end the program.
+                    int iUeberfaellige = 0;
+                    try
+                    {
+                        iUeberfaellige = SPAccess.BelegConfGetUeberfaellige();
+                    }
+                    catch
+                    {
+                    }
+                    if (iUeberfaellige > 0)
                     {
                         // The message box must be created on the UI thread, so the call is
                         // marshalled through the window's Dispatcher.
