@@ -67,6 +67,39 @@ namespace Tests.BLL
             Assert.Null(res.lstAktionen);
         }
 
+        [Fact]
+        public void AktionOhneAbwicklerLiestSichAusDerEntitaet()
+        {
+            var dd = new DDAktion();
+            dd.FromEntity(new Aktion { Bezeichnung = "Frühjahr" });
+            Assert.Null(dd.Abwickler_GUID);
+        }
+
+        /// <summary>
+        /// Ansprechpartner, Coupon-Produkte und Coupon-Codes ohne GUID schreibt ToXML mit leerer GUID; so gelesen werden sie ohne GUID gespeichert.
+        /// </summary>
+        [Fact]
+        public void KindelementeOhneGuidUeberstehenXmlUndEntitaet()
+        {
+            var doc = new XmlDocument();
+            var ap = new DDUnternehmenAP { Ansprechpartner = "Frau A", Telefon = "", Mail = "" };
+            var apNeu = new DDUnternehmenAP();
+            apNeu.FromXML(ap.ToXML(doc), null);
+            apNeu.ToEntity(new UnternehmenAP(), new Unternehmen(), false);
+
+            var ci = new DDCouponInhalt { PZN = "1234567", Bezeichnung = "Creme" };
+            var ciNeu = new DDCouponInhalt();
+            ciNeu.FromXML(ci.ToXML(doc), null);
+            ciNeu.ToEntity(new CouponInhalt(), new Coupon(), false);
+
+            var cc = new DDCouponCode { Code = "4711", Bemerkung = "", CodeTyp = "" };
+            var ccNeu = new DDCouponCode();
+            ccNeu.FromXML(cc.ToXML(doc), null, 102);
+            var code = new CouponCode();
+            ccNeu.ToEntity(code, new Coupon(), false);
+            Assert.Null(code.DatendienstGuid);
+        }
+
         /// <summary>
         /// Die PV-Schalter des Hauptprogramms (/ddpvfull, /ddpvincr) übergeben DDInfoTyp an InsertPV, das mit den Konstanten des DatendienstManagers vergleicht.
         /// </summary>
