@@ -344,12 +344,16 @@ namespace SelsaVio.DAL
       current.CommandCreate += "CREATE PROCEDURE spInsTemporaryScan(@SortOrderId int, @QueueId int, @ClientAliveSystemId bigint, @Typ nvarchar(10), @ImageBytes varbinary(max), @ImageBytesLowRes varbinary(max), @ImageBytesHighRes varbinary(max), @SVNr nvarchar(50), @RezeptNr nvarchar(50), @SGVignetteNr nvarchar(50), @NAR nvarchar(50), @HERNAR nvarchar(50), @Rotation int)\r\n";
       current.CommandCreate += "AS\r\n";
       current.CommandCreate += "BEGIN\r\n";
-      // NOCOUNT suppresses the row-count messages, so the only result the caller reads is the
-      // identity from the final SELECT.
+      // NOCOUNT suppresses the row-count messages, so the first result the caller reads is the
+      // identity from the SELECT below.
       current.CommandCreate += "  SET NOCOUNT ON\r\n";
       current.CommandCreate += "  INSERT INTO TemporaryScan(SortOrderId, QueueId, ClientAliveSystemId, Typ, ImageBytes, ImageBytesLowRes, ImageBytesHighRes, SVNr, RezeptNr, SGVignetteNr, NAR, HERNAR, Rotation) \r\n";
       current.CommandCreate += "             VALUES(@SortOrderId, @QueueId, @ClientAliveSystemId, @Typ, @ImageBytes, @ImageBytesLowRes, @ImageBytesHighRes, @SVNr, @RezeptNr, @SGVignetteNr, @NAR, @HERNAR, @Rotation)\r\n";
       current.CommandCreate += "  --SELECT IDENT_CURRENT('TemporaryScan')\r\n";
+      current.CommandCreate += "  \r\n";
+      // The identity is selected before the nested exec below, so it is the first result set the
+      // caller reads. It is returned as numeric, not int.
+      current.CommandCreate += "  SELECT SCOPE_IDENTITY() \r\n";
       current.CommandCreate += "  \r\n";
       current.CommandCreate += "  IF (@ClientAliveSystemId IS NOT NULL)\r\n";
       current.CommandCreate += "  BEGIN\r\n";
@@ -357,11 +361,6 @@ namespace SelsaVio.DAL
       // stale-client cleanup inside spClientAliveSystem_Alive.
       current.CommandCreate += "    exec spClientAliveSystem_Alive @ClientAliveSystemId\r\n";
       current.CommandCreate += "  END\r\n";
-      current.CommandCreate += "  \r\n";
-      // SCOPE_IDENTITY covers only this procedure's own scope, so statements inside the nested
-      // procedure call do not replace the TemporaryScan identity. It is returned as numeric, not
-      // int.
-      current.CommandCreate += "  SELECT SCOPE_IDENTITY() \r\n";
       current.CommandCreate += "END\r\n";
       current.CommandDrop = "";
       current.CommandDrop += "IF EXISTS(SELECT * FROM sys.procedures where name = 'spInsTemporaryScan')\r\n";
@@ -1975,8 +1974,8 @@ namespace SelsaVio.DAL
       current.CommandCreate += "  SELECT t.*, CopyWhen, CopyStatus FROM \r\n";
       current.CommandCreate += "  (\r\n";
       // Letzter is the newest copy attempt per database, and Erfolgreich is the newest with
-      // CopyStatus 1. Both joins are inner, so a database with no successful copy shows NULL for
-      // both columns.
+      // CopyStatus 1. Erfolgreich is a left join, so a database with no successful copy keeps the
+      // status of its last attempt and shows NULL for CopyWhen.
       current.CommandCreate += "    SELECT Status.DBName, Letzter.CopyStatus, Erfolgreich.CopyWhen\r\n";
       current.CommandCreate += "    FROM\r\n";
       current.CommandCreate += "        (SELECT DBName, \r\n";
@@ -1985,7 +1984,7 @@ namespace SelsaVio.DAL
       current.CommandCreate += "        FROM SicherungsstreckeHistory\r\n";
       current.CommandCreate += "        GROUP BY DBName) Status\r\n";
       current.CommandCreate += "        INNER JOIN SicherungsstreckeHistory Letzter ON Status.LetzterSicherungsstreckeHistoryNr = Letzter.SicherungsstreckeHistoryNr\r\n";
-      current.CommandCreate += "        INNER JOIN SicherungsstreckeHistory Erfolgreich ON Status.ErfolgreichSicherungsstreckeHistoryNr = Erfolgreich.SicherungsstreckeHistoryNr\r\n";
+      current.CommandCreate += "        LEFT JOIN SicherungsstreckeHistory Erfolgreich ON Status.ErfolgreichSicherungsstreckeHistoryNr = Erfolgreich.SicherungsstreckeHistoryNr\r\n";
       current.CommandCreate += "  ) x\r\n";
       // The RIGHT JOIN keeps every database from @tmpBackup, including those with no copy history.
       current.CommandCreate += "  RIGHT JOIN @tmpBackup t\r\n";
