@@ -180,6 +180,14 @@ namespace Tests.SelsaVio
             }
         }
 
+        // Every answer on the command pipe ends with "bye"; the client reads until then.
+        [Fact]
+        public void ForceUpdate_NonNumericArgument_AnswerEndsWithBye()
+        {
+            var doCommand = typeof(SV.IPC.IPC).GetMethod("DoCommand", BindingFlags.NonPublic | BindingFlags.Static);
+            Assert.Equal("Invalid Argument!\r\nbye", doCommand.Invoke(null, new object[] { "ForceUpdate abc", null }));
+        }
+
         // The upload switches as the main program and the setup start them; exit codes as the OS passes them on (low byte on Linux).
         [Theory]
         [InlineData("/uploadddupdate", "fehlt.zip", 7010)]
@@ -187,11 +195,13 @@ namespace Tests.SelsaVio
         [InlineData("/uploadpvupdate", "fehlt.zip", 7110)]
         [InlineData("/uploadpvupdate", "Daten2024xx.zip", 7101)]
         [InlineData("/uploadpvupdate", "PV202413.zip", 7102)]
-        public void UploadSwitches_ExitCodes(string sw, string file, int code)
+        [InlineData("/uploadddupdate", "LeeresXml.zip", 7004, "Leer.xml")]
+        [InlineData("/uploadpvupdate", "Daten202401.zip", 7104)]
+        public void UploadSwitches_ExitCodes(string sw, string file, int code, string entry = "Liesmich.txt")
         {
             string path = Path.Combine(Dir, file);
             if (file != "fehlt.zip")
-                File.WriteAllBytes(path, Zip(("Liesmich.txt", "")));
+                File.WriteAllBytes(path, Zip((entry, "")));
             string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SelsaVio.exe");
             var psi = new ProcessStartInfo(Type.GetType("Mono.Runtime") != null ? "mono" : exe, (Type.GetType("Mono.Runtime") != null ? "\"" + exe + "\" " : "") + sw + " \"" + path + "\"")
             { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
