@@ -244,8 +244,8 @@ namespace DAL
                         string sLastLoopGUID = "";
                         int iLastLfdNr = 0;
                         int iLoopCount = 0;
-                        // i is reset on every data packet, so the 3000 counts polls since the last
-                        // packet, not polls in total.
+                        // i is reset on every new data packet, so the 3000 counts polls since the
+                        // last packet, not polls in total.
                         for (int i = 0; i < 3000; i++)
                         {
                             bool bSharedMemoryNotEmpty = mem.Read(out response);
@@ -263,7 +263,6 @@ namespace DAL
                                     {
                                         Logging.WriteMessage(LOGACTION + LOGACTIONSUFFIX, @"Success! {Type: " + response.m_nType + ", " + response.m_str_GUID + ", " + response.LfdNr + "} \r\n" + response.m_strMessage);
                                     }
-                                    i = 0;
                                     iLastLfdNr = response.LfdNr;
 
                                     if (data.OUT_Data == null)
@@ -278,6 +277,7 @@ namespace DAL
                                         continue;
                                     }
                                     sLastLoopGUID = response.m_str_GUID;
+                                    i = 0;
 
                                     // This message marks an empty result. No line is added, and
                                     // OUT_Data stays an empty list, which passes the checks below.
