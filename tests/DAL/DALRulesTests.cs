@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
+using System.Web.Services.Protocols;
 using DAL;
 using Xunit;
 
@@ -57,6 +59,39 @@ namespace Tests.DAL
         public void MiniCryptRejectsUnicode()
         {
             Assert.Throws<Exception>(() => MiniCrypt.EncodeString("5 €"));
+        }
+
+        [Fact]
+        public void CodeToUpperOfCouponCodeWithoutCodeIsNull()
+        {
+            Assert.Null(new CouponCode().CodeToUpper());
+        }
+
+        [Fact]
+        public void ExceptionTextOfSoapFaultWithoutDetail()
+        {
+            Assert.Contains("Anforderung abgelehnt", Logging.GetExceptionText(new SoapException("Anforderung abgelehnt", SoapException.ServerFaultCode)));
+        }
+
+        /// <summary>
+        /// Bindings hören über INotifyPropertyChanged; die generierten Setter melden über EntityObject.
+        /// </summary>
+        [Fact]
+        public void BelegUndPositionMeldenGeaenderteSpaltenAnBindungen()
+        {
+            var beleg = new Beleg();
+            var namen = new List<string>();
+            ((INotifyPropertyChanged)beleg).PropertyChanged += (s, e) => namen.Add(e.PropertyName);
+            beleg.Summe = 12.5m;
+            Assert.Contains("Summe", namen);
+
+            var pos = new Position { Verrechnungspreis = 5m };
+            namen.Clear();
+            ((INotifyPropertyChanged)pos).PropertyChanged += (s, e) => namen.Add(e.PropertyName);
+            pos.PZN = "1234567";
+            pos.Menge2 = 2m;
+            Assert.Contains("PZN", namen);
+            Assert.Contains("Menge2", namen);
         }
     }
 }
