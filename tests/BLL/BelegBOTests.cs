@@ -13,6 +13,7 @@ namespace Tests.BLL
     /// <summary>
     /// BelegBO.CreateBeleg über eine Warenwirtschaft (AIT2-Modus) und einen Kontext im Speicher.
     /// </summary>
+    [Collection("Fixwerte.Parameter")]
     public class BelegBOTests
     {
         class FakeEntities : IAIT2COUPEntities

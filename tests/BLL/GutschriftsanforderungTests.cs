@@ -10,6 +10,7 @@ namespace Tests.BLL
     /// <summary>
     /// Übertragung per Web: GutschriftsanforderungBO über den WebDAL-Client gegen einen Dienst auf localhost.
     /// </summary>
+    [Collection("Fixwerte.Parameter")]
     public class GutschriftsanforderungTests
     {
         const string FAULT = "<soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body><soap:Fault><faultcode>soap:Server</faultcode><faultstring>Anforderung abgelehnt</faultstring></soap:Fault></soap:Body></soap:Envelope>";
