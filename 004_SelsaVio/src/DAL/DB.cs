@@ -7,7 +7,7 @@ using System.Globalization;
 namespace SelsaVio.DAL
 {
     /// <summary>
-    /// SQL-Zugriffe des Dienstes: gespeicherte Prozeduren der Programmdatenbank (DBVersion005.2)
+    /// SQL-Zugriffe des Dienstes: gespeicherte Prozeduren der Programmdatenbank (DBVersion005.Procs)
     /// und die Verwaltung der Datenbanken über master. Werte gehen immer als Parameter mit.
     /// </summary>
     public static class DB
