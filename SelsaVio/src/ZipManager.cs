@@ -145,7 +145,6 @@ namespace SelsaVio
     /// </summary>
     public class ZipInManager
     {
-        private System.IO.MemoryStream inStream;
         private ZipInputStream zipinStream;
         private ZipFile _zipfile;
 
@@ -232,8 +231,7 @@ namespace SelsaVio
 
         internal void Extract(ZipEntry zipEntry, MemoryStream msTemp)
         {
-            ZipFile zf = this._zipfile;
-            var s = zf.GetInputStream(zipEntry);
+            var s = this._zipfile.GetInputStream(zipEntry);
 
             byte[] buffer = new byte[4096];
             StreamUtils.Copy(s, msTemp, buffer);

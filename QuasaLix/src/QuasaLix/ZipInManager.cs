@@ -12,7 +12,6 @@ namespace QuasaLix
     /// </summary>
     public class ZipInManager
     {
-        System.IO.Stream inStream;
         ICSharpCode.SharpZipLib.Zip.ZipInputStream zipinStream;
         ICSharpCode.SharpZipLib.Zip.ZipFile _zipfile;
 
@@ -104,8 +103,7 @@ namespace QuasaLix
 
             byte[] data = new byte[4096];
 
-            var zipF = this._zipfile;
-            Stream inStream = zipF.GetInputStream(zipEntry);
+            Stream inStream = this._zipfile.GetInputStream(zipEntry);
             ICSharpCode.SharpZipLib.Core.StreamUtils.Copy(inStream, msTemp, data);
         }
         /// <summary>
