@@ -131,7 +131,7 @@ namespace WelneVio
                 if ((lvJournal != null) && (lvJournal.ItemsSource!=null) )
                 {
                     List<Beleg> VorhandeneBelege = lvJournal.ItemsSource.OfType<Beleg>().ToList();
-                    VorhandeneBelege = VorhandeneBelege.OrderBy(n => n.BelegNummer).Where(n=>n.NotExported() && !n.Storniert && !n.Erledigt && n.VerrechnungTyp==5).ToList();
+                    VorhandeneBelege = VorhandeneBelege.OrderBy(n => n.BelegNummer).Where(n=>n.NotExported() && !n.Storniert && !n.Erledigt && n.VerrechnungTyp==(int)VerrechnungsTyp.Webservice).ToList();
 
                     if (VorhandeneBelege.Count>0)
                     {

@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Media;
 using System.Collections.Generic;
+using BLL;
 
 namespace WelneVio
 {
@@ -67,22 +68,22 @@ namespace WelneVio
         /// </summary>
         static UIConsts()
         {
-            DAL.Coupon.EXPORTSTATUS_ABGELAUFEN = 15;
-            DAL.Coupon.EXPORTSTATUS_ABGELAUFENG = 16;
+            DAL.Coupon.EXPORTSTATUS_ABGELAUFEN = (int)ExportStatus.Abgelaufen;
+            DAL.Coupon.EXPORTSTATUS_ABGELAUFENG = (int)ExportStatus.AbgelaufenG;
         }
 
         public static Brush GetExportStatusBrush(int nExportStatus)
         {
-            // Statuses 15 and 16 must stay equal to the values set in the static constructor. 0,
-            // 10 and 20 share the local colour, and any unlisted status gets the system white
-            // brush.
-            if (nExportStatus == 0) return UIConsts.BrushLokal;
-            else if (nExportStatus == 5) return UIConsts.BrushDD;
-            else if (nExportStatus == 10) return UIConsts.BrushLokal;
-            else if (nExportStatus == 20) return UIConsts.BrushLokal;
-            else if (nExportStatus == 15) return UIConsts.BrushGrau;
-            else if (nExportStatus == 25) return UIConsts.BrushRot;
-            else if (nExportStatus == 16) return UIConsts.BrushGrau;
+            // Abgelaufen and AbgelaufenG must stay equal to the values set in the static
+            // constructor. Neu, Geaendert and ZuDeaktivieren share the local colour, and any
+            // unlisted status gets the system white brush.
+            if (nExportStatus == (int)ExportStatus.Neu) return UIConsts.BrushLokal;
+            else if (nExportStatus == (int)ExportStatus.Online) return UIConsts.BrushDD;
+            else if (nExportStatus == (int)ExportStatus.Geaendert) return UIConsts.BrushLokal;
+            else if (nExportStatus == (int)ExportStatus.ZuDeaktivieren) return UIConsts.BrushLokal;
+            else if (nExportStatus == (int)ExportStatus.Abgelaufen) return UIConsts.BrushGrau;
+            else if (nExportStatus == (int)ExportStatus.Deaktiviert) return UIConsts.BrushRot;
+            else if (nExportStatus == (int)ExportStatus.AbgelaufenG) return UIConsts.BrushGrau;
             else return System.Windows.Media.Brushes.White;
         }
     }

@@ -61,22 +61,22 @@ namespace DAL
                 dcoup.Couponcode_Liste.RemoveAll(n => n.DatendienstGuid == null);
             }
 
-            lstCoupExpDatendienst.RemoveAll(n => n.BisAbrechnung <= DateTime.Now && n.ExportStatus == 0);
-            lstCoupExpDatendienst.RemoveAll(n => n.BisAbrechnung <= DateTime.Now && n.ExportStatus == 5);
-            lstCoupExpDatendienst.RemoveAll(n => n.BisAbrechnung <= DateTime.Now && n.ExportStatus == 10);
-            lstCoupExpDatendienst.RemoveAll(n => n.ExportStatus == 15);
-            lstCoupExpDatendienst.RemoveAll(n => n.BisAbrechnung <= DateTime.Now && n.ExportStatus == 25);
+            lstCoupExpDatendienst.RemoveAll(n => n.BisAbrechnung <= DateTime.Now && n.ExportStatus == (int)ExportStatus.Neu);
+            lstCoupExpDatendienst.RemoveAll(n => n.BisAbrechnung <= DateTime.Now && n.ExportStatus == (int)ExportStatus.Online);
+            lstCoupExpDatendienst.RemoveAll(n => n.BisAbrechnung <= DateTime.Now && n.ExportStatus == (int)ExportStatus.Geaendert);
+            lstCoupExpDatendienst.RemoveAll(n => n.ExportStatus == (int)ExportStatus.Abgelaufen);
+            lstCoupExpDatendienst.RemoveAll(n => n.BisAbrechnung <= DateTime.Now && n.ExportStatus == (int)ExportStatus.Deaktiviert);
 
             // KOPIE!
             List<DDAktion> lstAkt = GetAktionsListe(en);
             // Aktionen ohne DD-ID rauswerfen
             lstAkt.RemoveAll(n => n.DatendienstGuid == null);
 
-            lstAkt.RemoveAll(n => n.BisAbrechnung <= DateTime.Now && n.ExportStatus == 0);
-            lstAkt.RemoveAll(n => n.BisAbrechnung <= DateTime.Now && n.ExportStatus == 5);
-            lstAkt.RemoveAll(n => n.BisAbrechnung <= DateTime.Now && n.ExportStatus == 10);
-            lstAkt.RemoveAll(n => n.ExportStatus == 15);
-            lstAkt.RemoveAll(n => n.BisAbrechnung <= DateTime.Now && n.ExportStatus == 25);
+            lstAkt.RemoveAll(n => n.BisAbrechnung <= DateTime.Now && n.ExportStatus == (int)ExportStatus.Neu);
+            lstAkt.RemoveAll(n => n.BisAbrechnung <= DateTime.Now && n.ExportStatus == (int)ExportStatus.Online);
+            lstAkt.RemoveAll(n => n.BisAbrechnung <= DateTime.Now && n.ExportStatus == (int)ExportStatus.Geaendert);
+            lstAkt.RemoveAll(n => n.ExportStatus == (int)ExportStatus.Abgelaufen);
+            lstAkt.RemoveAll(n => n.BisAbrechnung <= DateTime.Now && n.ExportStatus == (int)ExportStatus.Deaktiviert);
 
             // KOPIE!
             List<DDUnternehmen> lstUnternehmen = GetUnternehmenListe(en, true);
@@ -90,7 +90,7 @@ namespace DAL
             }
 
             // PV-Unternehmen dürfen nicht exportiert werden, wenn bereits eine Berechnung stattgefunden hat.
-            lstUnternehmen.RemoveAll(n => n.ExportStatus == 25);
+            lstUnternehmen.RemoveAll(n => n.ExportStatus == (int)ExportStatus.Deaktiviert);
 
             List<string> lstFehler = new List<string>();
 
