@@ -393,12 +393,12 @@ namespace WelneVio.Dialoge
                     if (iIndex + 1 < lstSource.Items.Count)
                     {
                         DependencyObject nextRow = lstSource.ItemContainerGenerator.ContainerFromIndex(iIndex + 1);
-                        List<FrameworkElement> lstPrevControls = nextRow == null ? new List<FrameworkElement>() :
+                        List<FrameworkElement> lstNextControls = nextRow == null ? new List<FrameworkElement>() :
                         (from n in Helper.FindVisualChildren<FrameworkElement>(nextRow) where n.Tag != null && n.IsEnabled && (n is TextBox || n is CheckBox) orderby int.Parse((string)n.Tag) select n).ToList();
 
-                        if (lstPrevControls.Any())
+                        if (lstNextControls.Any())
                         {
-                            lstPrevControls.FirstOrDefault().Focus();
+                            lstNextControls.FirstOrDefault().Focus();
                             e.Handled = true;
                             return;
                         }
