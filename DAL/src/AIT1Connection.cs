@@ -291,7 +291,7 @@ namespace DAL
                     }
 
                     input = SharedMemory.CreateCInterOpData();
-                    input.m_nType = 10;
+                    input.m_nType = (int)CInterOpDataRezept.EnumInterOp.RechnungSuchen;
                     input.m_dtDatumVon = data.IN_Date_Von;
                     input.m_dtDatumBis = data.IN_Date_Bis;
                     input.IN_PZN_Beigabe = data.IN_PZN_Beigabe;
@@ -345,7 +345,7 @@ namespace DAL
                             bool canReadData = sharedMem.Read(out tmpData);
                             if (canReadData && tmpData.m_nIsNotEmpty != 0)
                             {
-                                if (tmpData.m_nType == 11 || tmpData.m_nType == 12)                                // Lesbar und hat Success-Daten
+                                if (tmpData.m_nType == (int)CInterOpDataRezept.EnumInterOp.DataFound || tmpData.m_nType == (int)CInterOpDataRezept.EnumInterOp.DataFoundReadEnd)                                // Lesbar und hat Success-Daten
                                 {
                                     // A LfdNr exactly two above the previous success means one
                                     // record was never read; it is logged as a warning and the gap
@@ -396,7 +396,7 @@ namespace DAL
                                     // Type 12 marks the last record; memory is cleaned so the next
                                     // call sees it empty, and the result is accepted only if it is
                                     // consistent.
-                                    if (tmpData.m_nType == 12)
+                                    if (tmpData.m_nType == (int)CInterOpDataRezept.EnumInterOp.DataFoundReadEnd)
                                     {
                                         input = SharedMemConnectHelper.Cleanup(input, sharedMem);
                                         Logging.WriteMessage(LOGACTION + LOGACTIONSUFFIX, "SharedMemory cleaned after end!");
@@ -428,7 +428,7 @@ namespace DAL
                             }
                             if (canReadData && tmpData.m_nIsNotEmpty != 0)
                             {
-                                if (tmpData.m_nType == 10 || tmpData.m_nType == 9)              // Lesbar, nicht leer und kein Success, dann ist es noch am verarbeiten.
+                                if (tmpData.m_nType == (int)CInterOpDataRezept.EnumInterOp.RechnungSuchen || tmpData.m_nType == 9)              // Lesbar, nicht leer und kein Success, dann ist es noch am verarbeiten.
                                 {
                                     Logging.WriteMessage(LOGACTION + LOGACTIONSUFFIX, "Abfrage läuft noch ... {" + tmpData.m_nType.ToString() + "," + tmpData.m_nIsNotEmpty.ToString() + ", " + canReadData.ToString() + ", " + (bCommProcStartedRecently).ToString() + ", " + nLoopMain.ToString() + ", " + nLoopSubWhile.ToString() + "}");
                                     // Bei AIT 1 dauert es eine ganze Weile, die Daten IODRIVERS aus der DB zu holen,

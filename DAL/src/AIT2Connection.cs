@@ -478,8 +478,7 @@ namespace DAL
                 Logging.TryWriteMessage("Export.AIT2", sMessage);
             }));
 
-            // The 2 is passed unchanged as WawiCouponExport's system selector.
-            return WawiCouponExport.InsertUpdateCoupons(lst2Sync, _conn, 2, bParameterCouponingAktiv, bParameterProduktausloesungAktiv);
+            return WawiCouponExport.InsertUpdateCoupons(lst2Sync, _conn, WawiCouponExport.WAWI_DALTATRO2, bParameterCouponingAktiv, bParameterProduktausloesungAktiv);
         }
 
 		#endregion WAWI_CouponExport

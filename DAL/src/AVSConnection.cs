@@ -198,7 +198,7 @@ namespace DAL
                     request = VelroLin.SharedMemInterop.CreateCInterOpData();
                     // Message types on this channel: 10 is a request, 9 is a PZN item, 11 is a
                     // data line and 12 is the last line.
-                    request.m_nType = 10;
+                    request.m_nType = (int)VelroLin.SharedMemInterop.CInterOpDataRezept.EnumInterOp.RechnungSuchen;
                     request.m_dtDatumVon = data.IN_Date_Von;
                     request.m_dtDatumBis = data.IN_Date_Bis;
                     request.IN_PZN_Beigabe = data.IN_PZN_Beigabe;
@@ -251,7 +251,7 @@ namespace DAL
                             bool bSharedMemoryNotEmpty = mem.Read(out response);
                             if (bSharedMemoryNotEmpty && response.m_nIsNotEmpty != 0)
                             {
-                                if (response.m_nType == 11 || response.m_nType == 12)
+                                if (response.m_nType == (int)VelroLin.SharedMemInterop.CInterOpDataRezept.EnumInterOp.DataFound || response.m_nType == (int)VelroLin.SharedMemInterop.CInterOpDataRezept.EnumInterOp.DataFoundReadEnd)
                                 {
                                     // A packet number that is exactly two past the last one is
                                     // only logged as a warning and still accepted.
@@ -294,7 +294,7 @@ namespace DAL
                                                             VorgangPosNr = response.VorgangPosNr
                                                         });
                                     //Shared löschen, wenns letzter ist                                    
-                                    if (response.m_nType == 12)
+                                    if (response.m_nType == (int)VelroLin.SharedMemInterop.CInterOpDataRezept.EnumInterOp.DataFoundReadEnd)
                                     {
                                         request = VelroLinInterop.SharedMemConnectHelper.Cleanup(request, mem);
                                         Logging.WriteMessage(LOGACTION + LOGACTIONSUFFIX, "SharedMemory cleaned after end!");
@@ -326,7 +326,7 @@ namespace DAL
 
                             if (bSharedMemoryNotEmpty && response.m_nIsNotEmpty != 0)
                             {
-                                if (response.m_nType == 10 || response.m_nType == 9)
+                                if (response.m_nType == (int)VelroLin.SharedMemInterop.CInterOpDataRezept.EnumInterOp.RechnungSuchen || response.m_nType == 9)
                                 {
                                     Logging.WriteMessage(LOGACTION + LOGACTIONSUFFIX, "Abfrage läuft noch ... {" + response.m_nType + "," + response.m_nIsNotEmpty + ", " + bSharedMemoryNotEmpty + ", " + bCommProcStartedRecently + ", " + i + ", " + iLoopCount + "}");
 

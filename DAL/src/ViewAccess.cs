@@ -53,19 +53,19 @@ namespace DAL
 			{
 				default:
 					return "Unbekannt";
-				case 7:
+				case BelegConf.MANUAL:
 					return "Manuell gemeldet";
-				case 5:
+				case BelegConf.UPLOADING:
 					return "Hochladen...";
-				case 1:
+				case BelegConf.ONLYADDED:
 					return "Sendebereit";
-				case 2:
+				case BelegConf.ERROR_UPLOAD:
 					return "Fehler b. Sendung";
-				case 3:
+				case BelegConf.UPLOAD_OK:
 					return "Bestätigung OK";
-				case 4:
+				case BelegConf.UPLOAD_DIFFERENT:
 					return "Bestätigung abweichend";
-				case 9:
+				case BelegConf.NACHTR_KORRIGIERT:
 					return "nachtr. korrigiert";
 				case 0:
 				case -1:

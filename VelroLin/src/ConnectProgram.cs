@@ -285,7 +285,7 @@ namespace VelroLin
                             {
                                 var coupons = new BLL.CouponBO(entities).GetCoupon().ToList();
                                 // Only coupons that pass this filter are handed to SyncWawi.
-                                coupons = AnyConnectionHelper.FilterCouponsForSync(coupons, 15, 16, 25, MODE_AVS);
+                                coupons = AnyConnectionHelper.FilterCouponsForSync(coupons, (int)BLL.ExportStatus.Abgelaufen, (int)BLL.ExportStatus.AbgelaufenG, (int)BLL.ExportStatus.Deaktiviert, (int)BLL.ExportStatus.ZuDeaktivieren);
 
                                 // Einstellungen laden
                                 var parameter = entities.Parameter.FirstOrDefault();
