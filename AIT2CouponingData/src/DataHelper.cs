@@ -183,18 +183,18 @@ namespace AIT2CouponingData
             string[] ys = (y ?? "").Split('.');
             if (xs.Length == 4 && ys.Length == 4)
             {
-                bool diff = true;
+                bool allEqual = true;
                 for (int a = 0; a < 4; a++)
                 {
                     int r = DataHelper.CompareInt64Strings(xs[a], ys[a]);
                     if (r != 0)
                     {
                         res = r;
-                        diff = false;
+                        allEqual = false;
                         break;
                     }
                 }
-                if (diff)
+                if (allEqual)
                     res = 0;
             }
             return res;

@@ -94,12 +94,12 @@ namespace AIT2CouponingData
             {
                 _filterString = value;
                 System.Text.RegularExpressions.MatchCollection x = DataHelper.SplitSearchString(value);
-                List<string> y = new List<string>();
+                List<string> begriffe = new List<string>();
                 foreach (System.Text.RegularExpressions.Match z in x)
                 {
-                    y.Add(z.Groups[2].Value.Replace("\"", ""));
+                    begriffe.Add(z.Groups[2].Value.Replace("\"", ""));
                 }
-                FilterString = y.ToArray();
+                FilterString = begriffe.ToArray();
                 CalcMinFieldLength();
             }
         }

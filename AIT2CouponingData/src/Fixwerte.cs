@@ -258,15 +258,15 @@ namespace AIT2CouponingData
 
         public static string GetInstallDirectory()
         {
-            var hklm64 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
-            if(hklm64 == null)
+            var hklm32 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
+            if(hklm32 == null)
             {
                 System.Windows.Forms.MessageBox.Show("Ein erforderlicher Registrierungswert konnte nicht gelesen werden. Das Programm kann nicht fortgesetzt werden. Bitte wenden Sie sich an den Kundendienst!",
                      "Gutschein Clearing Connect", MessageBoxButtons.OK, MessageBoxIcon.Error);
                      Environment.Exit(2);
             }
 
-            RegistryKey rk = hklm64.OpenSubKey(DAL.Consts.REGPATH);
+            RegistryKey rk = hklm32.OpenSubKey(DAL.Consts.REGPATH);
             if (rk == null)
             {
                 System.Windows.Forms.MessageBox.Show("Ein erforderlicher Registrierungswert konnte nicht gelesen werden. Das Programm kann nicht fortgesetzt werden. Bitte wenden Sie sich an den Kundendienst!",
@@ -279,27 +279,27 @@ namespace AIT2CouponingData
 
         public static bool IsEPInstallation()
         {
-            var hklm64 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
+            var hklm32 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
 
-            var rk = hklm64?.OpenSubKey(DAL.Consts.REGPATH);
+            var rk = hklm32?.OpenSubKey(DAL.Consts.REGPATH);
             var val = rk?.GetValue("SetupTypeSingle", "0");
             return val != null && val.ToString() == "1";
 
         }
         public static bool IsServerInstallation()
         {
-            var hklm64 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
+            var hklm32 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
 
-            var rk = hklm64?.OpenSubKey(DAL.Consts.REGPATH);
+            var rk = hklm32?.OpenSubKey(DAL.Consts.REGPATH);
             var val = rk?.GetValue("SetupTypeServer", "0");
             return val != null && val.ToString() == "1";
 
         }
         public static bool IsClientInstallation()
         {
-            var hklm64 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
+            var hklm32 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
 
-            var rk = hklm64?.OpenSubKey(DAL.Consts.REGPATH);
+            var rk = hklm32?.OpenSubKey(DAL.Consts.REGPATH);
             var val = rk?.GetValue("SetupTypeClient", "0");
             return val != null && val.ToString() == "1";
         }

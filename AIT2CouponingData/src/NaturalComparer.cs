@@ -28,30 +28,30 @@ namespace AIT2CouponingData
 
                 if (Char.IsDigit(x[posX]) && Char.IsDigit(y[posY]))
                 {
-                    long bigger_x = 0;
+                    long number_x = 0;
                     while (posX < lenX)
                     {
                         if (!Char.IsDigit(x[posX]))
                         {
                             break;
                         }
-                        bigger_x = bigger_x * 10 + x[posX] - '0';
+                        number_x = number_x * 10 + x[posX] - '0';
                         posX++;
                     }
-                    long bigger_y = 0;
+                    long number_y = 0;
                     while (posY < lenY)
                     {
                         if (!Char.IsDigit(y[posY]))
                         {
                             break;
                         }
-                        bigger_y = bigger_y * 10 + y[posY] - '0';
+                        number_y = number_y * 10 + y[posY] - '0';
                         posY++;
                     }
 
-                    if (bigger_x != bigger_y)
+                    if (number_x != number_y)
                     {
-                        return (bigger_x > bigger_y) ? 1 : -1;
+                        return (number_x > number_y) ? 1 : -1;
                     }
                 }
                 if (posX < lenX && posY < lenY && x[posX] != y[posY])

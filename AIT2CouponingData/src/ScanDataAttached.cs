@@ -38,10 +38,10 @@ namespace AIT2CouponingData
         {
             Byte[] data1 = origData;
             Byte[] data2 = this.ImageBytes;
-            Boolean bZielBefuellen = false;
+            Boolean bGeaendert = false;
             if (data1.Length != data2.Length)
             {
-                bZielBefuellen = true;
+                bGeaendert = true;
             }
             else
             {
@@ -50,13 +50,13 @@ namespace AIT2CouponingData
                 {
                     if (data1[ai] != data2[ai])
                     {
-                        bZielBefuellen = true;
+                        bGeaendert = true;
                         break;
                     }
                 }
             }
 
-            return bZielBefuellen;
+            return bGeaendert;
         }
 
         public bool IsTemporaryGenerated { get; set; }

@@ -407,12 +407,12 @@ namespace DAL
                                         // gaps. Example: LfdNr 0,1,2 gives Max 3 and Count 3,
                                         // accepted; 0,2 gives Max 3 and Count 2, rejected.
                                         int nCountFine = data.OUT_Data.Count(n => !n.IsEmpty);
-                                        int nMaxLfdNr = 0;
-                                        if (data.OUT_Data.Count > 0) nMaxLfdNr = data.OUT_Data.Max(n => n.LfdNr) + 1;
+                                        int nExpectedCount = 0;
+                                        if (data.OUT_Data.Count > 0) nExpectedCount = data.OUT_Data.Max(n => n.LfdNr) + 1;
 
-                                        Logging.WriteMessage(LOGACTION + LOGACTIONSUFFIX, "Konsistenzprüfung: Count: " + nCountFine.ToString() + " Max: " + nMaxLfdNr.ToString());
+                                        Logging.WriteMessage(LOGACTION + LOGACTIONSUFFIX, "Konsistenzprüfung: Count: " + nCountFine.ToString() + " Max: " + nExpectedCount.ToString());
 
-                                        if (nCountFine == nMaxLfdNr)
+                                        if (nCountFine == nExpectedCount)
                                         {
                                             // The helper's own Count on the first line must match
                                             // too; an empty list is accepted, so "nothing found"

@@ -31,7 +31,7 @@ namespace DAL
         /// </summary>
         public static int TestAVS(string MandantId, string AVSTNS)
         {
-            Process objProcess2 = new Process
+            Process testProcess = new Process
             {
                 StartInfo =
                     {
@@ -43,12 +43,12 @@ namespace DAL
             };
 
 
-            objProcess2.Start();
-            objProcess2.WaitForExit();
+            testProcess.Start();
+            testProcess.WaitForExit();
 
-            if (objProcess2.ExitCode == 50 && MandantId == "-1")
+            if (testProcess.ExitCode == 50 && MandantId == "-1")
             {
-                Process objProcess3 = new Process
+                Process mandantProcess = new Process
                 {
                     StartInfo =
                         {
@@ -58,13 +58,13 @@ namespace DAL
                             UseShellExecute = false
                         }
                 };
-                objProcess3.Start();
-                objProcess3.WaitForExit();
+                mandantProcess.Start();
+                mandantProcess.WaitForExit();
 
-                return objProcess3.ExitCode;
+                return mandantProcess.ExitCode;
             }
 
-            if (objProcess2.ExitCode == 50)
+            if (testProcess.ExitCode == 50)
                 return int.Parse(MandantId);
 
             return -1;
@@ -86,18 +86,18 @@ namespace DAL
         {
             if (!IsCommProcRunning())
             {
-                Process objProcess2 = new Process();
-                objProcess2.StartInfo.FileName = OracleConnectionHelper.PrepareConnectExe() + "\\" + DALFixwerte.CONNECT_EXE;
-                objProcess2.StartInfo.Arguments = @"/starthelper " + Process.GetCurrentProcess().Id.ToString() + @" 20";
-                objProcess2.StartInfo.CreateNoWindow = true;
-                objProcess2.StartInfo.UseShellExecute = false;
+                Process helperProcess = new Process();
+                helperProcess.StartInfo.FileName = OracleConnectionHelper.PrepareConnectExe() + "\\" + DALFixwerte.CONNECT_EXE;
+                helperProcess.StartInfo.Arguments = @"/starthelper " + Process.GetCurrentProcess().Id.ToString() + @" 20";
+                helperProcess.StartInfo.CreateNoWindow = true;
+                helperProcess.StartInfo.UseShellExecute = false;
 
-                Logging.WriteMessage(LOGACTION + LOGACTIONSUFFIX, "Starte \"Connect-Prozess\" von File: " + objProcess2.StartInfo.FileName + @" " + objProcess2.StartInfo.Arguments);
-                objProcess2.Start();
+                Logging.WriteMessage(LOGACTION + LOGACTIONSUFFIX, "Starte \"Connect-Prozess\" von File: " + helperProcess.StartInfo.FileName + @" " + helperProcess.StartInfo.Arguments);
+                helperProcess.Start();
 
                 // This static id is read by IsCommProcRunning and becomes part of the shared
                 // memory name.
-                CommProc_PId = objProcess2.Id;
+                CommProc_PId = helperProcess.Id;
 
                 if (bDoRecurse)
                     Init(false);
@@ -304,13 +304,13 @@ namespace DAL
                                         // must equal the highest LfdNr + 1 (LfdNr 0..4 gives 5).
                                         // The first line's Count must also equal that number.
                                         int iCountReceived = data.OUT_Data.Where(n => !n.IsEmpty).Count();
-                                        int iCountReceived3 = 0;
+                                        int iCountExpected = 0;
 
                                         if (data.OUT_Data.Count > 0)
-                                            iCountReceived3 = data.OUT_Data.Max(n => n.LfdNr) + 1;
+                                            iCountExpected = data.OUT_Data.Max(n => n.LfdNr) + 1;
 
-                                        Logging.WriteMessage(LOGACTION + LOGACTIONSUFFIX, "Konsistenzprüfung: Count: " + iCountReceived + " Max: " + iCountReceived3);
-                                        if (iCountReceived == iCountReceived3)
+                                        Logging.WriteMessage(LOGACTION + LOGACTIONSUFFIX, "Konsistenzprüfung: Count: " + iCountReceived + " Max: " + iCountExpected);
+                                        if (iCountReceived == iCountExpected)
                                         {
                                             //und außerdem muss der erste noch mit der Gesamtsumme zusammenpassen, durch Verluste von Threads oder so kommt es sonst vor dass in der Summe die falsche Anzahl steht, die einzelnen Pakete aber passen
                                             if (data.OUT_Data.Count == 0 || data.OUT_Data.First().Count == iCountReceived)

@@ -183,17 +183,17 @@ namespace DAL
 					{
 						while (reader.Read())
 						{
-							DVIdChangeset comboItem = new DVIdChangeset();
+							DVIdChangeset row = new DVIdChangeset();
 
-							comboItem.Id = DALH.GetValue<int>((IDataReader)reader, "Id");
-							comboItem.RefId = DALH.GetValue<int>((IDataReader)reader, "RefNr");
-							comboItem.Changeset = DALH.GetValue<byte[]>((IDataReader)reader, "LastChanged");
-							comboItem.Typ = DALH.GetValue<int>((IDataReader)reader, "Typ");
+							row.Id = DALH.GetValue<int>((IDataReader)reader, "Id");
+							row.RefId = DALH.GetValue<int>((IDataReader)reader, "RefNr");
+							row.Changeset = DALH.GetValue<byte[]>((IDataReader)reader, "LastChanged");
+							row.Typ = DALH.GetValue<int>((IDataReader)reader, "Typ");
 							// BitConverter uses machine byte order (little-endian on x86), so this
 							// value does not sort like the big-endian SQL rowversion; compare it
 							// only for equality. A null or shorter-than-8 array throws.
-							comboItem.LChangeset = BitConverter.ToInt64(comboItem.Changeset, 0);
-							retVal.Add(comboItem);
+							row.LChangeset = BitConverter.ToInt64(row.Changeset, 0);
+							retVal.Add(row);
 						}
 					}
 				}
@@ -216,14 +216,14 @@ namespace DAL
 					{
 						while (reader.Read())
 						{
-							DVIdChangeset comboItem = new DVIdChangeset();
+							DVIdChangeset row = new DVIdChangeset();
 
-							comboItem.Id = DALH.GetValue<int>((IDataReader)reader, "Id");
-							comboItem.RefId = DALH.GetValue<int>((IDataReader)reader, "RefNr");
-							comboItem.Changeset = DALH.GetValue<byte[]>((IDataReader)reader, "LastChanged");
-							comboItem.Typ = DALH.GetValue<int>((IDataReader)reader, "Typ");
-							comboItem.LChangeset = BitConverter.ToInt64(comboItem.Changeset, 0);
-							retVal.Add(comboItem);
+							row.Id = DALH.GetValue<int>((IDataReader)reader, "Id");
+							row.RefId = DALH.GetValue<int>((IDataReader)reader, "RefNr");
+							row.Changeset = DALH.GetValue<byte[]>((IDataReader)reader, "LastChanged");
+							row.Typ = DALH.GetValue<int>((IDataReader)reader, "Typ");
+							row.LChangeset = BitConverter.ToInt64(row.Changeset, 0);
+							retVal.Add(row);
 						}
 					}
 				}
@@ -269,13 +269,13 @@ namespace DAL
 					{
 						while (reader.Read())
 						{
-							DVIdChangeset comboItem = new DVIdChangeset();
-							comboItem.Id = DALH.GetValue<int>((IDataReader)reader, "Id");
-							comboItem.RefId = DALH.GetValue<int>((IDataReader)reader, "RefNr");
-							comboItem.Changeset = DALH.GetValue<byte[]>((IDataReader)reader, "LastChanged");
-							comboItem.Typ = DALH.GetValue<int>((IDataReader)reader, "Typ");
-							comboItem.LChangeset = BitConverter.ToInt64(comboItem.Changeset, 0);
-							retVal.Add(comboItem);
+							DVIdChangeset row = new DVIdChangeset();
+							row.Id = DALH.GetValue<int>((IDataReader)reader, "Id");
+							row.RefId = DALH.GetValue<int>((IDataReader)reader, "RefNr");
+							row.Changeset = DALH.GetValue<byte[]>((IDataReader)reader, "LastChanged");
+							row.Typ = DALH.GetValue<int>((IDataReader)reader, "Typ");
+							row.LChangeset = BitConverter.ToInt64(row.Changeset, 0);
+							retVal.Add(row);
 						}
 					}
 				}

@@ -53,8 +53,8 @@ namespace WebDAL
             webBrowser.WindowCloseJS += new ExtendedWebBrowser.WindowCloseJSEvent(webBrowser_WindowCloseJS);
             webBrowser.LeftButtonDown += new ExtendedWebBrowser.LeftButtonDownEvent(webBrowser_LeftButtonDown);
 
-            System.Threading.Thread ThreadAcceptEvenlogUse = new System.Threading.Thread(CheckMessageBox);
-            ThreadAcceptEvenlogUse.Start();
+            System.Threading.Thread messageBoxThread = new System.Threading.Thread(CheckMessageBox);
+            messageBoxThread.Start();
 
             this.FormClosed += new FormClosedEventHandler(OWABrowser_FormClosed);
         }

@@ -261,8 +261,8 @@ namespace WebDAL.PV
                 throw new PVException("Datendienst: Es zu wenig oder zu viel F-Sätze gefunden, als im K-Satz angegeben (angegeben: " + anzahlFSaetze.ToString() + ", gefunden: " + fSaetze.Count.ToString());
             }
             // At least one field must be flagged as primary key.
-            IEnumerable<KeyValuePair<short, FSatz>> PKMissing = this.fSaetze.Where(f => f.Value.PK == true);
-            if(!PKMissing.Any())
+            IEnumerable<KeyValuePair<short, FSatz>> pkFelder = this.fSaetze.Where(f => f.Value.PK == true);
+            if(!pkFelder.Any())
             {
                 String test = "";
                 foreach (FSatz fsatz in this.fSaetze.Select(f => f.Value))
