@@ -69,11 +69,9 @@ namespace DAL
                     cmd.Connection = sqlconn;
                     cmd.Parameters.Add("@Daten", SqlDbType.VarBinary).Value = data;
                     cmd.Parameters.Add("@UebungsModus", SqlDbType.Bit).Value = false;
-                    Int32 DokumentId = (Int32)cmd.ExecuteScalar();
-
                     return new DBDokumentStoreResult()
                     {
-                        DokumentId = DokumentId,
+                        DokumentId = (Int32)cmd.ExecuteScalar(),
                         DokumentDB = ddi
                     };
                 }

@@ -40,7 +40,7 @@ namespace DAL
         /// TOKEN_QUERY is a const declared further down; consts are not affected by static field
         /// initialization order, so using it here is fine.
         /// </summary>
-        private static UInt32 TOKEN_READ = (StartProcAsUser.STANDARD_RIGHTS_READ | (UInt32)StartProcAsUser.TOKEN_QUERY);
+        private static UInt32 TOKEN_READ = (StartProcAsUser.STANDARD_RIGHTS_READ | StartProcAsUser.TOKEN_QUERY);
         /// <summary>
         /// The static fields named here are all declared above this one, and static initializers
         /// run in textual order, so they already have values.
@@ -49,9 +49,9 @@ namespace DAL
         TOKEN_ASSIGN_PRIMARY |
         TOKEN_DUPLICATE |
         TOKEN_IMPERSONATE |
-        (UInt32)StartProcAsUser.TOKEN_QUERY |
+        StartProcAsUser.TOKEN_QUERY |
         TOKEN_QUERY_SOURCE |
-        (UInt32)StartProcAsUser.TOKEN_ADJUST_PRIVILEGES |
+        StartProcAsUser.TOKEN_ADJUST_PRIVILEGES |
         TOKEN_ADJUST_GROUPS |
         TOKEN_ADJUST_DEFAULT |
         TOKEN_ADJUST_SESSIONID);

@@ -158,7 +158,7 @@ namespace DAL
 				{
 					if (reader.Read())
 					{
-						long lversion = DALH.GetValue<long>((IDataReader)reader, "MX");
+						long lversion = DALH.GetValue<long>(reader, "MX");
 						return lversion.ToString();
 					}
 				}
@@ -185,10 +185,10 @@ namespace DAL
 						{
 							DVIdChangeset row = new DVIdChangeset();
 
-							row.Id = DALH.GetValue<int>((IDataReader)reader, "Id");
-							row.RefId = DALH.GetValue<int>((IDataReader)reader, "RefNr");
-							row.Changeset = DALH.GetValue<byte[]>((IDataReader)reader, "LastChanged");
-							row.Typ = DALH.GetValue<int>((IDataReader)reader, "Typ");
+							row.Id = DALH.GetValue<int>(reader, "Id");
+							row.RefId = DALH.GetValue<int>(reader, "RefNr");
+							row.Changeset = DALH.GetValue<byte[]>(reader, "LastChanged");
+							row.Typ = DALH.GetValue<int>(reader, "Typ");
 							// BitConverter uses machine byte order (little-endian on x86), so this
 							// value does not sort like the big-endian SQL rowversion; compare it
 							// only for equality. A null or shorter-than-8 array throws.
@@ -218,10 +218,10 @@ namespace DAL
 						{
 							DVIdChangeset row = new DVIdChangeset();
 
-							row.Id = DALH.GetValue<int>((IDataReader)reader, "Id");
-							row.RefId = DALH.GetValue<int>((IDataReader)reader, "RefNr");
-							row.Changeset = DALH.GetValue<byte[]>((IDataReader)reader, "LastChanged");
-							row.Typ = DALH.GetValue<int>((IDataReader)reader, "Typ");
+							row.Id = DALH.GetValue<int>(reader, "Id");
+							row.RefId = DALH.GetValue<int>(reader, "RefNr");
+							row.Changeset = DALH.GetValue<byte[]>(reader, "LastChanged");
+							row.Typ = DALH.GetValue<int>(reader, "Typ");
 							row.LChangeset = BitConverter.ToInt64(row.Changeset, 0);
 							retVal.Add(row);
 						}
@@ -245,7 +245,7 @@ namespace DAL
 					{
 						if (reader.Read())
 						{
-							long lversion = DALH.GetValue<long>((IDataReader)reader, "MX");
+							long lversion = DALH.GetValue<long>(reader, "MX");
 							return lversion.ToString();
 						}
 					}
@@ -270,10 +270,10 @@ namespace DAL
 						while (reader.Read())
 						{
 							DVIdChangeset row = new DVIdChangeset();
-							row.Id = DALH.GetValue<int>((IDataReader)reader, "Id");
-							row.RefId = DALH.GetValue<int>((IDataReader)reader, "RefNr");
-							row.Changeset = DALH.GetValue<byte[]>((IDataReader)reader, "LastChanged");
-							row.Typ = DALH.GetValue<int>((IDataReader)reader, "Typ");
+							row.Id = DALH.GetValue<int>(reader, "Id");
+							row.RefId = DALH.GetValue<int>(reader, "RefNr");
+							row.Changeset = DALH.GetValue<byte[]>(reader, "LastChanged");
+							row.Typ = DALH.GetValue<int>(reader, "Typ");
 							row.LChangeset = BitConverter.ToInt64(row.Changeset, 0);
 							retVal.Add(row);
 						}
@@ -333,19 +333,19 @@ namespace DAL
 							while (reader.Read())
 							{
 								DTemporaryScan temScan = new DTemporaryScan();
-								temScan.TemporaryScanId = DALH.GetValue<int>((IDataReader)reader, "TemporaryScanId");
-								temScan.SortOrderId = DALH.GetValue<int>((IDataReader)reader, "SortOrderId");
-                                temScan.Typ = DALH.GetValue<string>((IDataReader)reader, "Typ");
-								temScan.SVNummer = DALH.GetValue<string>((IDataReader)reader, "SVNr");
-								temScan.RezeptNummer = DALH.GetValue<string>((IDataReader)reader, "RezeptNr");
-								temScan.VignetteNummer = DALH.GetValue<string>((IDataReader)reader, "SGVignetteNr");
-								temScan.NAR = DALH.GetValue<string>((IDataReader)reader, "NAR");
-								temScan.HERNAR = DALH.GetValue<string>((IDataReader)reader, "HERNAR");
-                                temScan.Rotation = DALH.GetValue<int>((IDataReader)reader, "Rotation");
+								temScan.TemporaryScanId = DALH.GetValue<int>(reader, "TemporaryScanId");
+								temScan.SortOrderId = DALH.GetValue<int>(reader, "SortOrderId");
+                                temScan.Typ = DALH.GetValue<string>(reader, "Typ");
+								temScan.SVNummer = DALH.GetValue<string>(reader, "SVNr");
+								temScan.RezeptNummer = DALH.GetValue<string>(reader, "RezeptNr");
+								temScan.VignetteNummer = DALH.GetValue<string>(reader, "SGVignetteNr");
+								temScan.NAR = DALH.GetValue<string>(reader, "NAR");
+								temScan.HERNAR = DALH.GetValue<string>(reader, "HERNAR");
+                                temScan.Rotation = DALH.GetValue<int>(reader, "Rotation");
 								// Image columns that are DBNull are read as null.
-								temScan.Data = DALH.GetValue<byte[]>((IDataReader)reader, "ImageBytes");
-                                temScan.DataLowRes = DALH.GetValue<byte[]>((IDataReader)reader, "ImageBytesLowRes");
-                                temScan.DataHighRes = DALH.GetValue<byte[]>((IDataReader)reader, "ImageBytesHighRes");
+								temScan.Data = DALH.GetValue<byte[]>(reader, "ImageBytes");
+                                temScan.DataLowRes = DALH.GetValue<byte[]>(reader, "ImageBytesLowRes");
+                                temScan.DataHighRes = DALH.GetValue<byte[]>(reader, "ImageBytesHighRes");
 								retVal.Add(temScan);
 							}
 						}
@@ -378,8 +378,8 @@ namespace DAL
 							while (reader.Read())
 							{
 								DTemporaryScan temScan = new DTemporaryScan();
-								temScan.TemporaryScanId = DALH.GetValue<int>((IDataReader)reader, "TemporaryScanId");
-                                temScan.SortOrderId = DALH.GetValue<int>((IDataReader)reader, "SortOrderId");
+								temScan.TemporaryScanId = DALH.GetValue<int>(reader, "TemporaryScanId");
+                                temScan.SortOrderId = DALH.GetValue<int>(reader, "SortOrderId");
 								retVal.Add(temScan);
 							}
 						}
@@ -468,10 +468,10 @@ namespace DAL
                             // never persist it.
                             dL.PZNHash = dL.PZN.GetHashCode();
 							dL.GesamtBezeichnung = reader["GesamtBezeichnung"].ToString();
-							dL.Flunitrazepam = DALH.GetValue<bool>((IDataReader)reader, "Flunitrazepam");
-							dL.IsSubstanz = DALH.GetValue<bool>((IDataReader)reader, "IsSubstanz");
-							dL.StaerkeStueckNr = DALH.GetValue<int?>((IDataReader)reader, "StaerkeStueckNr");
-                            dL.Term = DALH.GetValue<int>((IDataReader)reader, "Term");
+							dL.Flunitrazepam = DALH.GetValue<bool>(reader, "Flunitrazepam");
+							dL.IsSubstanz = DALH.GetValue<bool>(reader, "IsSubstanz");
+							dL.StaerkeStueckNr = DALH.GetValue<int?>(reader, "StaerkeStueckNr");
+                            dL.Term = DALH.GetValue<int>(reader, "Term");
 							retVal.Add(dL);
 						}
 					}

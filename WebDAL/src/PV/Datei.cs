@@ -102,7 +102,7 @@ namespace WebDAL.PV
             {
                 KSatz.DatenFeld d = (KSatz.DatenFeld)this.currId;
                 this.kSatzGefunden.Add(d);
-                switch ((KSatz.DatenFeld)this.currId)
+                switch (d)
                 {
                     case KSatz.DatenFeld.DateiName:
                         if (this.typ.ToString() != this.currValue)
