@@ -94,7 +94,7 @@ namespace WelneVio
                         {
                             continue;
                         }
-                        new UploadManager().SetSingleState(byNr, 7);
+                        new UploadManager().SetSingleState(byNr, BelegConf.MANUAL);
                         // The shared context is used from the polling thread, the UI thread and
                         // worker threads, so every access to it is locked on the context.
                         lock (this.en)
@@ -350,7 +350,7 @@ namespace WelneVio
                         {
                             continue;
                         }
-                        byNr.ConfStatus = 1;
+                        byNr.ConfStatus = BelegConf.ONLYADDED;
                         entities.SaveChanges();
                     }
                 }

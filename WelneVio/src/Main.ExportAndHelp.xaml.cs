@@ -226,7 +226,7 @@ namespace WelneVio
                         // The numbers passed here are forwarded unchanged to the stored procedure;
                         // this method does nothing else with them.
                         SPAccess.MarkAllStammdatenAsExported(DT.GetENSqlConnection(norm), null,
-                            0, 5, 10, 15, 16, 25, 20);
+                            (int)ExportStatus.Neu, (int)ExportStatus.Online, (int)ExportStatus.Geaendert, (int)ExportStatus.Abgelaufen, (int)ExportStatus.AbgelaufenG, (int)ExportStatus.Deaktiviert, (int)ExportStatus.ZuDeaktivieren);
                     }
 
                     // NACH DEM EXPORT

@@ -174,7 +174,7 @@ namespace WelneVio
         /// </summary>
         internal void CheckAbgelaufeneCoupons()
         {
-            SPAccess.MarkStammdatenAsAbgelaufen(5, 15);
+            SPAccess.MarkStammdatenAsAbgelaufen((int)ExportStatus.Online, (int)ExportStatus.Abgelaufen);
         }
 
         #endregion CheckAbgelaufeneCoupons

@@ -481,7 +481,7 @@ namespace WelneVio
                             conn.SetSchreibeLog(sMessage => ExceptionLog.SchreibeMessage("SyncWawi", sMessage));
                             List<Coupon> coupons = cbo.GetCoupon();
                             conn.Init();
-                            bool ok = conn.SyncWawi(coupons, 15, 16, 25, 20, Fixwerte.Parameter.CouponingAktiv, Fixwerte.Parameter.ProduktausloesungAktiv);
+                            bool ok = conn.SyncWawi(coupons, (int)ExportStatus.Abgelaufen, (int)ExportStatus.AbgelaufenG, (int)ExportStatus.Deaktiviert, (int)ExportStatus.ZuDeaktivieren, Fixwerte.Parameter.CouponingAktiv, Fixwerte.Parameter.ProduktausloesungAktiv);
                             conn.DeInit();
                             // spWawiSynced runs only after a successful sync. The transaction is
                             // committed either way, so a failed sync writes nothing through this

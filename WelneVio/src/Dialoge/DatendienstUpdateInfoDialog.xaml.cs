@@ -113,7 +113,7 @@ namespace WelneVio.Dialoge
                     // Types 3, 4 and 5 are the records written by the company, coupon and
                     // promotion updates in this dialog.
                     if (mode == MODE_NIX || mode == MODE_SM)
-                        dii = DALTATRO.DatendienstInfo.Where(n => n.Typ == 3 || n.Typ == 4 || n.Typ == 5).OrderByDescending(n => n.Datum).FirstOrDefault();
+                        dii = DALTATRO.DatendienstInfo.Where(n => n.Typ == (int)AIT2CouponingData.DDInfoTyp.Pharma || n.Typ == (int)AIT2CouponingData.DDInfoTyp.Coupon || n.Typ == (int)AIT2CouponingData.DDInfoTyp.Aktionen).OrderByDescending(n => n.Datum).FirstOrDefault();
 
                     if (dii != null)
                     {
@@ -169,7 +169,7 @@ namespace WelneVio.Dialoge
                     {
                         // A successful record of type 3, 4 or 5 with a later file date blocks this
                         // import. Older files are never offered for applying.
-                        if (DALTATRO.DatendienstInfo.Any(n => n.Datum > res.DateiDatum_Date && n.Success == true && (n.Typ == 3 || n.Typ == 4 || n.Typ == 5)))
+                        if (DALTATRO.DatendienstInfo.Any(n => n.Datum > res.DateiDatum_Date && n.Success == true && (n.Typ == (int)AIT2CouponingData.DDInfoTyp.Pharma || n.Typ == (int)AIT2CouponingData.DDInfoTyp.Coupon || n.Typ == (int)AIT2CouponingData.DDInfoTyp.Aktionen)))
                         {
                             txtStatus.Text = "Neuere Version bereits eingespielt!";
                             txtStatus.Foreground = Brushes.Red;
@@ -180,7 +180,7 @@ namespace WelneVio.Dialoge
 
                         // The same file date already applied with success counts as done. Here the
                         // status is green rather than red.
-                        if (DALTATRO.DatendienstInfo.Any(n => n.Datum == res.DateiDatum_Date && n.Success == true && (n.Typ == 3 || n.Typ == 4 || n.Typ == 5)))
+                        if (DALTATRO.DatendienstInfo.Any(n => n.Datum == res.DateiDatum_Date && n.Success == true && (n.Typ == (int)AIT2CouponingData.DDInfoTyp.Pharma || n.Typ == (int)AIT2CouponingData.DDInfoTyp.Coupon || n.Typ == (int)AIT2CouponingData.DDInfoTyp.Aktionen)))
                         {
                             txtStatus.Text = "Version bereits eingespielt!";
                             txtStatus.Foreground = Brushes.Green;
@@ -342,7 +342,7 @@ namespace WelneVio.Dialoge
                                 // so the export sees the data already marked inside that open
                                 // transaction.
                                 DAL.SPAccess.MarkAllStammdatenAsExported(DT.GetENSqlConnection(DALTATRO), DT.GetENSqlTransaction(tr),
-                                    0, 5, 10, 15, 16, 25, 20);
+                                    (int)ExportStatus.Neu, (int)ExportStatus.Online, (int)ExportStatus.Geaendert, (int)ExportStatus.Abgelaufen, (int)ExportStatus.AbgelaufenG, (int)ExportStatus.Deaktiviert, (int)ExportStatus.ZuDeaktivieren);
 
                                 this.Result = DatendienstManager.Export(DALTATRO, DT.GetENSqlConnection(DALTATRO), DT.GetENSqlTransaction(tr), FilePath);
 
@@ -367,7 +367,7 @@ namespace WelneVio.Dialoge
                         {
                             // Mode 1 is MODE_SM, which CheckFile sets only after a successful
                             // read. The order runs companies first, then promotions, then coupons.
-                            if (mode == 1) //Suchtmittel-Datendienst
+                            if (mode == MODE_SM) //Suchtmittel-Datendienst
                             {
                                 DoUnternehmenUpdates();
                                 DoAktionenUpdates();
@@ -416,9 +416,9 @@ namespace WelneVio.Dialoge
                     // compared against it.
                     di.Datum = _dir.DateiDatum_Date;
                     di.Einspieldatum = DateTime.Now;
-                    di.Quelle = 1;
+                    di.Quelle = (int)AIT2CouponingData.DDInfoQuelle.XML;
                     // Type 3 marks the company update record.
-                    di.Typ = 3;
+                    di.Typ = (int)AIT2CouponingData.DDInfoTyp.Pharma;
                     // Success is stored as the update dialog reports it. Only successful records
                     // count as already applied in CheckFile.
                     di.Success = dlg.AllSuccessfulZusammenfuehrung;
@@ -453,9 +453,9 @@ namespace WelneVio.Dialoge
                     di.Dateiversion = _dir.DateiVersion;
                     di.Datum = _dir.DateiDatum_Date;
                     di.Einspieldatum = DateTime.Now;
-                    di.Quelle = 1;
+                    di.Quelle = (int)AIT2CouponingData.DDInfoQuelle.XML;
                     // Type 5 marks the promotion update record.
-                    di.Typ = 5;
+                    di.Typ = (int)AIT2CouponingData.DDInfoTyp.Aktionen;
                     di.Success = dlg.AllSuccessfulZusammenfuehrung;
                     di.Status = dlg.Status;
 
@@ -489,9 +489,9 @@ namespace WelneVio.Dialoge
                     di.Dateiversion = _dir.DateiVersion;
                     di.Datum = _dir.DateiDatum_Date;
                     di.Einspieldatum = DateTime.Now;
-                    di.Quelle = 1;
+                    di.Quelle = (int)AIT2CouponingData.DDInfoQuelle.XML;
                     // Type 4 marks the coupon update record.
-                    di.Typ = 4;
+                    di.Typ = (int)AIT2CouponingData.DDInfoTyp.Coupon;
                     di.Success = dlg.AllSuccessfulZusammenfuehrung;
                     di.Status = dlg.Status;
 
