@@ -529,7 +529,7 @@ namespace SelviLia
 			if (!accepted) return false;
 
 			int n = pi.Filter(searchText);
-			if (n.Between(0, 10000))
+			if (n.Between(PflegeListBoxItem.MATCH_RANGESTART, PflegeListBoxItem.MATCH_RANGEEND))
 			{
 				if (firstMatch == null || ifirstMatch < n)
 				{
@@ -543,7 +543,7 @@ namespace SelviLia
 				}
 				return true;
 			}
-			if (n.Between(40000, 50000))
+			if (n.Between(PflegeListBoxItem.START_MATCH_RANGESTART, PflegeListBoxItem.START_MATCH_RANGEEND))
 			{
 				if (startMatch == null || istartMatch < n)
 				{
@@ -552,7 +552,7 @@ namespace SelviLia
 				}
 				return true;
 			}
-			if (n.Between(20000, 30000))
+			if (n.Between(PflegeListBoxItem.EXACT_MATCH_RANGESTART, PflegeListBoxItem.EXACT_MATCH_RANGEEND))
 			{
 				if (bestMatch == null || ibestMatch < n)
 				{

@@ -499,16 +499,16 @@ namespace WelneVio
         {
             Aktion a = obj as Aktion;
             if (a == null)
-                return -1;
+                return PflegeListBoxItem.NO_MATCH;
 
             // Only the search term and the display text are lower-cased here. The field checks
             // rely on the case-insensitive DataHelper helpers.
             search = search.ToLower();
 
             if (DisplayMember.ToLower().StartsWith(search))
-                return 20000;
+                return PflegeListBoxItem.EXACT_MATCH_RANGESTART;
             if (DisplayMember.ToLower() == search)
-                return 20000;
+                return PflegeListBoxItem.EXACT_MATCH_RANGESTART;
             if (DisplayMember.ToLower().Contains(search))
                 return 0;
 
@@ -526,7 +526,7 @@ namespace WelneVio
                 return 10000;
             }
 
-            return -1;
+            return PflegeListBoxItem.NO_MATCH;
         }
         /// <summary>
         /// Uses the same scale as SearchAktion. An exact PZN match also ranks 20000, and coupon
@@ -536,20 +536,20 @@ namespace WelneVio
         {
             Coupon c = obj as Coupon;
             if (c == null)
-                return -1;
+                return PflegeListBoxItem.NO_MATCH;
 
             search = search.ToLower();
 
             if (DisplayMember.ToLower().StartsWith(search))
-                return 20000;
+                return PflegeListBoxItem.EXACT_MATCH_RANGESTART;
             if (DisplayMember.ToLower() == search)
-                return 20000;
+                return PflegeListBoxItem.EXACT_MATCH_RANGESTART;
             if (DisplayMember.ToLower().Contains(search))
                 return 0;
             // The PZN is compared with the lower-cased term, so an exact match only works for PZN
             // values that contain no capital letters.
             if (c.PZN == search)
-                return 20000;
+                return PflegeListBoxItem.EXACT_MATCH_RANGESTART;
 
             var searchParts = search.Trim().Split(new string[] { " " }, StringSplitOptions.RemoveEmptyEntries);
 
@@ -569,7 +569,7 @@ namespace WelneVio
                 return 10000;
             }
 
-            return -1;
+            return PflegeListBoxItem.NO_MATCH;
         }
         /// <summary>
         /// Unlike promotions and coupons, users get no prefix bonus. Only an exact display-text
@@ -579,12 +579,12 @@ namespace WelneVio
         {
             Benutzer b = obj as Benutzer;
             if (b == null)
-                return -1;
+                return PflegeListBoxItem.NO_MATCH;
 
             search = search.ToLower();
 
             if (DisplayMember.ToLower() == search)
-                return 20000;
+                return PflegeListBoxItem.EXACT_MATCH_RANGESTART;
             if (DisplayMember.ToLower().Contains(search))
                 return 0;
 
@@ -601,7 +601,7 @@ namespace WelneVio
                 return 10000;
             }
 
-            return -1;
+            return PflegeListBoxItem.NO_MATCH;
 
         }
         /// <summary>
@@ -612,12 +612,12 @@ namespace WelneVio
         {
             Unternehmen u = obj as Unternehmen;
             if (u == null)
-                return -1;
+                return PflegeListBoxItem.NO_MATCH;
 
             search = search.ToLower();
 
             if (DisplayMember.ToLower() == search)
-                return 20000;
+                return PflegeListBoxItem.EXACT_MATCH_RANGESTART;
             if (DisplayMember.ToLower().Contains(search))
                 return 0;
 
@@ -633,7 +633,7 @@ namespace WelneVio
                 return 10000;
             }
 
-            return -1;
+            return PflegeListBoxItem.NO_MATCH;
         }
 
         private volatile bool _bBenutzerListeRefreshing = false;

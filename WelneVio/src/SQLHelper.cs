@@ -30,7 +30,7 @@ namespace WelneVio
 
                     // Exit code 1 from /start delays the backup request by two seconds; any other
                     // code goes straight on.
-                    if (startProcess.ExitCode == 1)
+                    if (startProcess.ExitCode == DAL.Consts.EXITCODE_SERVICE_STARTED)
                     { 
                         System.Threading.Thread.Sleep(2000);
                     }
@@ -44,17 +44,17 @@ namespace WelneVio
 
                     // Codes 51 and 52 get their own messages, and any other non-zero code gets the
                     // generic error.
-                    if (processExitCode == 0)
+                    if (processExitCode == DAL.Consts.EXITCODE_DBBACKUP_SUCCESS)
                     {                        
                         TMessageBox.Show("Die Sicherung wurde erfolgreich abgeschlossen!", "Gutschein Clearing");
                         return true;
                     }
-                    else if (processExitCode == 51)
+                    else if (processExitCode == DAL.Consts.EXITCODE_DBBACKUP_ERROR_SERVICENOTREACHABLE)
                     {
                         TMessageBox.ShowError("Fehler beim Kontaktieren des Dienstes. Bitte wenden Sie sich an den Kundendienst!", "Gutschein Clearing");
                         return false;
                     }
-                    else if (processExitCode == 52)
+                    else if (processExitCode == DAL.Consts.EXITCODE_DBBACKUP_ERROR_BACKUP)
                     {
                         TMessageBox.ShowError("Fehler beim Erstellen des Backups. Bitte wenden Sie sich an den Kundendienst!", "Gutschein Clearing");
                         return false;

@@ -108,13 +108,13 @@ namespace WelneVio.Dialoge
             txtWebserviceIDF.Text = _Parameter.WebserviceIDF;
             txtWebserviceUsername.Text = _Parameter.WebserviceUser;
             txtWebservicePasswort.Password = _Parameter.WebservicePassword;
-            radWawiJALVORA.IsChecked = _Parameter.WawiTyp == 10;
-            radWawiAIT.IsChecked  = _Parameter.WawiTyp == 30;
-            radWawiAVS.IsChecked  = _Parameter.WawiTyp == 20;
-            radWawiFremdsoftware.IsChecked = _Parameter.WawiTyp == 5;
-            chkWawiAIT2Automatik.IsChecked = _Parameter.WawiTyp == 10 && _Parameter.Automatik;
-            chkWawiAITAutomatik.IsChecked  = _Parameter.WawiTyp == 30 && _Parameter.Automatik;
-            chkWawiAVSAutomatik.IsChecked  = _Parameter.WawiTyp == 20 && _Parameter.Automatik;
+            radWawiJALVORA.IsChecked = _Parameter.WawiTyp == (int)WaWiConnectionType.AIT2Connection;
+            radWawiAIT.IsChecked  = _Parameter.WawiTyp == (int)WaWiConnectionType.AITConnection;
+            radWawiAVS.IsChecked  = _Parameter.WawiTyp == (int)WaWiConnectionType.AVSConnection;
+            radWawiFremdsoftware.IsChecked = _Parameter.WawiTyp == (int)WaWiConnectionType.Fremdsoftware;
+            chkWawiAIT2Automatik.IsChecked = _Parameter.WawiTyp == (int)WaWiConnectionType.AIT2Connection && _Parameter.Automatik;
+            chkWawiAITAutomatik.IsChecked  = _Parameter.WawiTyp == (int)WaWiConnectionType.AITConnection && _Parameter.Automatik;
+            chkWawiAVSAutomatik.IsChecked  = _Parameter.WawiTyp == (int)WaWiConnectionType.AVSConnection && _Parameter.Automatik;
             txtBackupPfad.Text = _Parameter.BackupPath;
             txtBackupZeit.Text = (_Parameter.BackupTime ?? Fixwerte.DEFAULT_BACKUPTIME).ToString("HH:mm");
             txtBackupGenerationen.Text = (_Parameter.BackupGenerations ?? Fixwerte.DEFAULT_BACKUPGENERATIONS).ToString();
@@ -200,22 +200,22 @@ namespace WelneVio.Dialoge
             // WawiTyp:  5=kein WaWi 10=AIT2CWaWi  20=AVS  30=AIT
             if (radWawiJALVORA.IsChecked == true)
             {
-                _Parameter.WawiTyp = 10;
+                _Parameter.WawiTyp = (int)WaWiConnectionType.AIT2Connection;
                 _Parameter.Automatik = chkWawiAIT2Automatik.IsChecked == true;
             }
             else if (radWawiAIT.IsChecked == true)
             {
-                _Parameter.WawiTyp = 30;
+                _Parameter.WawiTyp = (int)WaWiConnectionType.AITConnection;
                 _Parameter.Automatik = chkWawiAITAutomatik.IsChecked == true;
             }
             else if (radWawiAVS.IsChecked == true)
             {
-                _Parameter.WawiTyp = 20;
+                _Parameter.WawiTyp = (int)WaWiConnectionType.AVSConnection;
                 _Parameter.Automatik = chkWawiAVSAutomatik.IsChecked == true;
             }
             else
             {
-                _Parameter.WawiTyp = 5;
+                _Parameter.WawiTyp = (int)WaWiConnectionType.Fremdsoftware;
                 _Parameter.Automatik = false;
             }
             _Parameter.BackupPath = Utils.GetChanges("Backuppfad", txtBackupPfad.Text, _Parameter.BackupPath, ref strChangelog);
@@ -426,33 +426,33 @@ namespace WelneVio.Dialoge
                                         // Sicherstellen, dass der Service iwie am Laufen ist
                                         processStart.Start();
                                         processStart.WaitForExit();
-                                        if (processStart.ExitCode == 1)
+                                        if (processStart.ExitCode == Consts.EXITCODE_SERVICE_STARTED)
                                             Thread.Sleep(2000);
                                         // jetzt die Sicherungsstrecke überprüfen
                                         var process = new Process { StartInfo = { FileName = serviceProgPath, Arguments = "/testsicherungsstrecke", CreateNoWindow = true, UseShellExecute = false } };
                                         process.Start();
                                         process.WaitForExit();
                                         int exitCode = process.ExitCode;
-                                        if (exitCode != 0)
+                                        if (exitCode != Consts.EXITCODE_SICHERUNGSSTRECKETEST_OK)
                                         {
-                                            if (exitCode == 100)
+                                            if (exitCode == Consts.EXITCODE_SICHERUNGSSTRECKETEST_ERROR)
                                             {
                                                 lstErrorMessages.Add("Fehler 1 bei der Prüfung der Sicherungsstrecke!");
                                                 validateOkay = false;
                                                 firstProblemField = firstProblemField ?? txtSicherungsstreckePasswort;
                                             }
-                                            else if (exitCode >= 101)
+                                            else if (exitCode >= Consts.EXITCODE_SICHERUNGSSTRECKETEST_ERROR2)
                                             {
-                                                exitCode -= 101;
-                                                if (exitCode == 3)
+                                                exitCode -= Consts.EXITCODE_SICHERUNGSSTRECKETEST_ERROR2;
+                                                if (exitCode == Consts.STATE_CONNECT_TARGET)
                                                     lstErrorMessages.Add("Fehler bei der Prüfung der Sicherungsstrecke: Verbindung zum Ziel fehlgeschlagen!");
-                                                else if (exitCode == 2)
+                                                else if (exitCode == Consts.STATE_COPY_TARGET)
                                                     lstErrorMessages.Add("Fehler bei der Prüfung der Sicherungsstrecke: Kopie zum Ziel fehlgeschlagen!");
-                                                else if (exitCode == 1)
+                                                else if (exitCode == Consts.STATE_CREATE_SOURCE)
                                                     lstErrorMessages.Add("Fehler bei der Prüfung der Sicherungsstrecke: Erstellen der Testdatei im Quellverzeichnis fehlgeschlagen!");
-                                                else if (exitCode == 4)
+                                                else if (exitCode == Consts.STATE_DELETE_SOURCE)
                                                     lstErrorMessages.Add("Fehler bei der Prüfung der Sicherungsstrecke: Löschen der Testdatei im Quellverzeichnis fehlgeschlagen!");
-                                                else if (exitCode == 5)
+                                                else if (exitCode == Consts.STATE_DELETE_TARGET)
                                                     lstErrorMessages.Add("Fehler bei der Prüfung der Sicherungsstrecke: Löschen der Testdatei im Zielverzeichnis fehlgeschlagen!");
                                                 else
                                                     lstErrorMessages.Add("Fehler bei der Prüfung der Sicherungsstrecke: Unbekannter Fehler!");

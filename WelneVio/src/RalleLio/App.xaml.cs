@@ -466,14 +466,14 @@ namespace RalleLio
                     else
                     {
                         MessageBox.Show("Fehler! Wahrscheinlich ist die Parameter-Tabelle leer.");
-                        Environment.Exit(200);
+                        Environment.Exit(Consts.EXITCODE_PARAMETER_TABLE_EMPTY);
                         return;
                     }
                 }
                 else
                 {
                     MessageBox.Show("Parameter 2 muss eine Zahl sein!");
-                    Environment.Exit(201);
+                    Environment.Exit(Consts.EXITCODE_PARAMETER_INVALID_ARGS);
                     return;
                 }
             }
@@ -508,7 +508,7 @@ namespace RalleLio
                 else
                 {
                     MessageBox.Show("Fehler! Wahrscheinlich ist die Parameter-Tabelle leer.");
-                    Environment.Exit(200);
+                    Environment.Exit(Consts.EXITCODE_PARAMETER_TABLE_EMPTY);
                     return;
                 }
             }
@@ -531,7 +531,7 @@ namespace RalleLio
                 else
                 {
                     MessageBox.Show("Fehler! Wahrscheinlich ist die Parameter-Tabelle leer.");
-                    Environment.Exit(200);
+                    Environment.Exit(Consts.EXITCODE_PARAMETER_TABLE_EMPTY);
                     return;
                 }
             }
@@ -552,7 +552,7 @@ namespace RalleLio
                 else
                 {
                     MessageBox.Show("Fehler! Wahrscheinlich ist die Parameter-Tabelle leer.");
-                    Environment.Exit(200);
+                    Environment.Exit(Consts.EXITCODE_PARAMETER_TABLE_EMPTY);
                     return;
                 }
             }
@@ -573,7 +573,7 @@ namespace RalleLio
                 else
                 {
                     MessageBox.Show("Fehler! Wahrscheinlich ist die Parameter-Tabelle leer.");
-                    Environment.Exit(200);
+                    Environment.Exit(Consts.EXITCODE_PARAMETER_TABLE_EMPTY);
                     return;
                 }
             }
@@ -594,7 +594,7 @@ namespace RalleLio
                 else
                 {
                     MessageBox.Show("Fehler! Wahrscheinlich ist die Parameter-Tabelle leer.");
-                    Environment.Exit(200);
+                    Environment.Exit(Consts.EXITCODE_PARAMETER_TABLE_EMPTY);
                     return;
                 }
             }
@@ -615,7 +615,7 @@ namespace RalleLio
                 else
                 {
                     MessageBox.Show("Fehler! Wahrscheinlich ist die Parameter-Tabelle leer.");
-                    Environment.Exit(200);
+                    Environment.Exit(Consts.EXITCODE_PARAMETER_TABLE_EMPTY);
                     return;
                 }
             }
@@ -636,7 +636,7 @@ namespace RalleLio
                 else
                 {
                     MessageBox.Show("Fehler! Wahrscheinlich ist die Parameter-Tabelle leer.");
-                    Environment.Exit(200);
+                    Environment.Exit(Consts.EXITCODE_PARAMETER_TABLE_EMPTY);
                     return;
                 }
             }
@@ -849,7 +849,7 @@ namespace RalleLio
         /// </summary>
         private static bool CheckDBVersion_Failed(int INVALID_DBVERSION)
         {
-            if (ViewAccess.GetDBVersion() != "5")
+            if (ViewAccess.GetDBVersion() != DALFixwerte.DBVERSION)
             {
                 Environment.Exit(INVALID_DBVERSION);
                 return true;
@@ -989,7 +989,7 @@ namespace RalleLio
                 // If the stored database version is not a number, both sides fall back to 1. They
                 // then count as equal and only the program versions are compared.
                 nLclDBVersion = int.Parse(strDBVersion);
-                nSrvDBVersion = int.Parse("5");
+                nSrvDBVersion = int.Parse(DALFixwerte.DBVERSION);
             }
             catch
             {
