@@ -41,7 +41,7 @@ namespace SelviLia
         public static readonly RoutedEvent OnClearChildrenOverrideEvent = EventManager.RegisterRoutedEvent("OnClearChildrenOverride", RoutingStrategy.Direct, typeof(RoutedEventHandler), typeof(TListView));
         private ContainerTracking<TListViewItem> _lviTrackingRoot = null;
         private bool _AllowAutoScrollWhileMouseDown = true;
-        private int _lastI = -1;
+        private int _lastVisibleIndex = -1;
         private bool _doNotScrollIntoView;
 
         public event GotDataUpdateEvent GotDataUpdate;
@@ -210,11 +210,11 @@ namespace SelviLia
                 // yet. The last known value is reused instead.
                 if (lastvisible == -2)
                 {
-                    lastvisible = _lastI;
+                    lastvisible = _lastVisibleIndex;
                 }
                 else
                 {
-                    _lastI = lastvisible;
+                    _lastVisibleIndex = lastvisible;
                 }
 
                 // The visible span is never taken as less than 2 rows, so the halving below always
@@ -287,8 +287,8 @@ namespace SelviLia
         }
 
         /// <summary>
-        /// While no TCollectionView is attached, the filter is held in _temp and applied once the
-        /// control becomes visible.
+        /// While no TCollectionView is attached, the filter is held in _pendingFilter and applied
+        /// once the control becomes visible.
         /// </summary>
         public void SetFilterString(string Filter)
         {
@@ -297,13 +297,13 @@ namespace SelviLia
             if (source != null)
             {
                 source.SetFilter(Filter);
-                _temp = "";
-                _tempSet = false;
+                _pendingFilter = "";
+                _pendingFilterSet = false;
             }
             else
             {
-                _temp = Filter;
-                _tempSet = true;
+                _pendingFilter = Filter;
+                _pendingFilterSet = true;
             }
         }
 
@@ -341,21 +341,21 @@ namespace SelviLia
                 {
                     _filterString = _filterString + " " + Filter;
                 }
-                _temp = "";
-                _tempSet = false;
+                _pendingFilter = "";
+                _pendingFilterSet = false;
                 source.SetFilter(_filterString);
             }
             else
             {
-                if (_temp == "" || _temp == null)
+                if (_pendingFilter == "" || _pendingFilter == null)
                 {
-                    _temp = Filter;
+                    _pendingFilter = Filter;
                 }
                 else
                 {
-                    _temp = _temp + " " + Filter;
+                    _pendingFilter = _pendingFilter + " " + Filter;
                 }
-                _tempSet = true;
+                _pendingFilterSet = true;
             }
         }
 
@@ -456,9 +456,9 @@ namespace SelviLia
             SetDefaultSort(true);
         }
 
-        private bool _tempSet = false;
+        private bool _pendingFilterSet = false;
         private bool _tempInvisibleSet = false;
-        private string _temp = "";
+        private string _pendingFilter = "";
         private string _tempInvisible = "";
         void TListView_IsKeyboardFocusedChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
@@ -470,17 +470,17 @@ namespace SelviLia
         void TListView_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             // Deferred filters are applied only once a view can be reached. The visible filter is
-            // applied a single time, because _tempSet is reset. The invisible filter is applied
-            // again on every visibility change.
-            if (!String.IsNullOrEmpty(_temp) || !String.IsNullOrEmpty(_invisiblefilterString))
+            // applied a single time, because _pendingFilterSet is reset. The invisible filter is
+            // applied again on every visibility change.
+            if (!String.IsNullOrEmpty(_pendingFilter) || !String.IsNullOrEmpty(_invisiblefilterString))
             {
                 var source = GetCollectionView();
                 if (source != null)
                 {
-                    if (_tempSet)
+                    if (_pendingFilterSet)
                     {
-                        source.SetFilter(_temp);
-                        _tempSet = false;
+                        source.SetFilter(_pendingFilter);
+                        _pendingFilterSet = false;
                     }
                     if (_tempInvisibleSet)
                     {
@@ -735,15 +735,15 @@ namespace SelviLia
                 { return; }
 
                 var gp = Helper.FindVisualChild<TGridViewGroupPanel>(this);
-                var hasSearchText = gp != null && gp.IsSearchBoxFocused();
+                var isSearchBoxFocused = gp != null && gp.IsSearchBoxFocused();
 
 
-                var hasText = gp != null && gp.IsSearchBoxFilled();
+                var hasSearchText = gp != null && gp.IsSearchBoxFilled();
 
                 // Ctrl+A inside an empty search box selects all rows and moves focus to the first
                 // real row, skipping group header rows.
-                if (hasSearchText &&
-                    !hasText &&
+                if (isSearchBoxFocused &&
+                    !hasSearchText &&
                     e.Key == Key.A && Keyboard.Modifiers == ModifierKeys.Control)
                 {
                     SelectAll();
@@ -766,7 +766,7 @@ namespace SelviLia
 
                     e.Handled = true;
                 }
-                else if (!hasSearchText)
+                else if (!isSearchBoxFocused)
                 {
                     if (e.Key == Key.Left)
                     {
@@ -798,9 +798,9 @@ namespace SelviLia
             else
             {
                 var gp = Helper.FindVisualChild<TGridViewGroupPanel>(this);
-                var hasSearchText = gp != null && gp.IsSearchBoxFocused();
+                var isSearchBoxFocused = gp != null && gp.IsSearchBoxFocused();
 
-                if (!hasSearchText)
+                if (!isSearchBoxFocused)
                 {
                     if (e.Key == Key.Down)
                     {
@@ -1537,14 +1537,14 @@ namespace SelviLia
 
         private bool MoveDownImpl(int? scrollTo, ScrollViewer sv)
         {
-            var firstvi = GetLastVisibleIndex();
+            var lastVisibleIndex = GetLastVisibleIndex();
             // When the target is at or below the last visible row, the list scrolls one line. If
             // it is still beyond that, ScrollIntoView centres it.
-            if (scrollTo >= firstvi)
+            if (scrollTo >= lastVisibleIndex)
             {
                 sv.LineDown();
-                firstvi++;
-                if (scrollTo >= firstvi)
+                lastVisibleIndex++;
+                if (scrollTo >= lastVisibleIndex)
                 {
                     ScrollIntoView(Items[scrollTo.Value]);
                     return true;
@@ -2103,14 +2103,14 @@ namespace SelviLia
 
         private void ItemContainerGenerator_StatusChanged(object sender, EventArgs e)
         {
-            ItemContainerGenerator gor = sender as ItemContainerGenerator;
-            if (gor != null)
+            ItemContainerGenerator generator = sender as ItemContainerGenerator;
+            if (generator != null)
             {
-                if (gor.Status == GeneratorStatus.ContainersGenerated)
+                if (generator.Status == GeneratorStatus.ContainersGenerated)
                 {
                     // The handler removes itself, so the layout load runs only once per
                     // InitLayout.
-                    gor.StatusChanged -= ItemContainerGenerator_StatusChanged;
+                    generator.StatusChanged -= ItemContainerGenerator_StatusChanged;
                     this.bLayoutUpdateActive = true;
                 }
             }

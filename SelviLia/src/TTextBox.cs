@@ -483,7 +483,7 @@ namespace SelviLia
 
                 if (!string.IsNullOrEmpty(DefaultValue))
                 {
-                    bValid = bValid || true;
+                    bValid = true;
                     SetBaseText(GetFormattedDefaultValueWithExtension());
                     _InternalText = DefaultValue;
                 }
@@ -510,23 +510,23 @@ namespace SelviLia
 
                     case TextBoxFormatType.Integer:
                         {
-                            int iDummy;
-                            if (Int32.TryParse(sTemp, out iDummy))
+                            int intValue;
+                            if (Int32.TryParse(sTemp, out intValue))
                             {
-                                _InternalText = String.Format("{0}", iDummy);
+                                _InternalText = String.Format("{0}", intValue);
                                 bDefaultFormat = true;
 
                                 bValid = true;
                             }
                             else
                             {
-                                double dDummy;
+                                double doubleValue;
                                 // Takes integers written as decimals, e.g. "12,0". Zero divides by
                                 // zero here and makes the double result NaN, so "0,0" does not
                                 // count as an integer.
-                                if (double.TryParse(sTemp, out dDummy) && dDummy % (int)dDummy == 0)
+                                if (double.TryParse(sTemp, out doubleValue) && doubleValue % (int)doubleValue == 0)
                                 {
-                                    _InternalText = String.Format("{0}", ((int)dDummy));
+                                    _InternalText = String.Format("{0}", ((int)doubleValue));
                                     bDefaultFormat = true;
 
                                     bValid = true;
@@ -538,10 +538,10 @@ namespace SelviLia
 
                     case TextBoxFormatType.Decimal:
                         {
-                            decimal dummy;
-                            if (Decimal.TryParse(sTemp, out dummy))
+                            decimal value;
+                            if (Decimal.TryParse(sTemp, out value))
                             {
-                                _InternalText = dummy.ToString("#,##0.000");
+                                _InternalText = value.ToString("#,##0.000");
                                 bDefaultFormat = true;
 
                                 bValid = true;
@@ -551,10 +551,10 @@ namespace SelviLia
 
                     case TextBoxFormatType.Money:
                         {
-                            decimal dummy;
-                            if (Decimal.TryParse(sTemp, out dummy))
+                            decimal value;
+                            if (Decimal.TryParse(sTemp, out value))
                             {
-                                _InternalText = dummy.ToString("#,##0.00");
+                                _InternalText = value.ToString("#,##0.00");
                                 bDefaultFormat = true;
 
                                 bValid = true;

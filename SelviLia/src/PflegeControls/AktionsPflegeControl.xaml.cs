@@ -91,20 +91,20 @@ namespace SelviLia.PflegeControls
         {
             if (e.Key == Key.Tab || e.Key == Key.Return || e.Key == Key.Return)
             {
-                // Rückpapparaturwärts?
+                // Rückwärts?
                 if (e.KeyboardDevice.Modifiers == ModifierKeys.Shift)
                 {
                     // Index of the row holding the sender. On the first row the method returns
                     // without marking the key handled, so normal tab navigation applies.
-                    int length = lstSource.ItemContainerGenerator.IndexFromContainer(lstSource.ItemContainerGenerator.ContainerFromItem((sender as FrameworkElement).DataContext));
+                    int index = lstSource.ItemContainerGenerator.IndexFromContainer(lstSource.ItemContainerGenerator.ContainerFromItem((sender as FrameworkElement).DataContext));
 
-                    if (length - 1 < 0)
+                    if (index - 1 < 0)
                     {
                         return;
                     }
 
                     // Focuses the text box tagged "Last" in the previous row.
-                    Helper.FindVisualChildren<TextBox>(lstSource.ItemContainerGenerator.ContainerFromIndex(length - 1)).Where(n => (string)n.Tag == "Last").FirstOrDefault().Focus();
+                    Helper.FindVisualChildren<TextBox>(lstSource.ItemContainerGenerator.ContainerFromIndex(index - 1)).Where(n => (string)n.Tag == "Last").FirstOrDefault().Focus();
                 }
                 else
                 {
