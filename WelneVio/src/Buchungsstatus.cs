@@ -353,8 +353,8 @@ namespace WelneVio
                     (txtKBSGVignettenummer == null || string.IsNullOrWhiteSpace(txtKBSGVignettenummer.Text)) &&
                     (txtBelegMenge == null || txtBelegMenge.Text == null || txtBelegMenge.Text == "" || txtBelegMenge.Text == "0" ||
                         (
-                            decimal.TryParse(txtBelegMenge.Text, out decimal msg) &&
-                            msg == 0
+                            decimal.TryParse(txtBelegMenge.Text, out decimal menge) &&
+                            menge == 0
                         )
                     ) &&
                     (

@@ -370,21 +370,21 @@ namespace WelneVio
                         // button is checked.
                         if (filtered.All(n => n.RRB.IsChecked == false))
                         {
-                            foreach (var TabZuordnung in filtered)
+                            foreach (var zuordnung in filtered)
                             {
-                                if (TabZuordnung.TI.IsSelected && TabZuordnung.TI.Visibility == System.Windows.Visibility.Visible)
+                                if (zuordnung.TI.IsSelected && zuordnung.TI.Visibility == System.Windows.Visibility.Visible)
                                 {
-                                    TabZuordnung.RRB.IsChecked = true;
+                                    zuordnung.RRB.IsChecked = true;
                                     break;
                                 }
                             }
                             //Wenn noch nichts ausgewählt wurde, den ersten sichtbaren Eintrag auswählen.
                             if (filtered.All(n => n.RRB.IsChecked == false))
                             {
-                                TabZuordnung TabZuordnung = filtered.FirstOrDefault(n => n.RRB.Visibility == Visibility.Visible);
-                                if (TabZuordnung != null)
+                                TabZuordnung zuordnung = filtered.FirstOrDefault(n => n.RRB.Visibility == Visibility.Visible);
+                                if (zuordnung != null)
                                 {
-                                    TabZuordnung.RRB.IsChecked = true;
+                                    zuordnung.RRB.IsChecked = true;
                                 }
                             }
                         }
@@ -647,15 +647,15 @@ namespace WelneVio
                 if (lstSelectedJournal != null)
                 {
                     List<Beleg> lstAll = lvJournal.ItemsSource.OfType<Beleg>().ToList();
-                    List<Beleg> lstFiltered = lstAll.Where(Terminal => lstSelectedJournal.Contains(Terminal.BelegNummer)).ToList();
+                    List<Beleg> lstFiltered = lstAll.Where(beleg => lstSelectedJournal.Contains(beleg.BelegNummer)).ToList();
                     // _IsInSelectionChanged is raised by the number of rows minus one, then
                     // lowered once per added row. It returns to its start value minus one, so only
                     // the last Add counts as a real selection change. Example: 3 remembered rows
                     // raise it by 2, and it ends one below its start value.
                     _IsInSelectionChanged = _IsInSelectionChanged + (lstFiltered.Count - 1);
-                    foreach (Beleg Terminal in lstFiltered)
+                    foreach (Beleg beleg in lstFiltered)
                     {
-                        lvJournal.SelectedItems.Add(Terminal);
+                        lvJournal.SelectedItems.Add(beleg);
                         _IsInSelectionChanged = _IsInSelectionChanged - 1;
                     }
                     lstSelectedJournal = null;

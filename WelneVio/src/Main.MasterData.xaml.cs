@@ -90,19 +90,19 @@ namespace WelneVio
 
                             // Index of the first row to show so the selection sits mid-page; with
                             // the selection at index 35 and 20 rows per page this is 35 - 10 = 25.
-                            int visibleItems = sourceView.Items.IndexOf(sourceView.SelectedItem) - itemsPerPage / 2;;
+                            int firstVisibleIndex = sourceView.Items.IndexOf(sourceView.SelectedItem) - itemsPerPage / 2;;
                             // Clamped to the top of the list, then to the last full page; with 30
                             // items and 20 rows per page the offset never exceeds 10. When the
                             // list is shorter than a page the second clamp can turn it negative
                             // again.
-                            if (visibleItems < 0) visibleItems = 0;
-                            if (visibleItems > sourceView.Items.Count - itemsPerPage) visibleItems = sourceView.Items.Count - itemsPerPage;
+                            if (firstVisibleIndex < 0) firstVisibleIndex = 0;
+                            if (firstVisibleIndex > sourceView.Items.Count - itemsPerPage) firstVisibleIndex = sourceView.Items.Count - itemsPerPage;
 
                             double scrollableHeight = itemsHost.ScrollOwner.ScrollableHeight;
 
                             // With a virtualizing panel the vertical offset counts items, not
                             // pixels, which is why an item index is passed here.
-                            itemsHost.SetVerticalOffset(visibleItems);
+                            itemsHost.SetVerticalOffset(firstVisibleIndex);
 
                             // The selection is set again after scrolling so the selected row ends
                             // up as the current one once the viewport has moved.

@@ -39,13 +39,13 @@ namespace WelneVio
             System.Windows.Documents.FixedDocumentSequence fds = docSource.GetFixedDocumentSequence();
             if (fds == null)
                 return null;
-            MemoryStream streamPdf = new MemoryStream();
-            Package package = Package.Open(streamPdf, FileMode.Create);
+            MemoryStream streamXps = new MemoryStream();
+            Package package = Package.Open(streamXps, FileMode.Create);
             XpsDocument xpsDocumentCopy = new XpsDocument(package);
             XpsDocument.CreateXpsDocumentWriter(xpsDocumentCopy).Write(fds);
             xpsDocumentCopy.Close();
             package.Close();
-            return streamPdf;
+            return streamXps;
         }
 
         /// <summary>
@@ -307,7 +307,7 @@ namespace WelneVio
             // cancelled. If a coupon was billed again after this Beleg, all of the later Belege
             // must be in the selection too. Otherwise nothing is cancelled, so the billing history
             // of a coupon never gets a gap.
-            List<DAL.SPAccess.DLetzteAbrechnungProCoupon> tupleLetzteAbr = DAL.SPAccess.GetLetzteAbrechnungProCoupon();
+            List<DAL.SPAccess.DLetzteAbrechnungProCoupon> letzteAbrechnungen = DAL.SPAccess.GetLetzteAbrechnungProCoupon();
             List<DAL.SPAccess.DCouponAbrechnungen> couponAbrechnungen = DAL.SPAccess.GetCouponAbrechnungen();
             List<Beleg> lstSelected = lvJournal.SelectedItems.OfType<Beleg>().ToList();
             lstSelected = lstSelected.Where(n => n.Storniert == false).ToList();
@@ -321,7 +321,7 @@ namespace WelneVio
                 {
                     // last is dereferenced without a null check. This assumes each coupon on a
                     // Position has an entry in GetLetzteAbrechnungProCoupon.
-                    var last = tupleLetzteAbr.FirstOrDefault(n => n.CouponNr == coup.CouponNr);
+                    var last = letzteAbrechnungen.FirstOrDefault(n => n.CouponNr == coup.CouponNr);
                     var abrechnungen = couponAbrechnungen.Where(n => n.CouponNr == coup.CouponNr).ToList();
                     // Only billings in this Beleg or later ones count. Example: a coupon billed in
                     // Belege 5, 8 and 9 with Beleg 8 selected needs 9 selected as well. 5 does not

@@ -285,13 +285,13 @@ namespace WelneVio
                 // A working area shorter than the screen bounds means a taskbar at the top or
                 // bottom, a narrower one means left or right. The first screen with either
                 // difference decides, and UNKNOWN means no screen has one.
-                bool xMismatch = screen.WorkingArea.Height != screen.Bounds.Height;
-                bool yMismatch = screen.WorkingArea.Width != screen.Bounds.Width;
-                if (xMismatch)
+                bool heightDiffers = screen.WorkingArea.Height != screen.Bounds.Height;
+                bool widthDiffers = screen.WorkingArea.Width != screen.Bounds.Width;
+                if (heightDiffers)
                 {
                     res = TaskBarLocation.TOP_OR_BOTTOM;
                 }
-                else if (yMismatch)
+                else if (widthDiffers)
                 {
                     res = TaskBarLocation.LEFT_OR_RIGHT;
                 }

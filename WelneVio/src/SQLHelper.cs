@@ -35,11 +35,11 @@ namespace WelneVio
                         System.Threading.Thread.Sleep(2000);
                     }
 
-                    var dbInstallationProcess = new Process() { StartInfo = { FileName = fileName, Arguments = "/forcebackup", CreateNoWindow = true, UseShellExecute= false } };
-                    dbInstallationProcess.Start();
-                    dbInstallationProcess.WaitForExit();
+                    var backupProcess = new Process() { StartInfo = { FileName = fileName, Arguments = "/forcebackup", CreateNoWindow = true, UseShellExecute= false } };
+                    backupProcess.Start();
+                    backupProcess.WaitForExit();
 
-                    var processExitCode = dbInstallationProcess.ExitCode;
+                    var processExitCode = backupProcess.ExitCode;
                     
 
                     // Codes 51 and 52 get their own messages, and any other non-zero code gets the

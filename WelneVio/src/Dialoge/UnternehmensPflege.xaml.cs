@@ -260,7 +260,7 @@ namespace WelneVio.Dialoge
                 {
                     if (ValidateUnternehmendaten())
                     {
-                        string ResultaltesTag = UpdateUnternehmenFromFields(_l, p);
+                        string changes = UpdateUnternehmenFromFields(_l, p);
 
                         gpbo.InsertUnternehmen(_l);
 
@@ -270,9 +270,9 @@ namespace WelneVio.Dialoge
 
                         // An empty change text means no field differed from the entity, so no log
                         // entry is written.
-                        if (ResultaltesTag != "")
+                        if (changes != "")
                         {
-                            Utils.LogWithNewEntities("Unternehmenanlage: " + _l.Bezeichnung + "\r\n" + ResultaltesTag, 50);
+                            Utils.LogWithNewEntities("Unternehmenanlage: " + _l.Bezeichnung + "\r\n" + changes, 50);
                         }
 
                         if (this.bDisposeEN == true) this.en.Dispose();
@@ -303,15 +303,15 @@ namespace WelneVio.Dialoge
                 {
                     if (ValidateUnternehmendaten())
                     {
-                        string ResultaltesTag = UpdateUnternehmenFromFields(_l, p);
+                        string changes = UpdateUnternehmenFromFields(_l, p);
 
                         // The second argument tells the business object whether any field actually
                         // changed.
-                        gpbo.UpdateUnternehmen(_l, ResultaltesTag != "");
+                        gpbo.UpdateUnternehmen(_l, changes != "");
 
-                        if (ResultaltesTag != "")
+                        if (changes != "")
                         {
-                            Utils.LogWithNewEntities("Unternehmenänderung: " + _l.Bezeichnung + "\r\n" + ResultaltesTag, 51);
+                            Utils.LogWithNewEntities("Unternehmenänderung: " + _l.Bezeichnung + "\r\n" + changes, 51);
                         }
 
                         if (this.bDisposeEN == true) this.en.Dispose();
