@@ -294,7 +294,6 @@ namespace WelneVio
             if (sender is ListBox)
             {
                 selectedItem = (sender as ListBox).SelectedItem;
-                sender.GetType();
             }
             ScanDataAttached o = null;
             if (selectedItem is ScanDataAttached)

@@ -635,14 +635,12 @@ namespace WelneVio
                 // unter Umständen zurückbleiben. 
                 Thread.Sleep(300);
                 object it = null;
-                Type type = null;
                 bool zugeordnet = false;
                 this.Dispatcher.Invoke(new Action(() =>
                 {
                     if (sender is System.Windows.Controls.ListBox)
                     {
                         it = (sender as System.Windows.Controls.ListBox).SelectedItem;
-                        type = sender.GetType();
                         zugeordnet = ((sender as TListBox).plbParent != null && (sender as TListBox).plbParent.Dokumente == sender);
                     }
                     if (it is ScanDataAttached)
@@ -681,11 +679,9 @@ namespace WelneVio
             var Focusmanager = currState.Focusmanager;
 
             object it = null;
-            Type type = null;
             if (sender is ListBox)
             {
                 it = (sender as System.Windows.Controls.ListBox).SelectedItem;
-                type = sender.GetType();
             }
             if (it is ScanDataAttached)
             {

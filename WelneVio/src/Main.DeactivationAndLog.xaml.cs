@@ -112,7 +112,7 @@ namespace WelneVio
             if (sm == null) return;
 
             // Prüfen ob löschbar
-            using (CursorManager cm = new CursorManager((Window)this, true))
+            using (CursorManager cm = new CursorManager(this, true))
             {
                 // Holding Ctrl+Shift skips the deletability check, so an action the stored
                 // procedure refuses can still be deleted. The catch block below then handles any
@@ -168,7 +168,7 @@ namespace WelneVio
             if (sm == null) return;
 
             // Prüfen ob löschbar
-            using (CursorManager cm = new CursorManager((Window)this, true))
+            using (CursorManager cm = new CursorManager(this, true))
             {
                 // As with actions, Ctrl+Shift skips the stored-procedure check on whether the
                 // coupon can be deleted.
@@ -386,7 +386,7 @@ namespace WelneVio
         /// <param name="bDeaktivieren">Deaktivieren bzw. Reaktivieren</param>
         void DeaktiviereAktionApotheke(bool bDeaktivieren)
         {
-            using (CursorManager cw = new CursorManager((Window)this, true))
+            using (CursorManager cw = new CursorManager(this, true))
             {
                 Aktion sm = listBoxAktionen.SelectedItem.GetObject<Aktion>();
                 // IstAktivApo holds the active state, which is the inverse of bDeaktivieren. If it
@@ -428,7 +428,7 @@ namespace WelneVio
         /// <param name="bDeaktivieren">Deaktivieren bzw. Reaktivieren</param>
         void DeaktiviereCouponApotheke(bool bDeaktivieren)
         {
-            using (CursorManager cw = new CursorManager((Window)this, true))
+            using (CursorManager cw = new CursorManager(this, true))
             {
                 Coupon sm = listBoxCoupon.SelectedItem.GetObject<Coupon>();
                 if (sm == null || sm.IstAktivApo == !bDeaktivieren) return;
@@ -458,7 +458,7 @@ namespace WelneVio
         /// <param name="bDeaktivieren">Deaktivieren bzw. Reaktivieren</param>
         void Deaktiviere_Aktion_ProduktausloesungApotheke(bool bDeaktivieren)
         {
-            using (CursorManager cw = new CursorManager((Window)this, true))
+            using (CursorManager cw = new CursorManager(this, true))
             {
                 Aktion sm = listBoxAktionen.SelectedItem.GetObject<Aktion>();
                 // This works like the active-flag case: ProduktausloesungApo true means redemption
@@ -492,7 +492,7 @@ namespace WelneVio
         /// <param name="bDeaktivieren">Deaktivieren bzw. Reaktivieren</param>
         void Deaktiviere_Coupon_ProduktausloesungApotheke(bool bDeaktivieren)
         {
-            using (CursorManager cw = new CursorManager((Window)this, true))
+            using (CursorManager cw = new CursorManager(this, true))
             {
                 Coupon sm = listBoxCoupon.SelectedItem.GetObject<Coupon>();
                 // Unlike the action variant, this switches the flag at once, with no confirmation
@@ -537,7 +537,7 @@ namespace WelneVio
 
         void btnReorganisationOK_Click(object sender, RoutedEventArgs e)
         {
-            using (CursorManager cw = new CursorManager((Window)this, true))
+            using (CursorManager cw = new CursorManager(this, true))
             {
                 try
                 {
@@ -764,10 +764,8 @@ namespace WelneVio
 
         private void DruckeProtokoll()
         {
-            using (new CursorManager((Window)this, true))
+            using (new CursorManager(this, true))
             {
-                DateTime startZeit = DateTime.Now;
-
                 ListenArt art = ListenArt.Protokoll;
                 ListenBO liste = null;
                 liste = new ListenBO(Dispatcher) { AktuelleListe = art, Sortierung = 2 };

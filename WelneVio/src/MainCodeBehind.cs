@@ -71,7 +71,7 @@ namespace WelneVio
             bool bScrollIntoView = Stammdaten_Coupon_Created != null;
             // Prefer the just-created coupon over the current selection, so that a new record ends
             // up selected after the reload.
-            object sel = Stammdaten_Coupon_Created ?? (object)_m.listBoxCoupon.SelectedItem;
+            object sel = Stammdaten_Coupon_Created ?? _m.listBoxCoupon.SelectedItem;
             Stammdaten_Coupon_Created = null;
             var currentLB = _m.listBoxCoupon;
             // Remembers the neighbour of the current selection, the next item or else the previous
@@ -219,7 +219,7 @@ namespace WelneVio
             PermissionManagerUI.SubUpdateAktionReadOnly();
 
             bool bScrollIntoView = Stammdaten_Aktion_Created != null;
-            object sel = Stammdaten_Aktion_Created ?? (object)_m.listBoxAktionen.SelectedItem;
+            object sel = Stammdaten_Aktion_Created ?? _m.listBoxAktionen.SelectedItem;
             Stammdaten_Aktion_Created = null;
             var currentLB = _m.listBoxAktionen;
             object selNextOrPrev = null;
@@ -784,8 +784,6 @@ namespace WelneVio
 
         public void DokumentQueues_Init()
         {
-             Brush brushInProgressNotSuccess = new SolidColorBrush(Color.FromRgb(0xef, 0xef, 0xef));
-
             _m.docViewer.GetDefaultPrinterName = GetDefaultPrinterName;
         }
         #region Drucken
