@@ -446,16 +446,16 @@ namespace BLL
 						{
 							if (clientModeCurrent == PZNTyp.AIT2 || clientModeCurrent == PZNTyp.Test)
 							{
-								Write(3, verkaufZeile.VorgangNrPrintable + " " + verkaufZeile.VorgangPosNr, verkaufZeile.Datum + "   -   Bon-Inhalt: " + ListenBOHelper.ToStringTrim(-1 * verkaufZeile.Menge) + " x " + verkaufZeile.PZN);
+								Write(DRUCK_FARBE_GRAU_INHALT, verkaufZeile.VorgangNrPrintable + " " + verkaufZeile.VorgangPosNr, verkaufZeile.Datum + "   -   Bon-Inhalt: " + ListenBOHelper.ToStringTrim(-1 * verkaufZeile.Menge) + " x " + verkaufZeile.PZN);
 							}
 							else
 							{
-								Write(3, verkaufZeile.VorgangNrPrintable + " " + verkaufZeile.VorgangPosNr, verkaufZeile.Datum + "   -   Bon-Inhalt: " + ListenBOHelper.ToStringTrim(verkaufZeile.Menge) + " x " + verkaufZeile.PZN);
+								Write(DRUCK_FARBE_GRAU_INHALT, verkaufZeile.VorgangNrPrintable + " " + verkaufZeile.VorgangPosNr, verkaufZeile.Datum + "   -   Bon-Inhalt: " + ListenBOHelper.ToStringTrim(verkaufZeile.Menge) + " x " + verkaufZeile.PZN);
 							}
 						}
 						else
 						{
-							Write(3, verkaufZeile.VorgangNrPrintable + " " + verkaufZeile.VorgangPosNr, verkaufZeile.Datum + "   -   Bon-Inhalt: " + ListenBOHelper.ToStringTrim(verkaufZeile.Menge) + " x " + verkaufZeile.PZN);
+							Write(DRUCK_FARBE_GRAU_INHALT, verkaufZeile.VorgangNrPrintable + " " + verkaufZeile.VorgangPosNr, verkaufZeile.Datum + "   -   Bon-Inhalt: " + ListenBOHelper.ToStringTrim(verkaufZeile.Menge) + " x " + verkaufZeile.PZN);
 						}
 					}
 
@@ -555,19 +555,19 @@ namespace BLL
 						{
 							if (coupon.BeigabePZNIsSet && coupon.BonusPZNIsSet)
 							{
-								Write(2, BonPrintable, "Keine gültigen Produkte, keine Bonusartikel und keine Beigabeartikel gefunden – keine Coupon-Zählung!");
+								Write(DRUCK_FARBE_ROT, BonPrintable, "Keine gültigen Produkte, keine Bonusartikel und keine Beigabeartikel gefunden – keine Coupon-Zählung!");
 							}
 							else if (coupon.BeigabePZNIsSet)
 							{
-								Write(2, BonPrintable, "Keine gültigen Produkte und keine Beigabeartikel gefunden – keine Coupon-Zählung!");
+								Write(DRUCK_FARBE_ROT, BonPrintable, "Keine gültigen Produkte und keine Beigabeartikel gefunden – keine Coupon-Zählung!");
 							}
 							else if (coupon.BonusPZNIsSet)
 							{
-								Write(2, BonPrintable, "Keine gültigen Produkte und keine Bonusartikel gefunden – keine Coupon-Zählung!");
+								Write(DRUCK_FARBE_ROT, BonPrintable, "Keine gültigen Produkte und keine Bonusartikel gefunden – keine Coupon-Zählung!");
 							}
 							else
 							{
-								Write(2, BonPrintable, "Keine gültigen Produkte gefunden – keine Coupon-Zählung!");
+								Write(DRUCK_FARBE_ROT, BonPrintable, "Keine gültigen Produkte gefunden – keine Coupon-Zählung!");
 							}
 						}
 						else
@@ -638,7 +638,7 @@ namespace BLL
 					else
 					{
 						lstEinzelPosZeilenBon.ForEach(n => n.Andrucken = false);
-						Write(1, BonPrintable, "Kein Coupon gefunden - Produkt-Anzahl: " + ListenBOHelper.ToStringTrim(nBonProdukte) + ", Beigabe-Anzahl: " + ListenBOHelper.ToStringTrim(nBonBeigaben) + ", Bonus-Anzahl: " + ListenBOHelper.ToStringTrim(nBonBoni));
+						Write(DRUCK_FARBE_GRAU, BonPrintable, "Kein Coupon gefunden - Produkt-Anzahl: " + ListenBOHelper.ToStringTrim(nBonProdukte) + ", Beigabe-Anzahl: " + ListenBOHelper.ToStringTrim(nBonBeigaben) + ", Bonus-Anzahl: " + ListenBOHelper.ToStringTrim(nBonBoni));
 					}
 
 					#endregion
@@ -1232,7 +1232,7 @@ namespace BLL
 
 			docu.Beleg = le.ListenBO.Anforderung ?? le.ListenBO.Anforderungen.FirstOrDefault();
 
-			docu.What = 1;
+			docu.What = DocumentManager.WHAT_GUTSCHRIFTSANFORDERUNG;
 
 			_state++;
 		}
@@ -1243,7 +1243,7 @@ namespace BLL
 
 			docu.Beleg = le.ListenBO.Anforderung ?? le.ListenBO.Anforderungen.FirstOrDefault();
 
-			docu.What = 2;
+			docu.What = DocumentManager.WHAT_EINZELNACHWEIS;
 
 			_state++;
 		}
@@ -1254,7 +1254,7 @@ namespace BLL
 
 			docu.Beleg = le.ListenBO.Anforderung ?? le.ListenBO.Anforderungen.FirstOrDefault();
 
-			docu.What = 3;
+			docu.What = DocumentManager.WHAT_AUSWERTUNGSPROTOKOLL;
 
 			_state++;
 		}
@@ -1693,21 +1693,21 @@ namespace BLL
 			if (nCoupon != 0m)
 			{
 				EP.Einzelwert += p.Coupon.GetCouponWert();
-				EP.Typ = 2;
+				EP.Typ = (int)PositionTyp.Coupon;
 			}
 			if (nBonus != 0m)
 			{
 				EP.Einzelwert += p.Coupon.GetBonusWert();
-				EP.Typ = 10;
+				EP.Typ = (int)PositionTyp.BonusArtikel;
 			}
 			if (nBeigabe != 0m)
 			{
 				EP.Einzelwert += p.Coupon.GetBeigabeWert();
-				EP.Typ = 5;
+				EP.Typ = (int)PositionTyp.Beigabe;
 			}
 			if (nProdukt != 0m)
 			{
-				EP.Typ = 15;
+				EP.Typ = (int)PositionTyp.Produktverkauf;
 			}
 
 			EP.CouponCount = nCoupon;

@@ -57,13 +57,13 @@ namespace BLL
             {
                 switch (item.PositionTyp)
                 {
-                    case 5:
+                    case Position.PositionsTyp_CouponBeigabe:
                         item.PositionTypUI = "Beigabe";
                         break;
-                    case 10:
+                    case Position.PositionsTyp_CouponBonus:
                         item.PositionTypUI = "Bonus";
                         break;
-                    case 2:
+                    case Position.PositionsTyp_CouponEintrag:
                         item.PositionTypUI = "Coupon";
                         break;
                 }

@@ -130,9 +130,9 @@ namespace BLL
                                 else
                                 {
                                     // The record no longer exists locally, so it is put back with
-                                    // status 2 and i-- keeps this slot from counting against
-                                    // UPLOADITEMS.
-                                    _PutBeleg(id.Value, 2);
+                                    // status ERROR_UPLOAD and i-- keeps this slot from counting
+                                    // against UPLOADITEMS.
+                                    _PutBeleg(id.Value, BelegConf.ERROR_UPLOAD);
                                     i--;
                                 }
                             }

@@ -154,12 +154,12 @@ namespace BLL
         {
             switch (WawiTyp)
             {
-                case 0: return "Unbekannt!";
-                case 5: return "Fremdsoftware";
-                case 30: return "AIT";
-                case 10: return "AIT2";
-                case 20: return "Scan1";
-                case 40: return "Scan2";
+                case (int)WaWiConnectionType.Unbekannt: return "Unbekannt!";
+                case (int)WaWiConnectionType.Fremdsoftware: return "Fremdsoftware";
+                case (int)WaWiConnectionType.AITConnection: return "AIT";
+                case (int)WaWiConnectionType.AIT2Connection: return "AIT2";
+                case (int)WaWiConnectionType.AVSConnection: return "Scan1";
+                case (int)WaWiConnectionType.ApoConnection: return "Scan2";
                 default: return "NotImplemented";
             }
         }

@@ -701,7 +701,7 @@ namespace DAL
 
                     // Wird das Coupon-Produkt wirklich als geändert angezeigt, wenn in der Eingabedatei mehr ist,
                     // als in der Quelle deklariert?
-                    if (ddCoupVorlage.SyncStatusCouponInhalt == SyncState.Ident || ddCoupVorlage.SyncStatusCouponInhalt == 0)
+                    if (ddCoupVorlage.SyncStatusCouponInhalt == SyncState.Ident || ddCoupVorlage.SyncStatusCouponInhalt == SyncState.None)
                     {
                         if (ddCoupVorlage.CouponInhalt_Liste.Count != dCoupResult[0].CouponInhalt_Liste.Count)
                             ddCoupVorlage.SyncStatus = SyncState.Geandert;
@@ -713,7 +713,7 @@ namespace DAL
 
                     // Wird der Coupon-Code wirklich als geändert angezeigt, wenn in der Eingabedatei mehr ist,
                     // als in der Quelle deklariert?
-                    if (ddCoupVorlage.SyncStatusCouponCode == SyncState.Ident || ddCoupVorlage.SyncStatusCouponCode == 0)
+                    if (ddCoupVorlage.SyncStatusCouponCode == SyncState.Ident || ddCoupVorlage.SyncStatusCouponCode == SyncState.None)
                     {
                         if (ddCoupVorlage.Couponcode_Liste.Count != dCoupResult[0].Couponcode_Liste.Count)
                             ddCoupVorlage.SyncStatus = SyncState.Geandert;
@@ -797,7 +797,7 @@ namespace DAL
 
                     // Wird der Ansprechpartner wirklich als geändert angezeigt, wenn in der Eingabedatei mehr ist,
                     // als in der Quelle deklariert?
-                    if (ddLiefVorlage.SyncStatusUnternehmenAP == SyncState.Ident || ddLiefVorlage.SyncStatusUnternehmenAP == 0)
+                    if (ddLiefVorlage.SyncStatusUnternehmenAP == SyncState.Ident || ddLiefVorlage.SyncStatusUnternehmenAP == SyncState.None)
                     {
                         if (ddLiefVorlage.UnternehmenAP_Liste.Count != dLiefResult[0].UnternehmenAP_Liste.Count)
                             ddLiefVorlage.SyncStatus = SyncState.Geandert;
