@@ -71,7 +71,7 @@ namespace SelsaVio
           };
         }
 
-        using (SqlConnection cn = new SqlConnection(Fixwerte.GetConnString(1, false)))
+        using (SqlConnection cn = new SqlConnection(Fixwerte.GetConnString(Fixwerte.NORM, false)))
         {
           cn.Open();
           DUpdateInfo di = DUpdateInfo.GetLastUpdateInfoFromStore('S', cn, null, false);
@@ -219,7 +219,7 @@ namespace SelsaVio
       }
       catch (Exception excNewUpdate)
       {
-        QUAVABEXEventlog.WriteWarning(6001, "Fehler beim Herunterladen einer neuen Datendienstversion aus dem Internet.\r\n" + excNewUpdate.Message.ToString());
+        QUAVABEXEventlog.WriteWarning(QUAVABEXEventlog.WARNING_DOWNLOAD_DATENDIENST, "Fehler beim Herunterladen einer neuen Datendienstversion aus dem Internet.\r\n" + excNewUpdate.Message.ToString());
         return new ServiceMain.ServiceActionResult() { BeSilent = false, ActionResult = false, MarkAsCompleted = true, Status = "Exception (" + excNewUpdate.GetType().ToString() + ") beim Herunterladen" };
       }
     }
@@ -306,7 +306,7 @@ namespace SelsaVio
 
       String strFileNameInDbStore = null;
 
-      using (SqlConnection cnDB3 = new SqlConnection(Fixwerte.GetConnString(3, true)))
+      using (SqlConnection cnDB3 = new SqlConnection(Fixwerte.GetConnString(Fixwerte.UPD, true)))
       {
         cnDB3.Open();
         using (SqlTransaction stn1 = cnDB3.BeginTransaction())
@@ -316,7 +316,7 @@ namespace SelsaVio
 
           FileStoreDAL.AddFile(DALH.TopChars("COUP_xml_" + strLastModifiedDate2, 100), "", strFileNameInDbStore, baNewFile, cnDB3, stn1);
 
-          using (SqlConnection cnDB1 = new SqlConnection(Fixwerte.GetConnString(1, false)))
+          using (SqlConnection cnDB1 = new SqlConnection(Fixwerte.GetConnString(Fixwerte.NORM, false)))
           {
             cnDB1.Open();
             using (SqlTransaction stn2 = cnDB1.BeginTransaction())
@@ -352,7 +352,7 @@ namespace SelsaVio
     {
       try
       {
-        using (SqlConnection cn = new SqlConnection(Fixwerte.GetConnString(1, false)))
+        using (SqlConnection cn = new SqlConnection(Fixwerte.GetConnString(Fixwerte.NORM, false)))
         {
           cn.Open();
 
@@ -360,7 +360,7 @@ namespace SelsaVio
           {
             List<DUpdateInfo> delList = DUpdateInfo.GetUpdateInfoFromStoreToDelete(cn, stn);  //non active download
 
-            using (SqlConnection cnDB3 = new SqlConnection(Fixwerte.GetConnString(3, true)))
+            using (SqlConnection cnDB3 = new SqlConnection(Fixwerte.GetConnString(Fixwerte.UPD, true)))
             {
               cnDB3.Open();
               using (SqlTransaction stn2 = cnDB3.BeginTransaction())
@@ -450,7 +450,7 @@ namespace SelsaVio
         if (DateTime.TryParse(strLastModifiedDate, out dtLastChangedDate) &&
             Int64.TryParse(strContentLength, out lContentLength))
         {
-          using (SqlConnection cn = new SqlConnection(Fixwerte.GetConnString(1, false)))
+          using (SqlConnection cn = new SqlConnection(Fixwerte.GetConnString(Fixwerte.NORM, false)))
           {
             cn.Open();
             DUpdateInfo di = DUpdateInfo.GetLastUpdateInfoFromStore('X', cn, null, false);
@@ -559,7 +559,7 @@ namespace SelsaVio
       }
       catch (Exception excNewUpdate)
       {
-        QUAVABEXEventlog.WriteWarning(6000, "Fehler beim Herunterladen einer neuen Programmversion aus dem Internet.\r\n" + excNewUpdate.Message.ToString());
+        QUAVABEXEventlog.WriteWarning(QUAVABEXEventlog.WARNING_DOWNLOAD_UPDATE, "Fehler beim Herunterladen einer neuen Programmversion aus dem Internet.\r\n" + excNewUpdate.Message.ToString());
         return new ServiceMain.ServiceActionResult() { BeSilent = false, ActionResult = false, MarkAsCompleted = true, Status = "Exception (" + excNewUpdate.GetType().ToString() + ") beim Herunterladen" };
       }
     }
@@ -608,7 +608,7 @@ namespace SelsaVio
           Status = "Falscher Buildtyp"
         };
 
-      using (SqlConnection cn1 = new SqlConnection(Fixwerte.GetConnString(1, false)))
+      using (SqlConnection cn1 = new SqlConnection(Fixwerte.GetConnString(Fixwerte.NORM, false)))
       {
         cn1.Open();
         //verhindere updaten von dev auf live
@@ -631,7 +631,7 @@ namespace SelsaVio
 
       String strFileNameInDbStore = null;
 
-      using (SqlConnection cnDB3 = new SqlConnection(Fixwerte.GetConnString(3, true)))
+      using (SqlConnection cnDB3 = new SqlConnection(Fixwerte.GetConnString(Fixwerte.UPD, true)))
       {
         cnDB3.Open();
         using (SqlTransaction stn1 = cnDB3.BeginTransaction())
@@ -641,7 +641,7 @@ namespace SelsaVio
 
           FileStoreDAL.AddFile("COUP_zip_" + strNewVersion, "", strFileNameInDbStore, baNewFile, cnDB3, stn1);
 
-          using (SqlConnection cnDB1 = new SqlConnection(Fixwerte.GetConnString(1, false)))
+          using (SqlConnection cnDB1 = new SqlConnection(Fixwerte.GetConnString(Fixwerte.NORM, false)))
           {
             cnDB1.Open();
             using (SqlTransaction stn2 = cnDB1.BeginTransaction())
@@ -756,7 +756,7 @@ namespace SelsaVio
       try
       {
         Byte[] byCont = null;
-        using (SqlConnection cn = new SqlConnection(Fixwerte.GetConnString(1, false)))
+        using (SqlConnection cn = new SqlConnection(Fixwerte.GetConnString(Fixwerte.NORM, false)))
         {
           cn.Open();
 
@@ -859,7 +859,7 @@ namespace SelsaVio
           {
             if (iExitCode == 6005)
             {
-              using (SqlConnection cnDB3 = new SqlConnection(Fixwerte.GetConnString(3, true)))
+              using (SqlConnection cnDB3 = new SqlConnection(Fixwerte.GetConnString(Fixwerte.UPD, true)))
               {
                 cnDB3.Open();
                 using (SqlTransaction stn = cn.BeginTransaction())
@@ -938,7 +938,7 @@ namespace SelsaVio
       NetworkDrive nd = null;
       if (settingsBackup != null && settingsBackup.SicherungsstreckeAktiv && bOpen)
       {
-        using (SqlConnection cn = new SqlConnection(Fixwerte.GetConnString(1, true)))
+        using (SqlConnection cn = new SqlConnection(Fixwerte.GetConnString(Fixwerte.NORM, true)))
         {
           cn.Open();
           List<DB.DBBackupStatus> listSStreckeToDo = DB.GetSicherungsstreckeToDo();
@@ -1023,12 +1023,12 @@ namespace SelsaVio
           }
           catch (Exception ex)
           {
-            QUAVABEXEventlog.WriteError(160, "Fehler beim Anlegen des Sicherungsordners {" + settingsBackup.Path + "}" + ex.ToString());
+            QUAVABEXEventlog.WriteError(QUAVABEXEventlog.ERROR_BACKUP_FOLDER, "Fehler beim Anlegen des Sicherungsordners {" + settingsBackup.Path + "}" + ex.ToString());
           }
           //try-catch Backup
           try
           {
-            using (SqlConnection cn = new SqlConnection(Fixwerte.GetConnString(1, true)))
+            using (SqlConnection cn = new SqlConnection(Fixwerte.GetConnString(Fixwerte.NORM, true)))
             {
               cn.Open();
               String sPath = settingsBackup.Path;
@@ -1118,7 +1118,7 @@ namespace SelsaVio
           }
           catch (Exception ex)
           {
-            QUAVABEXEventlog.WriteError(155, 
+            QUAVABEXEventlog.WriteError(QUAVABEXEventlog.ERROR_BACKUP, 
               "Fehler beim Sichern {" + dbStatus.DBName + "}: \r\n" + ex.ToString());
             bUpd = false;
           }
@@ -1407,7 +1407,7 @@ namespace SelsaVio
           };
         }
 
-        using (SqlConnection cn = new SqlConnection(Fixwerte.GetConnString(1, false)))
+        using (SqlConnection cn = new SqlConnection(Fixwerte.GetConnString(Fixwerte.NORM, false)))
         {
           cn.Open();
 
@@ -1522,7 +1522,7 @@ namespace SelsaVio
       }
       catch (Exception excNewUpdate)
       {
-        QUAVABEXEventlog.WriteWarning(6001, "Fehler beim Herunterladen einer neuen Datendienstversion aus dem Internet.\r\n" + excNewUpdate.Message.ToString());
+        QUAVABEXEventlog.WriteWarning(QUAVABEXEventlog.WARNING_DOWNLOAD_DATENDIENST, "Fehler beim Herunterladen einer neuen Datendienstversion aus dem Internet.\r\n" + excNewUpdate.Message.ToString());
         return new ServiceMain.ServiceActionResult() { BeSilent = false, ActionResult = false, MarkAsCompleted = true, Status = "Exception (" + excNewUpdate.GetType().ToString() + ") beim Herunterladen" };
       }
     }
@@ -1631,7 +1631,7 @@ namespace SelsaVio
 
       String strFileNameInDbStore = null;
 
-      using (SqlConnection cnDB3 = new SqlConnection(Fixwerte.GetConnString(3, true)))
+      using (SqlConnection cnDB3 = new SqlConnection(Fixwerte.GetConnString(Fixwerte.UPD, true)))
       {
         cnDB3.Open();
         using (SqlTransaction stn1 = cnDB3.BeginTransaction())
@@ -1641,7 +1641,7 @@ namespace SelsaVio
 
           FileStoreDAL.AddFile(DALH.TopChars((bFullOrIncremental ? "Daten" : "PV") + datum, 100), "", strFileNameInDbStore, baNewFile, cnDB3, stn1);
 
-          using (SqlConnection cnDB1 = new SqlConnection(Fixwerte.GetConnString(1, false)))
+          using (SqlConnection cnDB1 = new SqlConnection(Fixwerte.GetConnString(Fixwerte.NORM, false)))
           {
             cnDB1.Open();
             using (SqlTransaction stn2 = cnDB1.BeginTransaction())
@@ -1677,7 +1677,7 @@ namespace SelsaVio
       try
       {
         Byte[] byCont = null;
-        using (SqlConnection cn = new SqlConnection(Fixwerte.GetConnString(1, false)))
+        using (SqlConnection cn = new SqlConnection(Fixwerte.GetConnString(Fixwerte.NORM, false)))
         {
           cn.Open();
           using (SqlCommand cm = new SqlCommand("exec spArtikelStammNeeded", cn))
@@ -1811,7 +1811,7 @@ namespace SelsaVio
             };
           }
         }
-        using (SqlConnection cn = new SqlConnection(Fixwerte.GetConnString(1, false)))
+        using (SqlConnection cn = new SqlConnection(Fixwerte.GetConnString(Fixwerte.NORM, false)))
         {
           cn.Open();
           using (SqlCommand cm = new SqlCommand("exec spWawiNeedSync", cn))
@@ -1944,7 +1944,7 @@ namespace SelsaVio
         }
 
         Byte[] byCont = null;
-        using (SqlConnection cn = new SqlConnection(Fixwerte.GetConnString(1, false)))
+        using (SqlConnection cn = new SqlConnection(Fixwerte.GetConnString(Fixwerte.NORM, false)))
         {
           cn.Open();
 
@@ -2058,7 +2058,7 @@ namespace SelsaVio
       catch (Exception excUpdateInfo)
       {
         _bUpdateStarted = false;
-        QUAVABEXEventlog.WriteError(1820, "Es ist ein Fehler beim Starten vom Update aufgetreten:\r\n" + excUpdateInfo.ToString());
+        QUAVABEXEventlog.WriteError(Fixwerte.EVTL_START_UPDATE, "Es ist ein Fehler beim Starten vom Update aufgetreten:\r\n" + excUpdateInfo.ToString());
         return null;
       }
     }

@@ -51,7 +51,7 @@ namespace SelsaVio
 
                     StringBuilder sb = new StringBuilder();
                     instances.ForEach(n => sb.AppendLine(n.ServerName + "\\" + n.InstanceName));
-                    QUAVABEXEventlog.WriteInfo(1902, "Ergebnis der Datenbankerkennung: \r\n" + sb.ToString());
+                    QUAVABEXEventlog.WriteInfo(Fixwerte.EVTL_CONFIG_SQL_BROWSER_1, "Ergebnis der Datenbankerkennung: \r\n" + sb.ToString());
 
                     // Safe to take the first entry here because the list was checked to be
                     // non-empty.

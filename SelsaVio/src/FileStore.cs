@@ -24,7 +24,7 @@ namespace SelsaVio
         {
             // Returns the "Data" column of the first row only; null when no row exists or the
             // column is DBNull.
-            using (SqlConnection cnn = new SqlConnection(Fixwerte.GetConnString(3, true)))
+            using (SqlConnection cnn = new SqlConnection(Fixwerte.GetConnString(Fixwerte.UPD, true)))
             {
                 cnn.Open();
 

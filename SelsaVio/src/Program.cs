@@ -76,7 +76,7 @@ namespace SelsaVio
             {
                 // If the log file cannot be opened, the failure goes to the event log and the
                 // program continues.
-                QUAVABEXEventlog.WriteError(8000, "Fehler beim Initialisieren des Logfiles:\r\n" + ex.ToString());
+                QUAVABEXEventlog.WriteError(QUAVABEXEventlog.EVTL_ERROR_INIT_LOGGING, "Fehler beim Initialisieren des Logfiles:\r\n" + ex.ToString());
             }
             
             Logging.WriteMessage("Parameter", string.Join(" ", args));
@@ -244,12 +244,12 @@ namespace SelsaVio
                         if (IPC.IPC.SendIn("ForceBackup " + Process.GetCurrentProcess().SessionId.ToString(), 60000) == "OK")
                             QuitProgram(0);
                         else
-                            QuitProgram(52);
+                            QuitProgram(Consts.EXITCODE_DBBACKUP_ERROR_BACKUP);
                     }
                     else
                     {
                         Logging.TryWriteMessage("Console", "Keine Antwort erhalten! Dienst nicht gestartet?");
-                        QuitProgram(51);
+                        QuitProgram(Consts.EXITCODE_DBBACKUP_ERROR_SERVICENOTREACHABLE);
                     }
                 }
                 else if (args.Any(n => n.ToLower() == "/forcebackuptest"))
@@ -262,12 +262,12 @@ namespace SelsaVio
                         if (IPC.IPC.SendIn("ForceBackupTest " + Process.GetCurrentProcess().SessionId.ToString(), 60000) == "OK")
                             QuitProgram(0);
                         else
-                            QuitProgram(52);
+                            QuitProgram(Consts.EXITCODE_DBBACKUP_ERROR_BACKUP);
                     }
                     else
                     {
                         Logging.TryWriteMessage("Console", "Keine Antwort erhalten! Dienst nicht gestartet?");
-                        QuitProgram(51);
+                        QuitProgram(Consts.EXITCODE_DBBACKUP_ERROR_SERVICENOTREACHABLE);
                     }
                 }
                 else if (args.Any(n => n.ToLower() == "/showupdateui"))
@@ -368,8 +368,8 @@ namespace SelsaVio
                     ConfigMgmt.FindDBAndSetConnStrFromFile();
                     // Creates both databases directly, without the service, using connection 1 for
                     // the main database and connection 3 for the update database.
-                    DBUpgradeMgmt.CreateDB(new DBVersion001(), Fixwerte.GetConnString(1, true), Fixwerte.GetDBName(1));
-                    DBUpgradeMgmt.CreateDB(new UPDDBVersion001(), Fixwerte.GetConnString(3, true), Fixwerte.GetDBName(3));
+                    DBUpgradeMgmt.CreateDB(new DBVersion001(), Fixwerte.GetConnString(Fixwerte.NORM, true), Fixwerte.GetDBName(Fixwerte.NORM));
+                    DBUpgradeMgmt.CreateDB(new UPDDBVersion001(), Fixwerte.GetConnString(Fixwerte.UPD, true), Fixwerte.GetDBName(Fixwerte.UPD));
                 }
                 else if (args.Any(n => n.ToLower() == "/upgradedb"))
                 {
@@ -390,8 +390,8 @@ namespace SelsaVio
                     ConfigMgmt.FindDBAndSetConnStrFromFile();
                     // Same upgrade as /upgradedb, but run in this process instead of by the
                     // service; the result of each check is logged.
-                    Logging.TryWriteMessage("Console", DBUpgradeMgmt.CheckDBAndUpgrade(Fixwerte.GetConnString(1, true), 1).ToString());
-                    Logging.TryWriteMessage("Console", DBUpgradeMgmt.CheckDBAndUpgrade(Fixwerte.GetConnString(3, true), 3).ToString());
+                    Logging.TryWriteMessage("Console", DBUpgradeMgmt.CheckDBAndUpgrade(Fixwerte.GetConnString(Fixwerte.NORM, true), Fixwerte.NORM).ToString());
+                    Logging.TryWriteMessage("Console", DBUpgradeMgmt.CheckDBAndUpgrade(Fixwerte.GetConnString(Fixwerte.UPD, true), Fixwerte.UPD).ToString());
                 }
                 else if (args.Any(n => n.ToLower() == "/detachdb"))
                 {
@@ -789,7 +789,7 @@ namespace SelsaVio
             {
                 if (args.Any(n => n.ToLower() == "/uploadprogupdate"))
                 {
-                    QUAVABEXEventlog.WriteInfo(3001, "Verarbeite Programmupdate ... {" + args[1] + "}");
+                    QUAVABEXEventlog.WriteInfo(QUAVABEXEventlog.EVTL_UPLOADPROGUPDATE_1, "Verarbeite Programmupdate ... {" + args[1] + "}");
                     //Wenn Clientrechner schnell, ist TMP möglicherweise noch nicht auf den Server kopiert worden...
                     //Deshalb einfach mal 10 Sekunden warten....
                     Logging.TryWriteMessage("Console", "Warte 10 Sekunden...");
@@ -801,7 +801,7 @@ namespace SelsaVio
                     if (!File.Exists(args[1]))
                     {
                         Logging.TryWriteMessage("Console", "Programmupdate nicht gefunden! {" + args[1] + "}");
-                        QUAVABEXEventlog.WriteInfo(3002, "Programmupdate nicht gefunden!");
+                        QUAVABEXEventlog.WriteInfo(QUAVABEXEventlog.EVTL_UPLOADPROGUPDATE_2, "Programmupdate nicht gefunden!");
                         // A missing file exits with the DD code 7010, the same code as
                         // /uploadddupdate.
                         QuitProgram(Program.EXITCODE_UPLOAD_DD_UPDATE_INVALIDFILEPATH);
@@ -871,7 +871,7 @@ namespace SelsaVio
                         try
                         {
                             Logging.TryWriteMessage("Console", "Fehler beim Hochladen des Datendienst-ZIPs:\r\n" + ex.Message.ToString());
-                            QUAVABEXEventlog.WriteError(6011, "Fehler beim Hochladen des Datendienst-ZIPs:\r\n" + ex.Message.ToString());
+                            QUAVABEXEventlog.WriteError(QUAVABEXEventlog.WARNING_UPLOAD_DD_UPDATE, "Fehler beim Hochladen des Datendienst-ZIPs:\r\n" + ex.Message.ToString());
                         }
                         catch
                         {
@@ -958,7 +958,7 @@ namespace SelsaVio
                         try
                         {
                             Logging.TryWriteMessage("Console", "Fehler beim Hochladen des PV-Datendienst-ZIPs:\r\n" + ex.Message.ToString());
-                            QUAVABEXEventlog.WriteError(6012, "Fehler beim Hochladen des PV-Datendienst-ZIPs:\r\n" + ex.Message.ToString());
+                            QUAVABEXEventlog.WriteError(QUAVABEXEventlog.WARNING_UPLOAD_PV_DD_UPDATE, "Fehler beim Hochladen des PV-Datendienst-ZIPs:\r\n" + ex.Message.ToString());
                         }
                         catch
                         {
@@ -1353,7 +1353,7 @@ namespace SelsaVio
         {
             try
             {
-                QUAVABEXEventlog.WriteError(501, "Unbehandelte Ausnahme: " + e.Message + "\r\n" + e.ToString());
+                QUAVABEXEventlog.WriteError(QUAVABEXEventlog.ERROR_UNHANDLED_EXCEPTION, "Unbehandelte Ausnahme: " + e.Message + "\r\n" + e.ToString());
             }
             catch
             {
@@ -1554,7 +1554,7 @@ namespace SelsaVio
                                 // sEvent holds one "." per second spent waiting and a final "!"
                                 // once the service runs, so the event log shows how long the start
                                 // took.
-                                QUAVABEXEventlog.WriteInfo(5001, "Dienststart: " + nMaxTries.ToString() + "\r\n" + sEvent);
+                                QUAVABEXEventlog.WriteInfo(QUAVABEXEventlog.INFO_SERVICE_STARTS, "Dienststart: " + nMaxTries.ToString() + "\r\n" + sEvent);
                                 break;
                             }
                         }
@@ -1691,13 +1691,13 @@ namespace SelsaVio
                     // "Fehler\r\n3" gives 104). 100 is kept for "service not reachable". If the
                     // rest of the answer is not an integer, int.Parse throws and the exception
                     // reaches the unhandled-exception handler.
-                    QuitProgram(101 + int.Parse(sRes));
+                    QuitProgram(Consts.EXITCODE_SICHERUNGSSTRECKETEST_ERROR2 + int.Parse(sRes));
                 }
             }
             else
             {
                 Logging.TryWriteMessage("Console", "Keine Antwort erhalten! Dienst nicht gestartet?");
-                QuitProgram(100);
+                QuitProgram(Consts.EXITCODE_SICHERUNGSSTRECKETEST_ERROR);
             }            
         }
 

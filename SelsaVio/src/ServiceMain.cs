@@ -167,7 +167,7 @@ namespace SelsaVio
         /// </summary>
         private static SelsaVio.DAL.DBUpgradeMgmt.DBUpgradeResult CheckDBExists_CreateDBUpgradeDB(bool bUebungsmodus)
         {
-            using (System.Data.SqlClient.SqlConnection connection = new System.Data.SqlClient.SqlConnection(Fixwerte.GetConnString(1, true)))
+            using (System.Data.SqlClient.SqlConnection connection = new System.Data.SqlClient.SqlConnection(Fixwerte.GetConnString(Fixwerte.NORM, true)))
             {
                 connection.Open();
 
@@ -179,7 +179,7 @@ namespace SelsaVio
                         com.Transaction = trans;
                         if ((int)com.ExecuteScalar() == 0)
                         {
-                            SelsaVio.DAL.DBUpgradeMgmt.CreateDB(new SelsaVio.DAL.DBVersion001(), connection, trans, Fixwerte.GetDBName(1));
+                            SelsaVio.DAL.DBUpgradeMgmt.CreateDB(new SelsaVio.DAL.DBVersion001(), connection, trans, Fixwerte.GetDBName(Fixwerte.NORM));
 
                             trans.Commit();
                         }
@@ -187,7 +187,7 @@ namespace SelsaVio
                 }
             }
 
-            return SelsaVio.DAL.DBUpgradeMgmt.CheckDBAndUpgrade(Fixwerte.GetConnString(1, true), 1);
+            return SelsaVio.DAL.DBUpgradeMgmt.CheckDBAndUpgrade(Fixwerte.GetConnString(Fixwerte.NORM, true), Fixwerte.NORM);
         }
 
         /// <summary>
@@ -196,7 +196,7 @@ namespace SelsaVio
         /// </summary>
         private static SelsaVio.DAL.DBUpgradeMgmt.DBUpgradeResult CheckDBExists_CreateDBUpgradeDBUpd()
         {
-            using (System.Data.SqlClient.SqlConnection connection = new System.Data.SqlClient.SqlConnection(Fixwerte.GetConnString(3, true)))
+            using (System.Data.SqlClient.SqlConnection connection = new System.Data.SqlClient.SqlConnection(Fixwerte.GetConnString(Fixwerte.UPD, true)))
             {
                 connection.Open();
 
@@ -207,14 +207,14 @@ namespace SelsaVio
                         com.Connection = connection;
                         com.Transaction = trans;
                         if ((int)com.ExecuteScalar() == 0)
-                            SelsaVio.DAL.DBUpgradeMgmt.CreateDB(new SelsaVio.DAL.UPDDBVersion001(), connection, trans, Fixwerte.GetDBName(3));
+                            SelsaVio.DAL.DBUpgradeMgmt.CreateDB(new SelsaVio.DAL.UPDDBVersion001(), connection, trans, Fixwerte.GetDBName(Fixwerte.UPD));
                     }
 
                     trans.Commit();
                 }
             }
 
-            return SelsaVio.DAL.DBUpgradeMgmt.CheckDBAndUpgrade(Fixwerte.GetConnString(3, true), 3);
+            return SelsaVio.DAL.DBUpgradeMgmt.CheckDBAndUpgrade(Fixwerte.GetConnString(Fixwerte.UPD, true), Fixwerte.UPD);
         }
 
         private void InitIPC()
@@ -603,7 +603,7 @@ namespace SelsaVio
                     var ctrServices = ServiceController.GetServices();
                     if (ctrServices.Where(n => n.ServiceName == "MSSQL$AIT2COUP").FirstOrDefault() == null)
                     {
-                        QUAVABEXEventlog.WriteInfo(1400, "SQL-Server MSSQL$AIT2COUP (noch) nicht vorhanden, Dienst wird beendet");
+                        QUAVABEXEventlog.WriteInfo(Fixwerte.EXITCODE_NOSQLSERVERFOUND, "SQL-Server MSSQL$AIT2COUP (noch) nicht vorhanden, Dienst wird beendet");
                         if (bRunAsService)
                         {
                             // Waits up to 2.5 s, or less if shutdown is signalled first, before
@@ -613,7 +613,7 @@ namespace SelsaVio
                         }
                         else
                         {
-                            Program.QuitProgram(1400, false);
+                            Program.QuitProgram(Fixwerte.EXITCODE_NOSQLSERVERFOUND, false);
                         }
 
                         return;
@@ -627,19 +627,19 @@ namespace SelsaVio
                 // FindDBAndSetConnStrFromFile returned. A null result maps to 1502, as does any
                 // other text not starting with "Config-File". A "Config-File" text does not abort
                 // the start, even when the connection string is still null.
-                if (Fixwerte.GetConnString(1, false) == null)
+                if (Fixwerte.GetConnString(Fixwerte.NORM, false) == null)
                 {
                     string strError = null;
                     int nEventLogNr = 0;
                     if (findDB == null)
                     {
                         strError = "Fehler beim Erstellen der Konfigurationsdatei.";
-                        nEventLogNr = 1502;
+                        nEventLogNr = Fixwerte.EXITCODE_ERRORCONFIG;
                     }
                     else if (findDB.StartsWith("Fehler beim Setzen der Konfig-Datei"))
                     {
                         strError = "Fehler beim Erstellen der Konfigurationsdatei.\r\n" + findDB;
-                        nEventLogNr = 1501;
+                        nEventLogNr = Fixwerte.EXITCODE_NOCONFIG;
                     }
                     else if (findDB.StartsWith("Keinen SQL Server gefunden!"))
                     {
@@ -649,7 +649,7 @@ namespace SelsaVio
                     else if (!findDB.StartsWith("Config-File"))
                     {
                         strError = "Fehler beim Erstellen der Konfigurationsdatei.\r\n" + findDB;
-                        nEventLogNr = 1502;
+                        nEventLogNr = Fixwerte.EXITCODE_ERRORCONFIG;
                     }
 
                     if (strError != null || nEventLogNr != 0)
@@ -849,7 +849,7 @@ namespace SelsaVio
                 if (_bShutdown == false)
                 {
                     _bInitialized = true;
-                    QUAVABEXEventlog.WriteInfo(3000, "Dienst erfolgreich initialisiert...");
+                    QUAVABEXEventlog.WriteInfo(QUAVABEXEventlog.EVTL_INITIALIZED, "Dienst erfolgreich initialisiert...");
                 }
                 // Reports only a status bit mask: 1 if an mdf path does not end in ".mdf", 2 if an
                 // ldf path does not end in "_log.ldf", 4 if an mdf path contains "_log". Any
@@ -879,18 +879,18 @@ namespace SelsaVio
             {
                 try
                 {
-                    QUAVABEXEventlog.WriteError(1550, "Fehler beim Initialisieren des Dienstes: \r\n\r\n" + ex.ToString());
+                    QUAVABEXEventlog.WriteError(QUAVABEXEventlog.EXITCODE_UNKNOWNINITERROR, "Fehler beim Initialisieren des Dienstes: \r\n\r\n" + ex.ToString());
                 }
                 catch { }
 
-                Program.QuitProgram(1550, false);
+                Program.QuitProgram(Fixwerte.EXITCODE_UNKNOWNINITERROR, false);
 
                 return;
             }
 
             if (_bShutdown == true)
             {
-                QUAVABEXEventlog.WriteWarning(2999, "Während der Initialisierung wurde ein Dienst-Shutdown angefordert");
+                QUAVABEXEventlog.WriteWarning(QUAVABEXEventlog.EVTL_INITIALIZING_SHUTDOWN, "Während der Initialisierung wurde ein Dienst-Shutdown angefordert");
             }
         }
 

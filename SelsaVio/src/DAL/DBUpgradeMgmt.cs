@@ -58,7 +58,7 @@ namespace SelsaVio.DAL
 
             List<DBUpgradeInfo> lstUI = UpgradeInfos;
             string sLatest = LATESTDBVERSION;
-            if (iDB == 3)
+            if (iDB == Fixwerte.UPD)
             {
                 lstUI = UpgradeInfosUPD;
                 sLatest = LATESTDBVERSIONUPD;
