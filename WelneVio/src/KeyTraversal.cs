@@ -94,7 +94,7 @@ namespace WelneVio
             if ( IsException(element))
                 return;
 
-            if (e.Key == Key.Return || e.Key == Key.Return)
+            if (e.Key == Key.Return)
             {
                 // Enter combined with Ctrl, Shift or Alt is left to the control.
                 if (Keyboard.Modifiers == ModifierKeys.None)
@@ -139,13 +139,13 @@ namespace WelneVio
         {
             if (e as TextBox != null)
             {
-                if(Helper.FindVisualParent<TExtendedAutoCompleteBox>(((e as TextBox)) ) != null)
+                if(Helper.FindVisualParent<TExtendedAutoCompleteBox>(e) != null)
                     return true;
 
-                if (Helper.FindVisualParent<PflegeListBox>((e as TextBox)) != null)
+                if (Helper.FindVisualParent<PflegeListBox>(e) != null)
                     return true;
 
-                if (Helper.FindVisualParent<TDocumentViewer>((e as TextBox)) != null)
+                if (Helper.FindVisualParent<TDocumentViewer>(e) != null)
                     return true;
             }
 

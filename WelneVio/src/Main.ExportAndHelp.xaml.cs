@@ -682,7 +682,7 @@ namespace WelneVio
         {
             // Return moves focus to the password box only while it is empty; once a password has
             // been typed, the key is left to other handlers.
-            if (e.Key == Key.Return || e.Key == Key.Return)
+            if (e.Key == Key.Return)
             {
                 if (String.IsNullOrWhiteSpace(this.txtPasswort.Password))
                 {

@@ -89,7 +89,7 @@ namespace SelviLia.PflegeControls
 
         private static void MoveFocusToLastOrLastCheckBox(object sender, KeyEventArgs e, TListView lstSource)
         {
-            if (e.Key == Key.Tab || e.Key == Key.Return || e.Key == Key.Return)
+            if (e.Key == Key.Tab || e.Key == Key.Return)
             {
                 // Rückwärts?
                 if (e.KeyboardDevice.Modifiers == ModifierKeys.Shift)
@@ -140,7 +140,7 @@ namespace SelviLia.PflegeControls
         {
             // Swallows Return so the key neither inserts a line break nor triggers a default
             // action.
-            if (e.Key == Key.Return || e.Key == Key.Return)
+            if (e.Key == Key.Return)
             {
                 e.Handled = true;
             }
@@ -148,7 +148,7 @@ namespace SelviLia.PflegeControls
 
         private void txtStrichcode_Bemerkung_PreviewKeyDown(object sender, KeyEventArgs e)
         {
-            if (e.Key == Key.Return || e.Key == Key.Return)
+            if (e.Key == Key.Return)
             {
                 e.Handled = true;
             }
@@ -156,7 +156,7 @@ namespace SelviLia.PflegeControls
 
         private void txtProduktliste_PZNEingabe_PreviewKeyDown(object sender, KeyEventArgs e)
         {
-            if (e.Key == Key.Return || e.Key == Key.Return)
+            if (e.Key == Key.Return)
             {
                 e.Handled = true;
             }

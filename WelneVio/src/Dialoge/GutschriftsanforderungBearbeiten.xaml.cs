@@ -410,7 +410,7 @@ namespace WelneVio.Dialoge
         private void MoveFocusGeneral(object sender, KeyEventArgs e, TListView lstSource)
         {
             Key key = e.Key;
-            if (e.Key == Key.Tab || e.Key == Key.Return || e.Key == Key.Return || e.Key == Key.Prior || e.Key == Key.Next)
+            if (e.Key == Key.Tab || e.Key == Key.Return || e.Key == Key.Prior || e.Key == Key.Next)
             {
                 // After a barcode hit the focus jumps into the row's count box; the first
                 // navigation key from there returns to the barcode field instead of moving on, so
@@ -558,7 +558,7 @@ namespace WelneVio.Dialoge
         {
             // Return and Tab are swallowed so they neither move focus nor add to the barcode text;
             // the lookup runs from the timer.
-            if (e.Key == Key.Return || e.Key == Key.Return || e.Key == Key.Tab)
+            if (e.Key == Key.Return || e.Key == Key.Tab)
             {
                 e.Handled = true;
             }
