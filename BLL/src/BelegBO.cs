@@ -259,9 +259,9 @@ namespace BLL
 
 			// Distinct counts a missing Aktion as its own value, so any coupon with no Aktion next
 			// to one that has an Aktion is rejected here as well.
-			var abwicklers = lstCoupons.Select(n => n.Aktion).Distinct().Count();
+			var anzahlAktionen = lstCoupons.Select(n => n.Aktion).Distinct().Count();
 
-			if (abwicklers != 1)
+			if (anzahlAktionen != 1)
 			{
 				throw new System.ArgumentException("Fehler: Es kann immer nur eine einzige Aktion abgerechnet werden.");
 			}

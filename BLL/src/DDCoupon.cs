@@ -274,9 +274,9 @@ namespace BLL
             sm.CouponCode.EnsureLoad();
             foreach (DAL.CouponCode ln in sm.CouponCode)
             {
-               DDCouponCode ddci = new DDCouponCode();
-               ddci.FromEntity(ln, this);
-               this.Couponcode_Liste.Add(ddci);
+               DDCouponCode ddcc = new DDCouponCode();
+               ddcc.FromEntity(ln, this);
+               this.Couponcode_Liste.Add(ddcc);
             }
          }
       }

@@ -50,7 +50,7 @@ namespace BLL
         private const int OFFSET_X_MENGE = 45;
         private const int OFFSET_X_VPREIS = 55;
         private const int OFFSET_X_VWERT = 55;
-        private const bool BOLD = true;
+        private const bool RECHTSBUENDIG = true;
 
         private Package _package;
         private MemoryStream _ms;
@@ -407,7 +407,7 @@ namespace BLL
             double iOffsetX = ListenBO.OFFSET_X;
             cx.DrawText(BOs.R.GetText("Vorgangnr.", false, false, 11), new Point(iOffsetX, iPosY - 1));
             iOffsetX = iOffsetX + 85;
-            cx.DrawText(BOs.R.GetText("Text", false, BOLD, 11), new Point(iOffsetX, iPosY - 1));
+            cx.DrawText(BOs.R.GetText("Text", false, RECHTSBUENDIG, 11), new Point(iOffsetX, iPosY - 1));
 
             iPosY = iPosY + JOURNAL_HEADER_HEIGHT;
             cx.DrawLine(pLine1, new Point(OFFSET_X, iPosY), new Point(MAX_WIDTH, iPosY));
@@ -488,10 +488,10 @@ namespace BLL
                     List<EinzelPosition> lstEinzelpositionen;
                     PreparePositionenForNichtberuecksichtigt(gsAnforderung, couponPosition, out lstPositionen, out lstEinzelpositionen);
 
-                    bool bDebugGelb = lstPositionen.Any(n => n.PositionDebug.Any(m => m.Flag == Position.FARBE_ROT));
+                    bool bDebugRot = lstPositionen.Any(n => n.PositionDebug.Any(m => m.Flag == Position.FARBE_ROT));
                     // A coupon with no relevant individual positions and no red debug entry
                     // produces no page at all.
-                    if (!lstEinzelpositionen.Any() && !bDebugGelb)
+                    if (!lstEinzelpositionen.Any() && !bDebugRot)
                         continue;
 
                     // Before a new page is started, the previous page gets the cancelled
@@ -597,7 +597,7 @@ namespace BLL
                     zwVerrechnungswertSumme = zwVerrechnungswertSumme + couponVerrechnungswert;
                     PosY = PosY + 2;
                     cx.DrawText(BOs.R.GetText("Summe Coupon", true, false, 11), new Point(ListenBO.OFFSET_X, PosY - 1));
-                    cx.DrawText(BOs.R.GetText(couponVerrechnungswert.ToString("€ 0.00"), true, BOLD, 11), new Point(ListenBO.MAX_WIDTH, PosY - 1));
+                    cx.DrawText(BOs.R.GetText(couponVerrechnungswert.ToString("€ 0.00"), true, RECHTSBUENDIG, 11), new Point(ListenBO.MAX_WIDTH, PosY - 1));
                     PosY = PosY + ListenBO.DEFAULT_LINE_HEIGHT;
 
                     NichtberuecksichtigteCouponsausgeben(pLineTable, ref iPageCounter, ref PosY, tempVisuals, tempDCs, ref visual, ref cx, Wasserzeichen, gsAnforderung, lstPositionen);
@@ -782,14 +782,14 @@ namespace BLL
         {
             double iOffsetX = ListenBO.OFFSET_X;
             cx.DrawText(BOs.R.GetText("Datum", false, false, 11), new Point(iOffsetX, iPosY - 1));
-            cx.DrawText(BOs.R.GetText("Uhrzeit", false, BOLD, 11), new Point(iOffsetX + ENW_X_Uhrzeit, iPosY - 1));
+            cx.DrawText(BOs.R.GetText("Uhrzeit", false, RECHTSBUENDIG, 11), new Point(iOffsetX + ENW_X_Uhrzeit, iPosY - 1));
             cx.DrawText(BOs.R.GetText("Belegnr.", false, false, 11), new Point(iOffsetX + ENW_X_BelegNr, iPosY - 1));
             cx.DrawText(BOs.R.GetText("PZN", false, false, 11), new Point(iOffsetX + ENW_X_PZN_C, iPosY - 1));
             cx.DrawText(BOs.R.GetText("Bezeichnung", false, false, 11), new Point(iOffsetX + ENW_X_Bezeichnung_C, iPosY - 1));
-            cx.DrawText(BOs.R.GetText("MwSt.", false, BOLD, 11), new Point(iOffsetX + ENW_X_MWST, iPosY - 1));
-            cx.DrawText(BOs.R.GetText("Menge", false, BOLD, 11), new Point(iOffsetX + ENW_X_Abgabemenge, iPosY - 1));
-            cx.DrawText(BOs.R.GetText("Verr.-Preis", false, BOLD, 11), new Point(iOffsetX + ENW_X_VerrechnungsPreis, iPosY - 1));
-            cx.DrawText(BOs.R.GetText("Verr.-Wert", false, BOLD, 11), new Point(ListenBO.MAX_WIDTH, iPosY - 1));
+            cx.DrawText(BOs.R.GetText("MwSt.", false, RECHTSBUENDIG, 11), new Point(iOffsetX + ENW_X_MWST, iPosY - 1));
+            cx.DrawText(BOs.R.GetText("Menge", false, RECHTSBUENDIG, 11), new Point(iOffsetX + ENW_X_Abgabemenge, iPosY - 1));
+            cx.DrawText(BOs.R.GetText("Verr.-Preis", false, RECHTSBUENDIG, 11), new Point(iOffsetX + ENW_X_VerrechnungsPreis, iPosY - 1));
+            cx.DrawText(BOs.R.GetText("Verr.-Wert", false, RECHTSBUENDIG, 11), new Point(ListenBO.MAX_WIDTH, iPosY - 1));
 
             iPosY = iPosY + JOURNAL_HEADER_HEIGHT;
             cx.DrawLine(pLine1, new Point(OFFSET_X, iPosY), new Point(MAX_WIDTH, iPosY));
@@ -847,7 +847,7 @@ namespace BLL
                 if (no == 0)
                 {
                     cx.DrawText(BOs.R.GetText(e.Datum.ToString("dd.MM.yyyy"), false, false, 11), new Point(ListenBO.OFFSET_X, iPosY - 1));
-                    cx.DrawText(BOs.R.GetText(e.Datum.ToString("HH:mm"), false, BOLD, 11), new Point(ListenBO.OFFSET_X + ListenBO.ENW_X_Uhrzeit, iPosY - 1));
+                    cx.DrawText(BOs.R.GetText(e.Datum.ToString("HH:mm"), false, RECHTSBUENDIG, 11), new Point(ListenBO.OFFSET_X + ListenBO.ENW_X_Uhrzeit, iPosY - 1));
                     cx.DrawText(BOs.R.GetText(e.Wawi_BelegNummerPrintable_char, false, false, 11), new Point(ListenBO.OFFSET_X + ListenBO.ENW_X_BelegNr, iPosY - 1));
 
                     iPosY = iPosY + ListenBO.DEFAULT_LINE_HEIGHT;
@@ -972,17 +972,17 @@ namespace BLL
 
             // Positions with a quantity are printed in the main table. Zero-quantity positions are
             // printed separately as Null-Meldungen.
-            List<Position> lstBeigaben = anforderung.Position.Where(n => n.Menge != 0).OrderBy(p => p.PositionsNummer).ToList();
+            List<Position> lstPositionenMitMenge = anforderung.Position.Where(n => n.Menge != 0).OrderBy(p => p.PositionsNummer).ToList();
             List<Position> lstNULLmeldungen = anforderung.Position.Where(n => n.Menge == 0).OrderBy(p => p.PositionsNummer).ToList();
 
-            if (lstBeigaben.Count > 0)
+            if (lstPositionenMitMenge.Count > 0)
             {
                 // At least 150 units are needed for the section header and a first row. Otherwise
                 // the section starts on a new page.
                 CheckNeedPageBreak(ref PosY, 150, anforderung, pLineTable, Wasserzeichen, tempVisuals, tempDCs, ref visual, ref cx, false, false);
                 PosY = DrawLineHeader_Anforderung(false, false, pLineTable, PosY, cx);
                 zwVerrechnungswertSumme = 0.0M;
-                foreach (Position e in lstBeigaben)
+                foreach (Position e in lstPositionenMitMenge)
                     DrawPosition(false, anforderung, Wasserzeichen, pLineRow, pLineTable, ref PosY, Rows, ref RowCounter, NotificationIntervall, tempVisuals, tempDCs, ref visual, ref cx, ref prevCouponNr, ref zwVerrechnungswertSumme, e);
 
                 cx.DrawLine(pLineRow, new Point(OFFSET_X, PosY), new Point(MAX_WIDTH, PosY));
@@ -1070,7 +1070,7 @@ namespace BLL
             PosY = DrawUeberschrift_Erfassungsbereich(PosY, cx);
             double y = 0;
 
-            foreach (var position in lstBeigaben.OrderBy(p => p.PositionsNummer))
+            foreach (var position in lstPositionenMitMenge.OrderBy(p => p.PositionsNummer))
             {
                 if (position.PositionTyp == Position.PositionsTyp_CouponEintrag)
                 {
@@ -1244,7 +1244,7 @@ namespace BLL
             iOffsetX = ListenBO.OFFSET_X;
             iOffsetX = iOffsetX + OFFSET_X_ZEITRAUM;
             iOffsetX = iOffsetX + 35;
-            cx.DrawText(BOs.R.GetText(e.JournalNummer.ToString(), false, BOLD, 11), new Point(iOffsetX, iPosY - 1));
+            cx.DrawText(BOs.R.GetText(e.JournalNummer.ToString(), false, RECHTSBUENDIG, 11), new Point(iOffsetX, iPosY - 1));
             iOffsetX = iOffsetX + 5;
             cx.DrawText(BOs.R.GetText(e.PositionTypUI, false, false, 11), new Point(iOffsetX, iPosY - 1));
             iOffsetX = iOffsetX + 50;
@@ -1365,7 +1365,7 @@ namespace BLL
 
             iPosY = iPosY + 2;
             cx.DrawText(BOs.R.GetText("Gesamtsumme der Gutschriftsanforderung", true, false, 14), new Point(ListenBO.OFFSET_X, iPosY - 1));
-            cx.DrawText(BOs.R.GetText(wertSummeGSAnforderung.ToString(EURO_FORMAT), true, BOLD, 14), new Point(MAX_WIDTH, iPosY - 1));
+            cx.DrawText(BOs.R.GetText(wertSummeGSAnforderung.ToString(EURO_FORMAT), true, RECHTSBUENDIG, 14), new Point(MAX_WIDTH, iPosY - 1));
             iPosY = iPosY + ListenBO.DEFAULT_LINE_HEIGHT;
             iPosY = iPosY + ListenBO.DEFAULT_LINE_HEIGHT;
             iPosY = iPosY + ListenBO.DEFAULT_LINE_HEIGHT;
@@ -1413,13 +1413,13 @@ namespace BLL
             if (bNullmeldung == false)
             {
                 iOffsetX = iOffsetX + OFFSET_X_MWST;
-                cx.DrawText(BOs.R.GetText("MwSt", false, BOLD, 11), new Point(iOffsetX, iPosY - 1));
+                cx.DrawText(BOs.R.GetText("MwSt", false, RECHTSBUENDIG, 11), new Point(iOffsetX, iPosY - 1));
                 iOffsetX = iOffsetX + OFFSET_X_MENGE;
-                cx.DrawText(BOs.R.GetText("Menge", false, BOLD, 11), new Point(iOffsetX, iPosY - 1));
+                cx.DrawText(BOs.R.GetText("Menge", false, RECHTSBUENDIG, 11), new Point(iOffsetX, iPosY - 1));
                 iOffsetX = iOffsetX + OFFSET_X_VPREIS;
-                cx.DrawText(BOs.R.GetText("V-Preis", false, BOLD, 11), new Point(iOffsetX, iPosY - 1));
+                cx.DrawText(BOs.R.GetText("V-Preis", false, RECHTSBUENDIG, 11), new Point(iOffsetX, iPosY - 1));
                 iOffsetX = iOffsetX + OFFSET_X_VWERT;
-                cx.DrawText(BOs.R.GetText("V-Wert", false, BOLD, 11), new Point(iOffsetX, iPosY - 1));
+                cx.DrawText(BOs.R.GetText("V-Wert", false, RECHTSBUENDIG, 11), new Point(iOffsetX, iPosY - 1));
             }
             iPosY = iPosY + JOURNAL_HEADER_HEIGHT;
             cx.DrawLine(pLine1, new Point(OFFSET_X, iPosY), new Point(MAX_WIDTH, iPosY));

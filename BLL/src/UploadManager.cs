@@ -343,9 +343,9 @@ namespace BLL
             
         }
 
-        private int? _TakeSpecificBeleg(int BelegNr)
+        private int? _TakeSpecificBeleg(int BelegConfNr)
         {
-            return __TakeBeleg(BelegNr, true);
+            return __TakeBeleg(BelegConfNr, true);
         }
 
         /// <summary>

@@ -584,23 +584,23 @@ namespace DAL
 
             for (int i = 0; i < lstToDisplay.Count; i++)
             {
-                DDAktion ddCoupVorlage = lstToDisplay[i];
-                DDAktion[] dAddResult = lstAktAll.Where<DDAktion>(n => n.EqualsToById(ddCoupVorlage)).ToArray();
+                DDAktion ddAktVorlage = lstToDisplay[i];
+                DDAktion[] dAktResult = lstAktAll.Where<DDAktion>(n => n.EqualsToById(ddAktVorlage)).ToArray();
 
-                if (dAddResult.Length == 0)
+                if (dAktResult.Length == 0)
                 {
-                    ddCoupVorlage.SyncStatus = SyncState.Neu;
+                    ddAktVorlage.SyncStatus = SyncState.Neu;
                     continue;
                 }
 
-                if (dAddResult.Length == 1)
+                if (dAktResult.Length == 1)
                 {
-                    bool bEqual = dAddResult[0].EqualsTo(ddCoupVorlage);
-                    ddCoupVorlage.SyncPartner = dAddResult[0];
+                    bool bEqual = dAktResult[0].EqualsTo(ddAktVorlage);
+                    ddAktVorlage.SyncPartner = dAktResult[0];
                     if (bEqual)
-                        ddCoupVorlage.SyncStatus = SyncState.Ident;
+                        ddAktVorlage.SyncStatus = SyncState.Ident;
                     else
-                        ddCoupVorlage.SyncStatus = SyncState.Geandert;
+                        ddAktVorlage.SyncStatus = SyncState.Geandert;
                 }
             }
 
@@ -1104,20 +1104,20 @@ namespace DAL
                                         if (cc.SyncStatus == SyncState.Neu)
                                         {
                                             ReportStatus("  Lege Coupon-Code \"" + cc.UI_Bezeichnung + "\" an ...");
-                                            CouponCode ciNeu = new CouponCode();
-                                            cc.ToEntity(ciNeu, l, false);
+                                            CouponCode ccNeu = new CouponCode();
+                                            cc.ToEntity(ccNeu, l, false);
                                         }
                                         else if (cc.SyncStatus == SyncState.Geandert)
                                         {
                                             ReportStatus("  Aktualisiere Coupon-Code \"" + cc.UI_Bezeichnung + "\" ...");
-                                            CouponCode ciNeu = en.CouponCode.FirstOrDefault(n => n.CouponCodeNr == cc.SyncPartner.EF_Id);
-                                            if (ciNeu == null)
+                                            CouponCode ccNeu = en.CouponCode.FirstOrDefault(n => n.CouponCodeNr == cc.SyncPartner.EF_Id);
+                                            if (ccNeu == null)
                                             {
                                                 ReportStatus("  Lokaler Coupon-Code (ID=" + cc.SyncPartner.EF_Id.ToString() + ") nicht gefunden \"" + sm.Bezeichnung + "\" ... ");
                                                 bCouponCodeSuccess = false;
                                                 break;
                                             }
-                                            cc.ToEntity(ciNeu, l, true);
+                                            cc.ToEntity(ccNeu, l, true);
                                         }
                                     }
 
