@@ -395,9 +395,7 @@ namespace BLL
 				//PzNTyp
 				PZNTyp clientModeCurrent = PZNTyp.Unbekannt;
 
-				WaWiConnectionType wType2 = WaWiConnectionManager.GetMode(true, false);
-
-				switch (wType2)
+				switch (WaWiConnectionManager.GetMode(true, false))
 				{
 					case WaWiConnectionType.AIT2Connection:
 						clientModeCurrent = PZNTyp.AIT2;
@@ -1660,9 +1658,7 @@ namespace BLL
 				EP.PZN_char = verkaufZeile.PZN;
 			}
 
-			var sbkey = new DBelegnummer(verkaufZeile.VorgangNr, verkaufZeile.VorgangNrPrintable, verkaufZeile.VorgangPosNr);
-
-			sbkey.FillEinzelPosition(EP);
+			new DBelegnummer(verkaufZeile.VorgangNr, verkaufZeile.VorgangNrPrintable, verkaufZeile.VorgangPosNr).FillEinzelPosition(EP);
 
 			// If an earlier proof left a remainder, that remainder replaces the quantity of the
 			// first non-zero kind, checked in the order coupon, Beigabe, bonus, product. Otherwise

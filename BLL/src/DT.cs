@@ -326,9 +326,7 @@ namespace BLL
         /// </summary>
         public static System.Data.SqlClient.SqlTransaction GetENSqlTransaction(this IDbTransaction trans)
         {
-            SqlTransaction r;
-            r = (SqlTransaction)trans.GetType().InvokeMember("StoreTransaction", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.FlattenHierarchy | System.Reflection.BindingFlags.InvokeMethod | System.Reflection.BindingFlags.GetProperty, null, trans, null);
-            return r;
+            return (SqlTransaction)trans.GetType().InvokeMember("StoreTransaction", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.FlattenHierarchy | System.Reflection.BindingFlags.InvokeMethod | System.Reflection.BindingFlags.GetProperty, null, trans, null);
         }
 
 	}

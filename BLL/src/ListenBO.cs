@@ -2026,9 +2026,7 @@ namespace BLL
 
         public bool CurrentFilterIsSame()
         {
-            var sqSearchNew = this.GetFilter();
-
-            return _CurrentFilter == sqSearchNew;
+            return _CurrentFilter == this.GetFilter();
         }
         private void DoSaveStatus()
         {
@@ -2171,8 +2169,7 @@ namespace BLL
                 foreach (Dokument dok in lstDokumenteAppend)
                 {
                     var res = new XPSResult();
-                    byte[] bord = DocumentManager.GetDocument(dok.DokumentDBInfo, dok.DokumentdatenId);
-                    res.ResultBytes = bord;
+                    res.ResultBytes = DocumentManager.GetDocument(dok.DokumentDBInfo, dok.DokumentdatenId);
                     res.IstDemo = dok.IstDemo;
                     xpsGrouped.lstXPSRes.Add(res);
                 }

@@ -55,7 +55,7 @@ namespace SelsaVio
 
                     // Safe to take the first entry here because the list was checked to be
                     // non-empty.
-                    SQLUtils.SQLInstance sqlInstance = ((SQLUtils.SQLInstance)(instances.FirstOrDefault()));
+                    SQLUtils.SQLInstance sqlInstance = instances.FirstOrDefault();
                     // TrimEnd drops the trailing backslash when the instance name is empty, e.g.
                     // "SRV\" becomes "SRV" for a default instance.
                     string sPath = SetDBToConfigFile((sqlInstance.ServerName + "\\" + sqlInstance.InstanceName).TrimEnd('\\'));

@@ -367,80 +367,67 @@ namespace SelsaVio
 
         private ServiceMain.ServiceActionResult DoCheckNewVersionHTTPs(bool bForce)
         {
-            var res = Aufgaben.DoCheckNewVersionHTTPs(bForce);
-            return res;
+            return Aufgaben.DoCheckNewVersionHTTPs(bForce);
         }
 
         private ServiceMain.ServiceActionResult DoCheckNewVersionHTTPs()
         {
-            var res = Aufgaben.DoCheckNewVersionHTTPs(false);
-            return res;
+            return Aufgaben.DoCheckNewVersionHTTPs(false);
         }
 
         private ServiceMain.ServiceActionResult DoCheckNewDatendienstVersionHTTPs()
         {
-            var res = Aufgaben.DoCheckNewDatendienstVersionHTTPs(false);
-            return res;
+            return Aufgaben.DoCheckNewDatendienstVersionHTTPs(false);
         }
 
         private ServiceMain.ServiceActionResult DoCheckNewDatendienstVersionHTTPs(bool bForce)
         {
-            var res = Aufgaben.DoCheckNewDatendienstVersionHTTPs(bForce);
-            return res;
+            return Aufgaben.DoCheckNewDatendienstVersionHTTPs(bForce);
         }
 
         private ServiceMain.ServiceActionResult DoCheckNewPVVersionHTTPs()
         {
-            var res = Aufgaben.DoCheckNewPVVersionHTTPs();
-            return res;
+            return Aufgaben.DoCheckNewPVVersionHTTPs();
         }
 
         private ServiceMain.ServiceActionResult DoCheckForUpdate_InLocalDB()
         {
-            var res = Aufgaben.DoCheckForUpdate_InLocalDB(false);
-            return res;
+            return Aufgaben.DoCheckForUpdate_InLocalDB(false);
         }
 
         private ServiceMain.ServiceActionResult DoCheckForUpdate_InLocalDB(bool bForce)
         {
-            var res = Aufgaben.DoCheckForUpdate_InLocalDB(bForce);
-            return res;
+            return Aufgaben.DoCheckForUpdate_InLocalDB(bForce);
         }
 
         private ServiceMain.ServiceActionResult DoCheckSyncWawi(bool bForce)
         {
-            var res = Aufgaben.DoCheckSyncWawi(bForce);
-            return res;
+            return Aufgaben.DoCheckSyncWawi(bForce);
         }
 
         private ServiceMain.ServiceActionResult DoCheckSyncWawi()
         {
-            var res = Aufgaben.DoCheckSyncWawi(false);
-            return res;
+            return Aufgaben.DoCheckSyncWawi(false);
         }
 
         private ServiceMain.ServiceActionResult DoCheckForDatendienst_InLocalDB()
         {
-            var res = Aufgaben.DoCheckForDatendienst_InLocalDB();
-            return res;
+            return Aufgaben.DoCheckForDatendienst_InLocalDB();
         }
 
         private ServiceMain.ServiceActionResult DoCheckForPVVersionHTTPs()
         {
-            var res = Aufgaben.DoCheckNewPVVersionHTTPs();
-            return res;
+            return Aufgaben.DoCheckNewPVVersionHTTPs();
         }
 
         private ServiceMain.ServiceActionResult DoCheckForPV_Full_InLocalDB()
         {
-            var res = Aufgaben.DoCheckForPV_InLocalDB(true);
-            return res;
+            return Aufgaben.DoCheckForPV_InLocalDB(true);
         }
 
         private ServiceMain.ServiceActionResult DoCheckForPV_Incr_InLocalDB()
         {
-            var res = Aufgaben.DoCheckForPV_InLocalDB(false);
-            return res;
+            return Aufgaben.DoCheckForPV_InLocalDB(false);
         }
 
         private ServiceActionResult DoCheckForBackup()
@@ -450,8 +437,7 @@ namespace SelsaVio
 
         private ServiceActionResult DoCheckForBackup(bool bForce)
         {
-            var res = Aufgaben.DoCheckForBackup(bForce);
-            return res;
+            return Aufgaben.DoCheckForBackup(bForce);
         }
 
         /// <summary>
@@ -914,7 +900,7 @@ namespace SelsaVio
             catch
             { }
 
-            StartProcAsUser.CreateUIProcessForServiceRunningAsLocalSystem(strDest, "/showupdateui", null, UserSessionId).ToString();
+            StartProcAsUser.CreateUIProcessForServiceRunningAsLocalSystem(strDest, "/showupdateui", null, UserSessionId);
         }
 
 

@@ -369,7 +369,7 @@ namespace DAL
                         xmlstream.Seek(0, SeekOrigin.Begin);
                         XmlDocument doc = new XmlDocument();
                         doc.Load(xmlstream);
-                        XmlElement el = (XmlElement)doc.DocumentElement;
+                        XmlElement el = doc.DocumentElement;
                         string sHash = el.Attributes["Hash"].Value;
                         el.RemoveAttribute("Hash");
                         string sTime = el.Attributes["Datum"].Value;
