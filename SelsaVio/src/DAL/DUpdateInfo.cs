@@ -184,7 +184,7 @@ namespace SelsaVio.DAL
         public const string PRAEFIX_PROG_  = "COUP_zip_";
         public const string PRAEFIX_STAMM_ = "COUP_xml_";
 
-        // Präfix im KG01-577 -> Wird noch nicht von der Schnittstelle verwendet.
+        // Präfix der PV-Volldaten; wird noch nicht von der Schnittstelle verwendet.
         public const string PRAEFIX_ARTIKELSTAMM_PV_VOLL_ = "Daten";
         /// <summary>
         /// Prefix for incremental sales data files.
