@@ -512,6 +512,29 @@ namespace BLL
                     List<EinzelPosition> lstEinzelPositionen = null;
                     List<EinzelPosition> lstBeigaben = null;
                     List<EinzelPosition> lstBoni = null;
+                    // Draws the finished receipt, after a page break when it no longer fits.
+                    void DrawBelegMitSeitenumbruch()
+                    {
+                        // This counts the lines the finished receipt needs. Example: 3
+                        // products plus the two list lines gives 7 lines, and 7 * 13 + 15
+                        // = 106 units are checked against MAX_HEIGHT.
+                        int iZeilen = (2 + produkte.Count + (lstBeigaben != null ? 1 : 0) + (lstBoni != null ? 1 : 0));
+
+                        // bei Bedarf Seitenumbruch.
+                        if (PosY + ListenBO.DEFAULT_LINE_HEIGHT * iZeilen + 15 >= ListenBO.MAX_HEIGHT || cx == null)
+                        {
+                            if (cx != null)
+                                DrawWasserzeichenEnw(Wasserzeichen, cx, gsAnforderung);
+                            CreateNewEmptyVisual(tempVisuals, tempDCs, ref visual, ref cx);
+                            tempDCs.Last().PageNum = iPageCounter++;
+                            PosY = DrawUeberschriften_Einzelnachweise(gsAnforderung, couponPosition, pLineTable, PosY, cx, false);
+                            PosY = DrawLineHeader_Einzelnachweise(gsAnforderung, pLineTable, PosY, cx);
+
+                            DrawWasserzeichen(Wasserzeichen, cx);
+                        }
+
+                        PosY = DrawBeleg_Einzelnachweis(couponPosition, produkte, lstEinzelPositionen, lstBeigaben, lstBoni, pLineRow, PosY, cx, ref couponwert, ref couponVerrechnungswert);
+                    }
                     foreach (var e in lstEinzelpositionen)
                     {
                         // Individual positions are grouped by receipt number. This relies on the
@@ -521,28 +544,7 @@ namespace BLL
                         if (strBelegNummer_Cmp != e.Wawi_BelegNummer_Cmp)
                         {
                             if (strBelegNummer_Cmp != null)
-                            {
-
-                                // This counts the lines the finished receipt needs. Example: 3
-                                // products plus the two list lines gives 7 lines, and 7 * 13 + 15
-                                // = 106 units are checked against MAX_HEIGHT.
-                                int iZeilen = (2 + produkte.Count + (lstBeigaben != null ? 1 : 0) + (lstBoni != null ? 1 : 0));
-
-                                // bei Bedarf Seitenumbruch.
-                                if (PosY + ListenBO.DEFAULT_LINE_HEIGHT * iZeilen + 15 >= ListenBO.MAX_HEIGHT || cx == null)
-                                {
-                                    if (cx != null)
-                                        DrawWasserzeichenEnw(Wasserzeichen, cx, gsAnforderung);
-                                    CreateNewEmptyVisual(tempVisuals, tempDCs, ref visual, ref cx);
-                                    tempDCs.Last().PageNum = iPageCounter++;
-                                    PosY = DrawUeberschriften_Einzelnachweise(gsAnforderung, couponPosition, pLineTable, PosY, cx, false);
-                                    PosY = DrawLineHeader_Einzelnachweise(gsAnforderung, pLineTable, PosY, cx);
-
-                                    DrawWasserzeichen(Wasserzeichen, cx);
-                                }
-
-                                PosY = DrawBeleg_Einzelnachweis(couponPosition, produkte, lstEinzelPositionen, lstBeigaben, lstBoni, pLineRow, PosY, cx, ref couponwert, ref couponVerrechnungswert);
-                            }
+                                DrawBelegMitSeitenumbruch();
 
                             strBelegNummer_Cmp = e.Wawi_BelegNummer_Cmp;
                             produkte = new Dictionary<EinzelPosition, CouponInhalt>();
@@ -579,20 +581,7 @@ namespace BLL
                     }
                     // This flushes the last receipt, which the change check above never reaches.
                     if (lstEinzelpositionen.Any())
-                    {
-                        int iZeilenLetzter = (2 + produkte.Count + (lstBeigaben != null ? 1 : 0) + (lstBoni != null ? 1 : 0));
-                        if (PosY + ListenBO.DEFAULT_LINE_HEIGHT * iZeilenLetzter + 15 >= ListenBO.MAX_HEIGHT)
-                        {
-                            DrawWasserzeichenEnw(Wasserzeichen, cx, gsAnforderung);
-                            CreateNewEmptyVisual(tempVisuals, tempDCs, ref visual, ref cx);
-                            tempDCs.Last().PageNum = iPageCounter++;
-                            PosY = DrawUeberschriften_Einzelnachweise(gsAnforderung, couponPosition, pLineTable, PosY, cx, false);
-                            PosY = DrawLineHeader_Einzelnachweise(gsAnforderung, pLineTable, PosY, cx);
-
-                            DrawWasserzeichen(Wasserzeichen, cx);
-                        }
-                        PosY = DrawBeleg_Einzelnachweis(couponPosition, produkte, lstEinzelPositionen, lstBeigaben, lstBoni, pLineRow, PosY, cx, ref couponwert, ref couponVerrechnungswert);
-                    }
+                        DrawBelegMitSeitenumbruch();
                     zwCouponwertSumme = zwCouponwertSumme + couponwert;
                     zwVerrechnungswertSumme = zwVerrechnungswertSumme + couponVerrechnungswert;
                     PosY = PosY + 2;
