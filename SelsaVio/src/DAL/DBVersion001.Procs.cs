@@ -289,6 +289,10 @@ namespace SelsaVio.DAL
             newProc.CommandCreate += "             VALUES(@SortOrderId, @QueueId, @ClientAliveSystemId, @Typ, @ImageBytes, @ImageBytesLowRes, @ImageBytesHighRes, @SVNr, @RezeptNr, @SGVignetteNr, @NAR, @HERNAR, @Rotation)\r\n";
             newProc.CommandCreate += "  --SELECT IDENT_CURRENT('TemporaryScan')\r\n";
             newProc.CommandCreate += "  \r\n";
+            // SCOPE_IDENTITY is selected before the nested exec, so the new TemporaryScan id is
+            // the first result set the caller reads.
+            newProc.CommandCreate += "  SELECT SCOPE_IDENTITY() \r\n";
+            newProc.CommandCreate += "  \r\n";
             // A scan that is inserted already claimed by a client counts as a heartbeat for that
             // client. This keeps the claim from being cleaned up while the client is still
             // scanning.
@@ -296,11 +300,6 @@ namespace SelsaVio.DAL
             newProc.CommandCreate += "  BEGIN\r\n";
             newProc.CommandCreate += "    exec spClientAliveSystem_Alive @ClientAliveSystemId\r\n";
             newProc.CommandCreate += "  END\r\n";
-            newProc.CommandCreate += "  \r\n";
-            // SCOPE_IDENTITY is read after the nested exec. Identity values created inside that
-            // procedure are outside this scope, so the value returned is still the TemporaryScan
-            // id.
-            newProc.CommandCreate += "  SELECT SCOPE_IDENTITY() \r\n";
             newProc.CommandCreate += "END\r\n";
             newProc.CommandDrop = "";
             newProc.CommandDrop += "IF EXISTS(SELECT * FROM sys.procedures where name = 'spInsTemporaryScan')\r\n";
@@ -1895,13 +1894,13 @@ namespace SelsaVio.DAL
             newProc.CommandCreate += "        (SELECT DBName, \r\n";
             newProc.CommandCreate += "                MAX(SicherungsstreckeHistoryNr) LetzterSicherungsstreckeHistoryNr, \r\n";
             // Per database, this finds the newest history entry and the newest entry with
-            // CopyStatus 1. The inner joins drop databases that have never had a CopyStatus 1, and
-            // the RIGHT JOIN still lists them with NULL copy columns.
+            // CopyStatus 1. Erfolgreich is a left join, so a database with no successful copy keeps
+            // the status of its last attempt and shows NULL for CopyWhen.
             newProc.CommandCreate += "                MAX(CASE WHEN CopyStatus = 1 THEN SicherungsstreckeHistoryNr ELSE NULL END) ErfolgreichSicherungsstreckeHistoryNr\r\n";
             newProc.CommandCreate += "        FROM SicherungsstreckeHistory\r\n";
             newProc.CommandCreate += "        GROUP BY DBName) Status\r\n";
             newProc.CommandCreate += "        INNER JOIN SicherungsstreckeHistory Letzter ON Status.LetzterSicherungsstreckeHistoryNr = Letzter.SicherungsstreckeHistoryNr\r\n";
-            newProc.CommandCreate += "        INNER JOIN SicherungsstreckeHistory Erfolgreich ON Status.ErfolgreichSicherungsstreckeHistoryNr = Erfolgreich.SicherungsstreckeHistoryNr\r\n";
+            newProc.CommandCreate += "        LEFT JOIN SicherungsstreckeHistory Erfolgreich ON Status.ErfolgreichSicherungsstreckeHistoryNr = Erfolgreich.SicherungsstreckeHistoryNr\r\n";
             newProc.CommandCreate += "  ) x\r\n";
             newProc.CommandCreate += "  RIGHT JOIN @tmpBackup t\r\n";
             newProc.CommandCreate += "  ON t.DBName = x.DBName\r\n";

@@ -407,16 +407,17 @@ namespace SelsaVio.DAL
       def.CommandCreate += "             VALUES(@SortOrderId, @QueueId, @ClientAliveSystemId, @Typ, @ImageBytes, @ImageBytesLowRes, @ImageBytesHighRes, @SVNr, @RezeptNr, @SGVignetteNr, @NAR, @HERNAR, @Rotation)" + "\r\n";
       def.CommandCreate += "  --SELECT IDENT_CURRENT('TemporaryScan')" + "\r\n";
       def.CommandCreate += "  " + "\r\n";
+      // SCOPE_IDENTITY returns the id from the INSERT in this procedure's own scope. It is
+      // selected before the nested exec, so it is the first result set the caller reads. The value
+      // is numeric, not int.
+      def.CommandCreate += "  SELECT SCOPE_IDENTITY() " + "\r\n";
+      def.CommandCreate += "  " + "\r\n";
       // A scan inserted on behalf of a client counts as that client's heartbeat. It also runs the
       // stale-client cleanup inside spClientAliveSystem_Alive.
       def.CommandCreate += "  IF (@ClientAliveSystemId IS NOT NULL)" + "\r\n";
       def.CommandCreate += "  BEGIN" + "\r\n";
       def.CommandCreate += "    exec spClientAliveSystem_Alive @ClientAliveSystemId" + "\r\n";
       def.CommandCreate += "  END" + "\r\n";
-      def.CommandCreate += "  " + "\r\n";
-      // SCOPE_IDENTITY returns the id from the INSERT in this procedure's own scope, not one from
-      // the nested procedure call. The value is numeric, not int.
-      def.CommandCreate += "  SELECT SCOPE_IDENTITY() " + "\r\n";
       def.CommandCreate += "END" + "\r\n";
 
       def.CommandDrop = "";
@@ -2268,9 +2269,9 @@ namespace SelsaVio.DAL
       def.CommandCreate += "        FROM SicherungsstreckeHistory" + "\r\n";
       def.CommandCreate += "        GROUP BY DBName) Status" + "\r\n";
       def.CommandCreate += "        INNER JOIN SicherungsstreckeHistory Letzter ON Status.LetzterSicherungsstreckeHistoryNr = Letzter.SicherungsstreckeHistoryNr" + "\r\n";
-      // The inner join to the last successful copy means that a database without any successful
-      // copy gets NULL for both CopyStatus and CopyWhen.
-      def.CommandCreate += "        INNER JOIN SicherungsstreckeHistory Erfolgreich ON Status.ErfolgreichSicherungsstreckeHistoryNr = Erfolgreich.SicherungsstreckeHistoryNr" + "\r\n";
+      // The left join to the last successful copy means that a database without any successful
+      // copy keeps the status of its last attempt and gets NULL for CopyWhen.
+      def.CommandCreate += "        LEFT JOIN SicherungsstreckeHistory Erfolgreich ON Status.ErfolgreichSicherungsstreckeHistoryNr = Erfolgreich.SicherungsstreckeHistoryNr" + "\r\n";
       def.CommandCreate += "  ) x" + "\r\n";
       // The RIGHT JOIN keeps every listed database, whether or not it has copy history.
       def.CommandCreate += "  RIGHT JOIN @tmpBackup t" + "\r\n";

@@ -328,6 +328,11 @@ namespace SelsaVio.DAL
       objDB.CommandCreate += "             VALUES(@SortOrderId, @QueueId, @ClientAliveSystemId, @Typ, @ImageBytes, @ImageBytesLowRes, @ImageBytesHighRes, @SVNr, @RezeptNr, @SGVignetteNr, @NAR, @HERNAR, @Rotation)\r\n";
       objDB.CommandCreate += "  --SELECT IDENT_CURRENT('TemporaryScan')\r\n";
       objDB.CommandCreate += "  \r\n";
+      // SCOPE_IDENTITY() belongs to this scope and is selected before the nested exec, so it is
+      // the first result set the caller reads. It comes back as numeric, so the caller must
+      // convert it.
+      objDB.CommandCreate += "  SELECT SCOPE_IDENTITY() \r\n";
+      objDB.CommandCreate += "  \r\n";
       // When the scan is inserted already claimed by a client, that client's heartbeat is
       // refreshed. Without the refresh the cleanup could remove the client right after it
       // inserted.
@@ -335,10 +340,6 @@ namespace SelsaVio.DAL
       objDB.CommandCreate += "  BEGIN\r\n";
       objDB.CommandCreate += "    exec spClientAliveSystem_Alive @ClientAliveSystemId\r\n";
       objDB.CommandCreate += "  END\r\n";
-      objDB.CommandCreate += "  \r\n";
-      // SCOPE_IDENTITY() belongs to this scope, so inserts inside spClientAliveSystem_Alive cannot
-      // change it. It comes back as numeric, so the caller must convert it.
-      objDB.CommandCreate += "  SELECT SCOPE_IDENTITY() \r\n";
       objDB.CommandCreate += "END\r\n";
       objDB.CommandDrop = "";
       objDB.CommandDrop += "IF EXISTS(SELECT * FROM sys.procedures where name = 'spInsTemporaryScan')\r\n";
@@ -1920,9 +1921,9 @@ namespace SelsaVio.DAL
       objDB.CommandCreate += "        FROM SicherungsstreckeHistory\r\n";
       objDB.CommandCreate += "        GROUP BY DBName) Status\r\n";
       objDB.CommandCreate += "        INNER JOIN SicherungsstreckeHistory Letzter ON Status.LetzterSicherungsstreckeHistoryNr = Letzter.SicherungsstreckeHistoryNr\r\n";
-      // Inner join on the successful entry, so databases that were never copied successfully get
-      // NULL copy columns through the RIGHT JOIN.
-      objDB.CommandCreate += "        INNER JOIN SicherungsstreckeHistory Erfolgreich ON Status.ErfolgreichSicherungsstreckeHistoryNr = Erfolgreich.SicherungsstreckeHistoryNr\r\n";
+      // Left join on the successful entry, so databases that were never copied successfully keep
+      // the status of their last attempt and get NULL for CopyWhen.
+      objDB.CommandCreate += "        LEFT JOIN SicherungsstreckeHistory Erfolgreich ON Status.ErfolgreichSicherungsstreckeHistoryNr = Erfolgreich.SicherungsstreckeHistoryNr\r\n";
       objDB.CommandCreate += "  ) x\r\n";
       objDB.CommandCreate += "  RIGHT JOIN @tmpBackup t\r\n";
       objDB.CommandCreate += "  ON t.DBName = x.DBName\r\n";
