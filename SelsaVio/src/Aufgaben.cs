@@ -2014,7 +2014,7 @@ namespace SelsaVio
           var result = new ServiceMain.ServiceActionResult()
           {
             BeSilent = false,
-            ActionResult = true,
+            ActionResult = false,
             MarkAsCompleted = true,
             Status = "Update beschädigt {" + (fileInfoSetup == null) + ", " + (fileInfoCab == null) + "}"
           };
