@@ -565,6 +565,7 @@ namespace WebDAL.PV
             while (this.currId == 0 && this.currValue == "D")
             {
                 this.currLine = this.stream.ReadLineSplit(out this.currId, out this.currValue, ref this.line);
+                primaryKeys.Clear();
                 while (this.currId != 0)
                 {
                     // D records may carry only key fields among the mapped columns. Any other
